@@ -1,0 +1,10 @@
+namespace Optimization.Solver.Interfaces
+{
+    public interface ICanWriteStatus
+    {
+        /// <summary>
+        /// Status snapshot exposed to callers while the solver runs.
+        /// </summary>
+        StatusInformation StatusInformation { get; }
+    }
+}
