@@ -96,7 +96,7 @@ namespace Optimization
             var newExpression = new ConstantExpression(factor * expression.Constant);
 
             //@?Postcondition: newExpression != null
-            Contract.Ensures(newExpression != null);
+            Contract.Ensures(!object.Equals(newExpression, null));
 
             return newExpression;
         }
@@ -118,7 +118,7 @@ namespace Optimization
             var newExpression = factor * expression;
 
             //@?Postcondition: newExpression != null
-            Contract.Ensures(newExpression != null);
+            Contract.Ensures(!object.Equals(newExpression, null));
 
             return newExpression;
         }
@@ -138,7 +138,7 @@ namespace Optimization
             var newExpression = new ConstantExpression(constant + expression.Constant);
 
             //@?Postcondition: newExpression != null
-            Contract.Ensures(newExpression != null);
+            Contract.Ensures(!object.Equals(newExpression, null));
 
             return newExpression;
         }
@@ -160,7 +160,7 @@ namespace Optimization
             var newExpression = new ConstantExpression(constant + expression.Constant);
 
             //@?Postcondition: newExpression != null
-            Contract.Ensures(newExpression != null);
+            Contract.Ensures(!object.Equals(newExpression, null));
 
             return newExpression;
         }
@@ -181,7 +181,7 @@ namespace Optimization
             var newExpression = new ConstantExpression(expression.Constant - constant);
             
             //@?Postcondition: newExpression != null
-            Contract.Ensures(newExpression != null);
+            Contract.Ensures(!object.Equals(newExpression, null));
 
             return newExpression;
         }
@@ -202,7 +202,7 @@ namespace Optimization
             var newExpression = new ConstantExpression(constant - expression.Constant);
 
             //@?Postcondition: newExpression != null
-            Contract.Ensures(newExpression != null);
+            Contract.Ensures(!object.Equals(newExpression, null));
 
             return newExpression;
         }

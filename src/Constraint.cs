@@ -56,7 +56,7 @@ namespace Optimization
             Name = name;
             // A null expression becomes the constant 0, so Expression is never null after
             // construction.
-            if (expression == null)
+            if (object.Equals(expression, null))
                 expression = new ConstantExpression(0.0);
             Expression = expression;
             // The bounds are set through the properties, but no model is registered yet, so
@@ -134,8 +134,8 @@ namespace Optimization
         /// </returns>
         public static Constraint LessThanOrEqual(Expression expression1, Expression expression2)
         {
-            Contract.Requires(expression1 != null);
-            Contract.Requires(expression2 != null);
+            Contract.Requires(!object.Equals(expression1, null));
+            Contract.Requires(!object.Equals(expression2, null));
 
             Constraint constraint;
             // A constant right side becomes the upper bound so the expression is kept unchanged.
@@ -163,8 +163,8 @@ namespace Optimization
         /// </returns>
         public static Constraint Equals(Expression expression1, Expression expression2)
         {
-            Contract.Requires(expression1 != null);
-            Contract.Requires(expression2 != null);
+            Contract.Requires(!object.Equals(expression1, null));
+            Contract.Requires(!object.Equals(expression2, null));
 
             // Both sides are always subtracted, even when the right side is constant, so x = 5
             // gives x - 5 with bounds (0, 0).
@@ -194,8 +194,8 @@ namespace Optimization
         /// </returns>
         public static Constraint GreaterThanOrEqual(Expression expression1, Expression expression2)
         {
-            Contract.Requires(expression1 != null);
-            Contract.Requires(expression2 != null);
+            Contract.Requires(!object.Equals(expression1, null));
+            Contract.Requires(!object.Equals(expression2, null));
 
             Constraint constraint;
             // As in LessThanOrEqual, a constant right side becomes the lower bound. For example x
@@ -224,7 +224,7 @@ namespace Optimization
         /// </returns>
         public static Constraint LessThanOrEqual(Expression expression1, double constant)
         {
-            Contract.Requires(expression1 != null);
+            Contract.Requires(!object.Equals(expression1, null));
 
             var constraint = new Constraint(expression1, lowerBound: double.NegativeInfinity, upperBound: constant);
 
@@ -246,7 +246,7 @@ namespace Optimization
         /// </returns>
         public static Constraint Equals(Expression expression1, double constant)
         {
-            Contract.Requires(expression1 != null);
+            Contract.Requires(!object.Equals(expression1, null));
 
             var value = constant;
             // Lower and upper bounds are equal, so the expression is fixed at exactly that
@@ -271,7 +271,7 @@ namespace Optimization
         /// </returns>
         public static Constraint GreaterThanOrEqual(Expression expression1, double constant)
         {
-            Contract.Requires(expression1 != null);
+            Contract.Requires(!object.Equals(expression1, null));
 
             var constraint = new Constraint(expression1, lowerBound: constant, upperBound: double.PositiveInfinity);
 

@@ -251,7 +251,7 @@ namespace Optimization
                 sum = new Plus(expressions);
             }
 
-            Contract.Ensures(sum != null);
+            Contract.Ensures(!object.Equals(sum, null));
 
             return sum;
         }
@@ -268,7 +268,7 @@ namespace Optimization
             // The numbers are added up at once, so the result is always a single constant; an
             // empty sequence gives 0.
             Expression sum = new ConstantExpression(values.Sum());
-            Contract.Ensures(sum != null);
+            Contract.Ensures(!object.Equals(sum, null));
             return sum;
         }
 
@@ -300,7 +300,7 @@ namespace Optimization
                 sum = new Plus(variables.Select(variable => new Term(variable)));
             }
 
-            Contract.Ensures(sum != null);
+            Contract.Ensures(!object.Equals(sum, null));
 
             return sum;
         }
@@ -326,7 +326,7 @@ namespace Optimization
             // The selector runs lazily while the sum is built, and may run more than once, because
             // the Take(2) count and the later use enumerate the sequence separately.
             Expression sum = Expression.Sum(Enumerable.Range(start, count).Select(selector));
-            Contract.Ensures(sum != null);
+            Contract.Ensures(!object.Equals(sum, null));
             return sum;
         }
 
@@ -347,7 +347,7 @@ namespace Optimization
             Contract.Requires(start + count - 1 <= int.MaxValue);
 
             Expression sum = Expression.Sum(Enumerable.Range(start, count).Select(selector));
-            Contract.Ensures(sum != null);
+            Contract.Ensures(!object.Equals(sum, null));
             return sum;
         }
 
@@ -359,19 +359,19 @@ namespace Optimization
         [Pure]
         public static Expression operator *(Expression expression, Expression expression2)
         {
-            Contract.Requires(expression != null);
-            Contract.Requires(expression2 != null);
+            Contract.Requires(!object.Equals(expression, null));
+            Contract.Requires(!object.Equals(expression2, null));
 
             // The operands are stored in reverse order, right operand first.
             Expression product = new Times(new List<Expression>(new[] { expression2, expression }));
-            Contract.Ensures(product != null);
+            Contract.Ensures(!object.Equals(product, null));
             return product;
         }
 
         [Pure]
         public static Expression operator *(double constant, Expression expression)
         {
-            Contract.Requires<ArgumentNullException>(!object.Equals(expression, null));
+            Contract.Requires(!object.Equals(expression, null));
 
             Expression product;
             // Terms and constants go to their own overloads, which keeps a constant times a term
@@ -395,12 +395,12 @@ namespace Optimization
         [Pure]
         public static Expression operator *(Expression expression, double constant)
         {
-            Contract.Requires<ArgumentNullException>(!object.Equals(expression, null));
+            Contract.Requires(!object.Equals(expression, null));
 
             // Multiplication by a constant is treated as commutative, so both operand orders share
             // one path.
             Expression product = constant*expression;
-            Contract.Ensures(product != null);
+            Contract.Ensures(!object.Equals(product, null));
             return product;
         }
 
@@ -410,7 +410,7 @@ namespace Optimization
             Contract.Requires(!object.Equals(expression, null));
 
             Expression product = expression * (Term)variable;
-            Contract.Ensures(product != null);
+            Contract.Ensures(!object.Equals(product, null));
             return product;
         }
 
@@ -428,14 +428,14 @@ namespace Optimization
             // Division is turned into multiplication by the reciprocal. Example: e / 4 becomes
             // 0.25 * e.
             Expression quotient = (1.0 / constant) * expression;
-            Contract.Ensures(quotient != null);
+            Contract.Ensures(!object.Equals(quotient, null));
             return quotient;
         }
 
         [Pure]
         public static Constraint operator <=(Expression expression, double constant)
         {
-            Contract.Requires<ArgumentNullException>(!object.Equals(expression, null));
+            Contract.Requires(!object.Equals(expression, null));
 
             Constraint constraint = Constraint.LessThanOrEqual(expression, constant);
             Contract.Ensures(constraint != null);
@@ -445,7 +445,7 @@ namespace Optimization
         [Pure]
         public static Constraint operator >=(Expression expression, double constant)
         {
-            Contract.Requires<ArgumentNullException>(!object.Equals(expression, null));
+            Contract.Requires(!object.Equals(expression, null));
 
             Constraint constraint = Constraint.GreaterThanOrEqual(expression, constant);
             Contract.Ensures(constraint != null);
@@ -454,8 +454,8 @@ namespace Optimization
 
         public static Constraint operator <=(Expression expression1, Expression expression2)
         {
-            Contract.Requires<ArgumentNullException>(!object.Equals(expression1, null));
-            Contract.Requires<ArgumentNullException>(!object.Equals(expression2, null));
+            Contract.Requires(!object.Equals(expression1, null));
+            Contract.Requires(!object.Equals(expression2, null));
 
             Constraint constraint = Constraint.LessThanOrEqual(expression1, expression2);
             Contract.Ensures(constraint != null);
@@ -465,8 +465,8 @@ namespace Optimization
         [Pure]
         public static Constraint operator ==(Expression expression1, Expression expression2)
         {
-            Contract.Requires<ArgumentNullException>(!object.Equals(expression1, null));
-            Contract.Requires<ArgumentNullException>(!object.Equals(expression2, null));
+            Contract.Requires(!object.Equals(expression1, null));
+            Contract.Requires(!object.Equals(expression2, null));
 
             // Here == builds a constraint rather than testing equality, so it returns no bool.
             // Reference checks on expressions must use object.Equals or ReferenceEquals, as the
@@ -479,8 +479,8 @@ namespace Optimization
         [Pure]
         public static Constraint operator ==(Variable variable, Expression expression)
         {
-            Contract.Requires<ArgumentNullException>(!object.Equals(expression, null));
-            Contract.Requires<ArgumentNullException>(!object.Equals(variable, null));
+            Contract.Requires(!object.Equals(expression, null));
+            Contract.Requires(!object.Equals(variable, null));
 
             // The expression is passed first and the variable second, so v == e and e == v build
             // the same constraint.
@@ -493,8 +493,8 @@ namespace Optimization
         [Pure]
         public static Constraint operator ==(Expression expression, Variable variable)
         {
-            Contract.Requires<ArgumentNullException>(!object.Equals(expression, null));
-            Contract.Requires<ArgumentNullException>(!object.Equals(variable, null));
+            Contract.Requires(!object.Equals(expression, null));
+            Contract.Requires(!object.Equals(variable, null));
 
             Constraint constraint = Constraint.Equals(expression, new Term(variable));
             Contract.Ensures(constraint != null);
@@ -518,7 +518,7 @@ namespace Optimization
         [Pure]
         public static Constraint operator ==(Expression expression, double value)
         {
-            Contract.Requires<ArgumentNullException>(!object.Equals(expression, null));
+            Contract.Requires(!object.Equals(expression, null));
 
             Constraint constraint = Constraint.Equals(expression, new ConstantExpression(value));
             Contract.Ensures(constraint != null);
@@ -528,7 +528,7 @@ namespace Optimization
         [Pure]
         public static Constraint operator ==(double value, Expression expression)
         {
-            Contract.Requires<ArgumentNullException>(!object.Equals(expression, null));
+            Contract.Requires(!object.Equals(expression, null));
 
             // The expression is always placed first, whichever side the number was written on.
             Constraint constraint = Constraint.Equals(expression, new ConstantExpression(value));
@@ -558,8 +558,8 @@ namespace Optimization
         [Pure]
         public static Constraint operator >=(Expression expression1, Expression expression2)
         {
-            Contract.Requires<ArgumentNullException>(!object.Equals(expression1, null));
-            Contract.Requires<ArgumentNullException>(!object.Equals(expression2, null));
+            Contract.Requires(!object.Equals(expression1, null));
+            Contract.Requires(!object.Equals(expression2, null));
 
             Constraint constraint = Constraint.GreaterThanOrEqual(expression1, expression2);
             Contract.Ensures(constraint != null);
@@ -569,8 +569,8 @@ namespace Optimization
         [Pure]
         public static Constraint operator >=(Expression expression, Variable variable)
         {
-            Contract.Requires<ArgumentNullException>(!object.Equals(expression, null));
-            Contract.Requires<ArgumentNullException>(!object.Equals(variable, null));
+            Contract.Requires(!object.Equals(expression, null));
+            Contract.Requires(!object.Equals(variable, null));
 
             Constraint constraint = Constraint.GreaterThanOrEqual(expression, new Term(variable));
             Contract.Ensures(constraint != null);
@@ -580,8 +580,8 @@ namespace Optimization
         [Pure]
         public static Constraint operator <=(Expression expression, Variable variable)
         {
-            Contract.Requires<ArgumentNullException>(!object.Equals(expression, null));
-            Contract.Requires<ArgumentNullException>(!object.Equals(variable, null));
+            Contract.Requires(!object.Equals(expression, null));
+            Contract.Requires(!object.Equals(variable, null));
 
             Constraint constraint = Constraint.LessThanOrEqual(expression, new Term(variable));
             Contract.Ensures(constraint != null);
@@ -591,8 +591,8 @@ namespace Optimization
         [Pure]
         public static Constraint operator <=(Variable variable, Expression expression)
         {
-            Contract.Requires<ArgumentNullException>(!object.Equals(expression, null));
-            Contract.Requires<ArgumentNullException>(!object.Equals(variable, null));
+            Contract.Requires(!object.Equals(expression, null));
+            Contract.Requires(!object.Equals(variable, null));
 
             Constraint constraint = Constraint.LessThanOrEqual(new Term(variable), expression);
             Contract.Ensures(constraint != null);
@@ -603,7 +603,7 @@ namespace Optimization
         [Pure]
         public static Constraint operator <=(double constant, Expression expression)
         {
-            Contract.Requires<ArgumentNullException>(!object.Equals(expression, null));
+            Contract.Requires(!object.Equals(expression, null));
 
             Constraint constraint = Constraint.LessThanOrEqual(new ConstantExpression(constant), expression);
             Contract.Ensures(constraint != null);
@@ -613,7 +613,7 @@ namespace Optimization
         [Pure]
         public static Constraint operator >=(double constant, Expression expression)
         {
-            Contract.Requires<ArgumentNullException>(!object.Equals(expression, null));
+            Contract.Requires(!object.Equals(expression, null));
 
             Constraint constraint = Constraint.GreaterThanOrEqual(new ConstantExpression(constant), expression);
             Contract.Ensures(constraint != null);
@@ -623,8 +623,8 @@ namespace Optimization
         [Pure]
         public static Constraint operator >=(Variable variable, Expression expression)
         {
-            Contract.Requires<ArgumentNullException>(!object.Equals(expression, null));
-            Contract.Requires<ArgumentNullException>(!object.Equals(variable, null));
+            Contract.Requires(!object.Equals(expression, null));
+            Contract.Requires(!object.Equals(variable, null));
 
             // v >= e is rewritten as e <= v, using the overload that takes an expression and a
             // variable.
@@ -636,8 +636,8 @@ namespace Optimization
         [Pure]
         public static Expression operator +(Expression expression1, Expression expression2)
         {
-            Contract.Requires<ArgumentNullException>(!object.Equals(expression1, null));
-            Contract.Requires<ArgumentNullException>(!object.Equals(expression2, null));
+            Contract.Requires(!object.Equals(expression1, null));
+            Contract.Requires(!object.Equals(expression2, null));
 
             Expression sum;
             // Adding a term to an existing Plus goes through the dedicated Plus-plus-Term operator
@@ -652,19 +652,19 @@ namespace Optimization
                 sum = Sum(new List<Expression>(new[] { expression1, expression2 }));
             }
 
-            Contract.Ensures(sum != null);
+            Contract.Ensures(!object.Equals(sum, null));
             return sum;
         }
 
         [Pure]
         public static Expression operator +(Expression expression1, Variable variable)
         {
-            Contract.Requires(expression1 != null);
+            Contract.Requires(!object.Equals(expression1, null));
             Contract.Requires(variable != null);
 
             // The variable is turned into a term so the sum only holds expressions.
             Expression sum = Sum(new List<Expression>(new[] { expression1, (Term)variable }));
-            Contract.Ensures(sum != null);
+            Contract.Ensures(!object.Equals(sum, null));
             return sum;
         }
 
@@ -672,7 +672,7 @@ namespace Optimization
         public static Expression operator +(Variable variable, Expression expression1)
         {
             Contract.Requires(variable != null);
-            Contract.Requires(expression1 != null);
+            Contract.Requires(!object.Equals(expression1, null));
 
             // Addition with a variable is treated as commutative and shares the path above.
             Expression sum = expression1 + variable;
@@ -682,82 +682,79 @@ namespace Optimization
         [Pure]
         public static Expression operator +(Expression expression, double constant)
         {
-            Contract.Requires(expression != null);
+            Contract.Requires(!object.Equals(expression, null));
 
             Expression sum = Sum(new List<Expression>(new[] { expression, (ConstantExpression)constant }));
-            Contract.Ensures(sum != null);
+            Contract.Ensures(!object.Equals(sum, null));
             return sum;
         }
 
         [Pure]
         public static Expression operator +(double constant, Expression expression)
         {
-            Contract.Requires(expression != null);
+            Contract.Requires(!object.Equals(expression, null));
 
             // The constant is placed after the expression, whichever side it was written on.
             Expression sum = Sum(new List<Expression>(new[] { expression, (ConstantExpression)constant }));
-            Contract.Ensures(sum != null);
+            Contract.Ensures(!object.Equals(sum, null));
             return sum;
         }
 
         [Pure]
         public static Expression operator -(Expression expression1, Expression expression2)
         {
-            // This contract calls Equals on the operand itself, so a null operand throws
-            // NullReferenceException instead of the ArgumentNullException that other operators
-            // give.
-            Contract.Requires<ArgumentNullException>(!expression1.Equals(null));
-            Contract.Requires<ArgumentNullException>(!expression2.Equals(null));
+            Contract.Requires(!expression1.Equals(null));
+            Contract.Requires(!expression2.Equals(null));
 
             // Subtraction is adding the right side multiplied by -1.0. Example: a - b becomes a +
             // (-1.0 * b).
             Expression difference = Sum(new List<Expression>(new[] { expression1, (-1.0 * expression2) }));
-            Contract.Ensures(difference != null);
+            Contract.Ensures(!object.Equals(difference, null));
             return difference;
         }
 
         [Pure]
         public static Expression operator -(Expression expression1, double constant)
         {
-            Contract.Requires(expression1 != null);
+            Contract.Requires(!object.Equals(expression1, null));
 
             // The constant is negated before it is wrapped. Example: e - 5 becomes e + (-5).
             Expression difference = Sum(new List<Expression>(new[] { expression1, (ConstantExpression)(-1.0 * constant) }));
-            Contract.Ensures(difference != null);
+            Contract.Ensures(!object.Equals(difference, null));
             return difference;
         }
 
         [Pure]
         public static Expression operator -(double constant, Expression expression1)
         {
-            Contract.Requires(expression1 != null);
+            Contract.Requires(!object.Equals(expression1, null));
 
             // Example: 5 - e becomes (-1.0 * e) + 5.
             Expression quotient = Sum(new List<Expression>(new[] { -1.0 * expression1, (ConstantExpression)constant }));
-            Contract.Ensures(quotient != null);
+            Contract.Ensures(!object.Equals(quotient, null));
             return quotient;
         }
 
         [Pure]
         public static Expression operator -(Variable variable, Expression expression)
         {
-            Contract.Requires<ArgumentNullException>(!object.Equals(expression, null));
-            Contract.Requires<ArgumentNullException>(!object.Equals(variable, null));
+            Contract.Requires(!object.Equals(expression, null));
+            Contract.Requires(!object.Equals(variable, null));
 
             Expression difference = Sum(new List<Expression>(new[] { (Term)variable, (-1.0 * expression) }));
-            Contract.Ensures(difference != null);
+            Contract.Ensures(!object.Equals(difference, null));
             return difference;
         }
 
         [Pure]
         public static Expression operator -(Expression expression, Variable variable)
         {
-            Contract.Requires<ArgumentNullException>(!object.Equals(expression, null));
-            Contract.Requires<ArgumentNullException>(!object.Equals(variable, null));
+            Contract.Requires(!object.Equals(expression, null));
+            Contract.Requires(!object.Equals(variable, null));
 
             // The negated variable is placed first and the expression second.
             Expression sum = Sum(new List<Expression>(new[] { (-1.0 * variable), expression }));
-            Contract.Ensures(sum != null);
+            Contract.Ensures(!object.Equals(sum, null));
             return sum;
         }
 

@@ -3,7 +3,7 @@ using System.Runtime.Serialization;
 namespace Optimization
 {
     /// <summary>
-    /// Binary variables are Integer with bounds inside [0,1]; no separate member exists.
+    /// Binary variables are Integer with bounds inside [0,1]; Binary is another name of Integer.
     /// </summary>
     [DataContract]
     public enum VariableType : byte
@@ -11,6 +11,7 @@ namespace Optimization
         [EnumMember]
         Integer,
         [EnumMember]
-        Continuous
+        Continuous,
+        Binary = Integer
     }
 }

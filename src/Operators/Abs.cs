@@ -34,6 +34,11 @@ namespace Optimization.Operators
 			}
 		}
 
+		public Abs(Expression expression, double bigM) : base(new[] { expression })
+		{
+			BigM = bigM;
+		}
+
 		/// <summary>
 		/// Always reported as nonlinear, so the expression must be linearised before solving.
 		/// </summary>

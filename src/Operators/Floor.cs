@@ -22,6 +22,10 @@ namespace Optimization.Operators
 			}
 		}
 
+		public Floor(Expression expression) : base(new[] { expression })
+		{
+		}
+
 		/// <summary>
 		/// Always nonlinear, whatever the inner expression is.
 		/// </summary>

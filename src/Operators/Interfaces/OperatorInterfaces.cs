@@ -88,4 +88,32 @@ namespace Optimization.Operators.Interfaces
         /// </summary>
         IVariable RepresentingVariable { get; set; }
     }
+
+    /// <summary>
+    /// A sum; its operands are the summands.
+    /// </summary>
+    public interface IPlus : IOperatorExpression
+    {
+    }
+
+    /// <summary>
+    /// A product; its operands are the factors.
+    /// </summary>
+    public interface ITimes : IOperatorExpression
+    {
+    }
+
+    /// <summary>
+    /// A disjunction of two groups of constraints.
+    /// </summary>
+    public interface IOr
+    {
+    }
+
+    /// <summary>
+    /// A constraint that holds where its condition holds.
+    /// </summary>
+    public interface IWhere
+    {
+    }
 }
