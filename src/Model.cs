@@ -5,16 +5,13 @@ using System.Diagnostics.Contracts;
 using System.IO;
 using System.Linq;
 using System.Runtime.Serialization;
-using ModelFramework.OSiL;
 using Optimization.Common;
 using Optimization.Configuration;
 using Optimization.Exporter;
 using Optimization.Interfaces;
 using Optimization.Operators;
-using Optimization.Properties;
 using Optimization.Solver;
 using Optimization.Solver.Interfaces;
-using Optimization.Results;
 
 namespace Optimization
 {
@@ -326,7 +323,7 @@ namespace Optimization
 
             // A null or constant objective expression adds no variables. Unlike AddConstraint,
             // objectives are never forwarded to registered solvers.
-            if(objective.Expression != null && !(objective.Expression is ConstantExpression))
+            if(!object.Equals(objective.Expression, null) && !(objective.Expression is ConstantExpression))
             {
                 automaticAddingOfVariables(objective.Expression);
             }
@@ -448,7 +445,7 @@ namespace Optimization
 
             if (constraint.LowerBound != Double.NegativeInfinity)
             {
-                var negexpr = -1 * constraint.Expression;
+                var negexpr = ExpressionNormalizer.Visit(-1 * constraint.Expression);
                 // With an explicit bigM the loosening is bigM + L, so the relaxed row becomes -e
                 // <= bigM, that is e >= -bigM. Example with L = -3 and bigM = 100: -e - 97(1-z) <=
                 // 3, which gives -e <= 100 when z = 0.
@@ -610,7 +607,7 @@ namespace Optimization
                     if (constraint != null) {
                         ((ICanAsAConstraintRegisterAModel)constraint).Unregister(this);
                     }
-                    if (constraint.Expression != null) {
+                    if (!object.Equals(constraint.Expression, null)) {
                         // In Auto mode every variable of the expression is removed by name,
                         // regardless of whether other constraints or objectives still use it.
                         automaticRemovingOfVariables(constraint.Expression);

@@ -1,21 +1,14 @@
-using Optimization.Domain;
-using Optimization.Domain.Input;
 using Optimization.Exporter;
 using Optimization.Interfaces;
 using Optimization.Exceptions;
 using System.Linq;
 using System.Collections.Generic;
 using System.Collections;
-using Optimization.Types.SOS;
 using Optimization.Operators.Interfaces;
 using System;
-using Optimization.Domain.Types;
-using Optimization.Helpers;
 using Optimization.Operators;
 using System.Globalization;
-using Optimization.Domain.Exporter.Helpers;
 using System.Text;
-using Optimization.Types;
 using System.Diagnostics.Contracts;
 
 namespace Optimization.Exporter
@@ -40,7 +33,7 @@ namespace Optimization.Exporter
 
         string IExpressionVisitor<string>.Visit(Expression exp)
         {
-            Contract.Requires(exp != null);
+            Contract.Requires(!object.Equals(exp, null));
 
             _count = 0;
             lineBreak = false;

@@ -514,8 +514,8 @@ namespace Optimization.Exporter
             var sos = 0;
             foreach (var sosSet in sosSets)
             {
-                String sosTypeString = sosType.GetType().ToString().Substring(0, 3);                
-                if (sosTypeString.Equals(SOSType.S3))
+                String sosTypeString = sosType.ToString().Substring(1);                
+                if (sosType == SOSType.S3)
                 {
                     this._stringBuilder.Append("    ");
                 }
@@ -595,7 +595,7 @@ namespace Optimization.Exporter
                     this.variables.Remove(item.Key.Name);
                 }
 
-                    if (sosTypeString.Equals(SOSType.S3))
+                    if (sosType == SOSType.S3)
                     {
                         this._stringBuilder.Append("    ");
                     }
@@ -874,7 +874,7 @@ namespace Optimization.Exporter
         {
             if(this.model.SOS2Sets.Count() > 0)
             {
-                this._stringBuilder.Append("SOS");
+                this._stringBuilder.AppendLine("SOS");
                 // A double counter prints as 1, 2, ... here, the same as an integer would.
                 double counter = 1;
                 foreach (var sosSet in this.model.SOS2Sets)
@@ -883,19 +883,13 @@ namespace Optimization.Exporter
                         .Append("S2")
                         .Append(" ")
                         .Append("SET")
-                        .Append(counter.ToString().PadRight(5, ' '))
-                        .Append("  ")
-                        .Append("SOS2_")
-                        .AppendLine((counter.ToString().PadRight(4, ' ')));                    
+                        .AppendLine(counter.ToString());                    
 
                     foreach (var item in sosSet)
                     {
                         var variableName = changedVariableNames.ContainsKey(item.Key.Name) ? changedVariableNames[item.Key.Name] : item.Key.Name;
 
                         this._stringBuilder.Append("    ")
-                            .Append("SET")
-                            .Append(counter.ToString().PadRight(5, ' '))
-                            .Append("  ")
                             .Append(variableName.PadRight(8, ' '))
                             .Append("  ")
                             .AppendLine(item.Value.ToString().PadLeft(12, ' '));

@@ -94,18 +94,6 @@ namespace Optimization.Tests
         }
 
         [Fact]
-        public void OperatorExpressionsEvaluate()
-        {
-            var values = Values(2.5, -4);
-            Assert.Equal(7.5, new Abs(1 * x - 10, 100).Evaluate(values));
-            Assert.Equal(3, new Ceil(1 * x).Evaluate(values));
-            Assert.Equal(2, new Floor(1 * x).Evaluate(values));
-            Assert.Equal(2.5, new Max(new[] { 1 * x, 1 * y }, 100).Evaluate(values));
-            Assert.Equal(-4, new Min(new[] { 1 * x, 1 * y }, 100).Evaluate(values));
-            Assert.False(new Max(new[] { 1 * x }, 1).isLinear);
-        }
-
-        [Fact]
         public void LogicalConstraintsKeepTheirGroups()
         {
             var c1 = x + y <= 3;

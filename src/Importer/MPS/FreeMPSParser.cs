@@ -105,28 +105,28 @@ internal class FreeMPSParser : Parser
             {
             	// The model is returned as a nil root holding one subtree per section, in file
             	// order: name, rows, columns, rhs, then any of ranges, bounds and sos.
-            	root_0 = (CommonTree)adaptor.GetNilNode();
+            	root_0 = (CommonTree)adaptor.Nil();
 
             	PushFollow(FOLLOW_name_in_modell57);
             	name7 = name();
             	// Every call to a subrule pushes a follow set. Decrementing here pops it again,
             	// and a missed pop would corrupt error reporting for later rules.
-            	state.followingStackPointer--;
+            	state._fsp--;
 
             	adaptor.AddChild(root_0, name7.Tree);
             	PushFollow(FOLLOW_rows_in_modell59);
             	rows8 = rows();
-            	state.followingStackPointer--;
+            	state._fsp--;
 
             	adaptor.AddChild(root_0, rows8.Tree);
             	PushFollow(FOLLOW_columns_in_modell61);
             	columns9 = columns();
-            	state.followingStackPointer--;
+            	state._fsp--;
 
             	adaptor.AddChild(root_0, columns9.Tree);
             	PushFollow(FOLLOW_rhs_in_modell63);
             	rhs10 = rhs();
-            	state.followingStackPointer--;
+            	state._fsp--;
 
             	adaptor.AddChild(root_0, rhs10.Tree);
             	// RANGES, BOUNDS and SOS are each optional, but they must appear in this order.
@@ -145,7 +145,7 @@ internal class FreeMPSParser : Parser
             	        {
             	        	PushFollow(FOLLOW_ranges_in_modell65);
             	        	ranges12 = ranges();
-            	        	state.followingStackPointer--;
+            	        	state._fsp--;
 
             	        	adaptor.AddChild(root_0, ranges12.Tree);
 
@@ -167,7 +167,7 @@ internal class FreeMPSParser : Parser
             	        {
             	        	PushFollow(FOLLOW_bounds_in_modell68);
             	        	bounds13 = bounds();
-            	        	state.followingStackPointer--;
+            	        	state._fsp--;
 
             	        	adaptor.AddChild(root_0, bounds13.Tree);
 
@@ -189,7 +189,7 @@ internal class FreeMPSParser : Parser
             	        {
             	        	PushFollow(FOLLOW_sos_in_modell71);
             	        	sos14 = sos();
-            	        	state.followingStackPointer--;
+            	        	state._fsp--;
 
             	        	adaptor.AddChild(root_0, sos14.Tree);
 
@@ -202,7 +202,7 @@ internal class FreeMPSParser : Parser
             	// card makes the whole parse fail.
             	PushFollow(FOLLOW_endata_in_modell74);
             	endata();
-            	state.followingStackPointer--;
+            	state._fsp--;
 
             	// EOF is matched but not kept in the tree.
             	EOF11=(IToken)Match(input,EOF,FOLLOW_EOF_in_modell77); 
@@ -248,7 +248,7 @@ internal class FreeMPSParser : Parser
         try 
     	{
             {
-            	root_0 = (CommonTree)adaptor.GetNilNode();
+            	root_0 = (CommonTree)adaptor.Nil();
 
             	// The NAME card becomes the root of its subtree. The model name and the FREE
             	// keyword, if present, are its children. Both are optional, and either may appear
@@ -332,7 +332,7 @@ internal class FreeMPSParser : Parser
         try 
     	{
             {
-            	root_0 = (CommonTree)adaptor.GetNilNode();
+            	root_0 = (CommonTree)adaptor.Nil();
 
             	// The ROWS card roots its subtree, with one child per row card.
             	ROWINDICATORCARD18=(IToken)Match(input,ROWINDICATORCARD,FOLLOW_ROWINDICATORCARD_in_rows113); 
@@ -355,7 +355,7 @@ internal class FreeMPSParser : Parser
             		{
             		    PushFollow(FOLLOW_rowdatacard_in_rows117);
             		    rowdatacard19 = rowdatacard();
-            		    state.followingStackPointer--;
+            		    state._fsp--;
 
             		    adaptor.AddChild(root_0, rowdatacard19.Tree);
             		}
@@ -403,7 +403,7 @@ internal class FreeMPSParser : Parser
         try 
     	{
             {
-            	root_0 = (CommonTree)adaptor.GetNilNode();
+            	root_0 = (CommonTree)adaptor.Nil();
 
             	// The COLUMNS card roots a subtree of column cards and marker blocks, kept in file
             	// order.
@@ -413,7 +413,7 @@ internal class FreeMPSParser : Parser
 
             	PushFollow(FOLLOW_columndatacards_in_columns136);
             	columndatacards21 = columndatacards();
-            	state.followingStackPointer--;
+            	state._fsp--;
 
             	adaptor.AddChild(root_0, columndatacards21.Tree);
 
@@ -449,7 +449,7 @@ internal class FreeMPSParser : Parser
         try 
     	{
             {
-            	root_0 = (CommonTree)adaptor.GetNilNode();
+            	root_0 = (CommonTree)adaptor.Nil();
 
             	// Unlike NAME, ROWS and COLUMNS, this card is added as a sibling rather than as
             	// the root. The rhs subtree is therefore a flat list of the indicator followed by
@@ -460,7 +460,7 @@ internal class FreeMPSParser : Parser
 
             	PushFollow(FOLLOW_rhsdatacards_in_rhs152);
             	rhsdatacards23 = rhsdatacards();
-            	state.followingStackPointer--;
+            	state._fsp--;
 
             	adaptor.AddChild(root_0, rhsdatacards23.Tree);
 
@@ -496,7 +496,7 @@ internal class FreeMPSParser : Parser
         try 
     	{
             {
-            	root_0 = (CommonTree)adaptor.GetNilNode();
+            	root_0 = (CommonTree)adaptor.Nil();
 
             	// The indicator is added as a sibling here too, not as the root.
             	RANGESINDICATORCARD24=(IToken)Match(input,RANGESINDICATORCARD,FOLLOW_RANGESINDICATORCARD_in_ranges166); 
@@ -505,7 +505,7 @@ internal class FreeMPSParser : Parser
 
             	PushFollow(FOLLOW_rangesdatacards_in_ranges168);
             	rangesdatacards25 = rangesdatacards();
-            	state.followingStackPointer--;
+            	state._fsp--;
 
             	adaptor.AddChild(root_0, rangesdatacards25.Tree);
 
@@ -541,7 +541,7 @@ internal class FreeMPSParser : Parser
         try 
     	{
             {
-            	root_0 = (CommonTree)adaptor.GetNilNode();
+            	root_0 = (CommonTree)adaptor.Nil();
 
             	// The indicator is added as a sibling here too, not as the root.
             	BOUNDSINDICATORCARD26=(IToken)Match(input,BOUNDSINDICATORCARD,FOLLOW_BOUNDSINDICATORCARD_in_bounds182); 
@@ -550,7 +550,7 @@ internal class FreeMPSParser : Parser
 
             	PushFollow(FOLLOW_boundsdatacards_in_bounds184);
             	boundsdatacards27 = boundsdatacards();
-            	state.followingStackPointer--;
+            	state._fsp--;
 
             	adaptor.AddChild(root_0, boundsdatacards27.Tree);
 
@@ -588,7 +588,7 @@ internal class FreeMPSParser : Parser
         try 
     	{
             {
-            	root_0 = (CommonTree)adaptor.GetNilNode();
+            	root_0 = (CommonTree)adaptor.Nil();
 
             	// The indicator is added as a sibling here too, not as the root.
             	SOSINDICATORCARD28=(IToken)Match(input,SOSINDICATORCARD,FOLLOW_SOSINDICATORCARD_in_sos198); 
@@ -613,7 +613,7 @@ internal class FreeMPSParser : Parser
             		{
             		    PushFollow(FOLLOW_setdeclarationcard_in_sos201);
             		    setdeclarationcard29 = setdeclarationcard();
-            		    state.followingStackPointer--;
+            		    state._fsp--;
 
             		    adaptor.AddChild(root_0, setdeclarationcard29.Tree);
             		    int cnt7 = 0;
@@ -634,7 +634,7 @@ internal class FreeMPSParser : Parser
             		    	{
             		    	    PushFollow(FOLLOW_memberdeclarationcard_in_sos203);
             		    	    memberdeclarationcard30 = memberdeclarationcard();
-            		    	    state.followingStackPointer--;
+            		    	    state._fsp--;
 
             		    	    // Set headers and members are added flat under the section tree.
             		    	    // Which set a member belongs to follows only from its position
@@ -694,7 +694,7 @@ internal class FreeMPSParser : Parser
         try 
     	{
             {
-            	root_0 = (CommonTree)adaptor.GetNilNode();
+            	root_0 = (CommonTree)adaptor.Nil();
 
             	// The end card is kept as a leaf so the model tree records that the input ended
             	// properly.
@@ -735,7 +735,7 @@ internal class FreeMPSParser : Parser
         try 
     	{
             {
-            	root_0 = (CommonTree)adaptor.GetNilNode();
+            	root_0 = (CommonTree)adaptor.Nil();
 
             	{
             		// The row type becomes the parent and the row name its child, so each row is a
@@ -782,7 +782,7 @@ internal class FreeMPSParser : Parser
         try 
     	{
             {
-            	root_0 = (CommonTree)adaptor.GetNilNode();
+            	root_0 = (CommonTree)adaptor.Nil();
 
             	int cnt9 = 0;
             	do 
@@ -820,7 +820,7 @@ internal class FreeMPSParser : Parser
             		{
             		    PushFollow(FOLLOW_columndatacard_in_columndatacards249);
             		    columndatacard34 = columndatacard();
-            		    state.followingStackPointer--;
+            		    state._fsp--;
 
             		    adaptor.AddChild(root_0, columndatacard34.Tree);
             		}
@@ -828,7 +828,7 @@ internal class FreeMPSParser : Parser
             		{
             		    PushFollow(FOLLOW_block_in_columndatacards253);
             		    block35 = block();
-            		    state.followingStackPointer--;
+            		    state._fsp--;
 
             		    adaptor.AddChild(root_0, block35.Tree);
             		}
@@ -874,7 +874,7 @@ internal class FreeMPSParser : Parser
         try 
     	{
             {
-            	root_0 = (CommonTree)adaptor.GetNilNode();
+            	root_0 = (CommonTree)adaptor.Nil();
 
             	int cnt10 = 0;
             	do 
@@ -895,7 +895,7 @@ internal class FreeMPSParser : Parser
             		{
             		    PushFollow(FOLLOW_rhsdatacard_in_rhsdatacards267);
             		    rhsdatacard36 = rhsdatacard();
-            		    state.followingStackPointer--;
+            		    state._fsp--;
 
             		    adaptor.AddChild(root_0, rhsdatacard36.Tree);
             		}
@@ -940,7 +940,7 @@ internal class FreeMPSParser : Parser
         try 
     	{
             {
-            	root_0 = (CommonTree)adaptor.GetNilNode();
+            	root_0 = (CommonTree)adaptor.Nil();
 
             	int cnt11 = 0;
             	do 
@@ -960,7 +960,7 @@ internal class FreeMPSParser : Parser
             		{
             		    PushFollow(FOLLOW_rangesdatacard_in_rangesdatacards282);
             		    rangesdatacard37 = rangesdatacard();
-            		    state.followingStackPointer--;
+            		    state._fsp--;
 
             		    adaptor.AddChild(root_0, rangesdatacard37.Tree);
             		}
@@ -1005,7 +1005,7 @@ internal class FreeMPSParser : Parser
         try 
     	{
             {
-            	root_0 = (CommonTree)adaptor.GetNilNode();
+            	root_0 = (CommonTree)adaptor.Nil();
 
             	int cnt12 = 0;
             	do 
@@ -1025,7 +1025,7 @@ internal class FreeMPSParser : Parser
             		{
             		    PushFollow(FOLLOW_boundsdatacard_in_boundsdatacards296);
             		    boundsdatacard38 = boundsdatacard();
-            		    state.followingStackPointer--;
+            		    state._fsp--;
 
             		    adaptor.AddChild(root_0, boundsdatacard38.Tree);
             		}
@@ -1130,15 +1130,15 @@ internal class FreeMPSParser : Parser
             	RewriteRuleTokenStream stream_nv2 = new RewriteRuleTokenStream(adaptor, "token nv2", NUMERICALVALUE43);
             	RewriteRuleSubtreeStream stream_retval = new RewriteRuleSubtreeStream(adaptor, "rule retval", retval!=null ? retval.Tree : null);
 
-            	root_0 = (CommonTree)adaptor.GetNilNode();
+            	root_0 = (CommonTree)adaptor.Nil();
             	{
             	    {
             	    // The rewrite produces ^(column ^(row1 value1) ^(row2 value2)?). For example,
             	    // "X1 COST 1.5 LIM1 2" gives X1 with children COST(1.5) and LIM1(2).
-            	    CommonTree root_1 = (CommonTree)adaptor.GetNilNode();
+            	    CommonTree root_1 = (CommonTree)adaptor.Nil();
             	    root_1 = (CommonTree)adaptor.BecomeRoot(stream_v.NextNode(), root_1);
 
-            	    CommonTree root_2 = (CommonTree)adaptor.GetNilNode();
+            	    CommonTree root_2 = (CommonTree)adaptor.Nil();
             	    root_2 = (CommonTree)adaptor.BecomeRoot(stream_l1.NextNode(), root_2);
 
             	    adaptor.AddChild(root_2, stream_nv1.NextNode());
@@ -1147,9 +1147,9 @@ internal class FreeMPSParser : Parser
             	    // The second pair exists only when the optional branch matched. If it did not,
             	    // IDENTIFIER42 and NUMERICALVALUE43 are null, and both streams built from them
             	    // are empty.
-            	    if ( stream_l2.HasNext() || stream_nv2.HasNext() )
+            	    if ( stream_l2.HasNext || stream_nv2.HasNext )
             	    {
-            	        root_2 = (CommonTree)adaptor.GetNilNode();
+            	        root_2 = (CommonTree)adaptor.Nil();
             	        root_2 = (CommonTree)adaptor.BecomeRoot(stream_l2.NextNode(), root_2);
 
             	        adaptor.AddChild(root_2, stream_nv2.NextNode());
@@ -1295,23 +1295,23 @@ internal class FreeMPSParser : Parser
             	RewriteRuleTokenStream stream_nv2 = new RewriteRuleTokenStream(adaptor, "token nv2", NUMERICALVALUE49);
             	RewriteRuleSubtreeStream stream_retval = new RewriteRuleSubtreeStream(adaptor, "rule retval", retval!=null ? retval.Tree : null);
 
-            	root_0 = (CommonTree)adaptor.GetNilNode();
+            	root_0 = (CommonTree)adaptor.Nil();
             	{
             	    {
             	    // The rewrite produces ^(setname ^(row1 value1) ^(row2 value2)?). The set name
             	    // may be an IDENTIFIER or the RHS indicator token itself.
-            	    CommonTree root_1 = (CommonTree)adaptor.GetNilNode();
+            	    CommonTree root_1 = (CommonTree)adaptor.Nil();
             	    root_1 = (CommonTree)adaptor.BecomeRoot(stream_n.NextNode(), root_1);
 
-            	    CommonTree root_2 = (CommonTree)adaptor.GetNilNode();
+            	    CommonTree root_2 = (CommonTree)adaptor.Nil();
             	    root_2 = (CommonTree)adaptor.BecomeRoot(stream_l1.NextNode(), root_2);
 
             	    adaptor.AddChild(root_2, stream_nv1.NextNode());
 
             	    adaptor.AddChild(root_1, root_2);
-            	    if ( stream_l2.HasNext() || stream_nv2.HasNext() )
+            	    if ( stream_l2.HasNext || stream_nv2.HasNext )
             	    {
-            	        root_2 = (CommonTree)adaptor.GetNilNode();
+            	        root_2 = (CommonTree)adaptor.Nil();
             	        root_2 = (CommonTree)adaptor.BecomeRoot(stream_l2.NextNode(), root_2);
 
             	        adaptor.AddChild(root_2, stream_nv2.NextNode());
@@ -1453,21 +1453,21 @@ internal class FreeMPSParser : Parser
             	RewriteRuleTokenStream stream_nv2 = new RewriteRuleTokenStream(adaptor, "token nv2", NUMERICALVALUE55);
             	RewriteRuleSubtreeStream stream_retval = new RewriteRuleSubtreeStream(adaptor, "rule retval", retval!=null ? retval.Tree : null);
 
-            	root_0 = (CommonTree)adaptor.GetNilNode();
+            	root_0 = (CommonTree)adaptor.Nil();
             	{
             	    {
-            	    CommonTree root_1 = (CommonTree)adaptor.GetNilNode();
+            	    CommonTree root_1 = (CommonTree)adaptor.Nil();
             	    root_1 = (CommonTree)adaptor.BecomeRoot(stream_n.NextNode(), root_1);
 
-            	    CommonTree root_2 = (CommonTree)adaptor.GetNilNode();
+            	    CommonTree root_2 = (CommonTree)adaptor.Nil();
             	    root_2 = (CommonTree)adaptor.BecomeRoot(stream_l1.NextNode(), root_2);
 
             	    adaptor.AddChild(root_2, stream_nv1.NextNode());
 
             	    adaptor.AddChild(root_1, root_2);
-            	    if ( stream_l2.HasNext() || stream_nv2.HasNext() )
+            	    if ( stream_l2.HasNext || stream_nv2.HasNext )
             	    {
-            	        root_2 = (CommonTree)adaptor.GetNilNode();
+            	        root_2 = (CommonTree)adaptor.Nil();
             	        root_2 = (CommonTree)adaptor.BecomeRoot(stream_l2.NextNode(), root_2);
 
             	        adaptor.AddChild(root_2, stream_nv2.NextNode());
@@ -1601,23 +1601,23 @@ internal class FreeMPSParser : Parser
             	RewriteRuleTokenStream stream_k = new RewriteRuleTokenStream(adaptor, "token k", k);
             	RewriteRuleSubtreeStream stream_retval = new RewriteRuleSubtreeStream(adaptor, "rule retval", retval!=null ? retval.Tree : null);
 
-            	root_0 = (CommonTree)adaptor.GetNilNode();
+            	root_0 = (CommonTree)adaptor.Nil();
             	{
             	    {
             	    // The tree shape is ^(setname ^(column boundkey value?)). The bound key sits
             	    // under the column, not at the top. For example, "UP BND X1 4" gives BND, then
             	    // X1, then UP and 4.
-            	    CommonTree root_1 = (CommonTree)adaptor.GetNilNode();
+            	    CommonTree root_1 = (CommonTree)adaptor.Nil();
             	    root_1 = (CommonTree)adaptor.BecomeRoot(stream_n.NextNode(), root_1);
 
-            	    CommonTree root_2 = (CommonTree)adaptor.GetNilNode();
+            	    CommonTree root_2 = (CommonTree)adaptor.Nil();
             	    root_2 = (CommonTree)adaptor.BecomeRoot(stream_v.NextNode(), root_2);
 
             	    adaptor.AddChild(root_2, stream_k.NextNode());
 
             	    // The value child is added only when a NUMERICALVALUE followed the column
             	    // name. Later steps must allow a column node with just the key.
-            	    if ( stream_nv.HasNext() )
+            	    if ( stream_nv.HasNext )
             	    {
             	        adaptor.AddChild(root_2, stream_nv.NextNode());
 
@@ -1664,7 +1664,7 @@ internal class FreeMPSParser : Parser
         try 
     	{
             {
-            	root_0 = (CommonTree)adaptor.GetNilNode();
+            	root_0 = (CommonTree)adaptor.Nil();
 
             	SOSTYPE61=(IToken)Match(input,SOSTYPE,FOLLOW_SOSTYPE_in_setdeclarationcard553); 
             		SOSTYPE61_tree = (CommonTree)adaptor.Create(SOSTYPE61);
@@ -1719,7 +1719,7 @@ internal class FreeMPSParser : Parser
         try 
     	{
             {
-            	root_0 = (CommonTree)adaptor.GetNilNode();
+            	root_0 = (CommonTree)adaptor.Nil();
 
             	IDENTIFIER63=(IToken)Match(input,IDENTIFIER,FOLLOW_IDENTIFIER_in_memberdeclarationcard571); 
             		IDENTIFIER63_tree = (CommonTree)adaptor.Create(IDENTIFIER63);
@@ -1767,11 +1767,11 @@ internal class FreeMPSParser : Parser
         try 
     	{
             {
-            	root_0 = (CommonTree)adaptor.GetNilNode();
+            	root_0 = (CommonTree)adaptor.Nil();
 
             	PushFollow(FOLLOW_startmarker_in_block587);
             	startmarker65 = startmarker();
-            	state.followingStackPointer--;
+            	state._fsp--;
 
             	adaptor.AddChild(root_0, startmarker65.Tree);
             	int cnt20 = 0;
@@ -1839,7 +1839,7 @@ internal class FreeMPSParser : Parser
             		{
             		    PushFollow(FOLLOW_columndatacard_in_block590);
             		    columndatacard66 = columndatacard();
-            		    state.followingStackPointer--;
+            		    state._fsp--;
 
             		    adaptor.AddChild(root_0, columndatacard66.Tree);
             		}
@@ -1847,7 +1847,7 @@ internal class FreeMPSParser : Parser
             		{
             		    PushFollow(FOLLOW_block_in_block594);
             		    block67 = block();
-            		    state.followingStackPointer--;
+            		    state._fsp--;
 
             		    adaptor.AddChild(root_0, block67.Tree);
             		}
@@ -1868,7 +1868,7 @@ internal class FreeMPSParser : Parser
             	// token.
             	PushFollow(FOLLOW_endmarker_in_block598);
             	endmarker68 = endmarker();
-            	state.followingStackPointer--;
+            	state._fsp--;
 
             	adaptor.AddChild(root_0, endmarker68.Tree);
 
@@ -1907,7 +1907,7 @@ internal class FreeMPSParser : Parser
         try 
     	{
             {
-            	root_0 = (CommonTree)adaptor.GetNilNode();
+            	root_0 = (CommonTree)adaptor.Nil();
 
             	int alt21 = 2;
             	int LA21_0 = input.LA(1);
@@ -1977,7 +1977,7 @@ internal class FreeMPSParser : Parser
         try 
     	{
             {
-            	root_0 = (CommonTree)adaptor.GetNilNode();
+            	root_0 = (CommonTree)adaptor.Nil();
 
             	int alt22 = 2;
             	int LA22_0 = input.LA(1);
@@ -2128,230 +2128,230 @@ internal class FreeMPSParser : Parser
     /// Each rule returns its start and stop tokens and the tree it built. Setting Tree to anything
     /// other than a CommonTree throws an InvalidCastException.
     /// </summary>
-    public class modell_return : ParserRuleReturnScope
+    public class modell_return : ParserRuleReturnScope<IToken>
     {
         private CommonTree tree;
-        override public object Tree
+        public object Tree
         {
         	get { return tree; }
         	set { tree = (CommonTree) value; }
         }
     }
 
-    public class name_return : ParserRuleReturnScope
+    public class name_return : ParserRuleReturnScope<IToken>
     {
         private CommonTree tree;
-        override public object Tree
+        public object Tree
         {
         	get { return tree; }
         	set { tree = (CommonTree) value; }
         }
     }
 
-    public class rows_return : ParserRuleReturnScope
+    public class rows_return : ParserRuleReturnScope<IToken>
     {
         private CommonTree tree;
-        override public object Tree
+        public object Tree
         {
         	get { return tree; }
         	set { tree = (CommonTree) value; }
         }
     }
 
-    public class columns_return : ParserRuleReturnScope
+    public class columns_return : ParserRuleReturnScope<IToken>
     {
         private CommonTree tree;
-        override public object Tree
+        public object Tree
         {
         	get { return tree; }
         	set { tree = (CommonTree) value; }
         }
     }
 
-    public class rhs_return : ParserRuleReturnScope
+    public class rhs_return : ParserRuleReturnScope<IToken>
     {
         private CommonTree tree;
-        override public object Tree
+        public object Tree
         {
         	get { return tree; }
         	set { tree = (CommonTree) value; }
         }
     }
 
-    public class ranges_return : ParserRuleReturnScope
+    public class ranges_return : ParserRuleReturnScope<IToken>
     {
         private CommonTree tree;
-        override public object Tree
+        public object Tree
         {
         	get { return tree; }
         	set { tree = (CommonTree) value; }
         }
     }
 
-    public class bounds_return : ParserRuleReturnScope
+    public class bounds_return : ParserRuleReturnScope<IToken>
     {
         private CommonTree tree;
-        override public object Tree
+        public object Tree
         {
         	get { return tree; }
         	set { tree = (CommonTree) value; }
         }
     }
 
-    public class sos_return : ParserRuleReturnScope
+    public class sos_return : ParserRuleReturnScope<IToken>
     {
         private CommonTree tree;
-        override public object Tree
+        public object Tree
         {
         	get { return tree; }
         	set { tree = (CommonTree) value; }
         }
     }
 
-    public class endata_return : ParserRuleReturnScope
+    public class endata_return : ParserRuleReturnScope<IToken>
     {
         private CommonTree tree;
-        override public object Tree
+        public object Tree
         {
         	get { return tree; }
         	set { tree = (CommonTree) value; }
         }
     }
 
-    public class rowdatacard_return : ParserRuleReturnScope
+    public class rowdatacard_return : ParserRuleReturnScope<IToken>
     {
         private CommonTree tree;
-        override public object Tree
+        public object Tree
         {
         	get { return tree; }
         	set { tree = (CommonTree) value; }
         }
     }
 
-    public class columndatacards_return : ParserRuleReturnScope
+    public class columndatacards_return : ParserRuleReturnScope<IToken>
     {
         private CommonTree tree;
-        override public object Tree
+        public object Tree
         {
         	get { return tree; }
         	set { tree = (CommonTree) value; }
         }
     }
 
-    public class rhsdatacards_return : ParserRuleReturnScope
+    public class rhsdatacards_return : ParserRuleReturnScope<IToken>
     {
         private CommonTree tree;
-        override public object Tree
+        public object Tree
         {
         	get { return tree; }
         	set { tree = (CommonTree) value; }
         }
     }
 
-    public class rangesdatacards_return : ParserRuleReturnScope
+    public class rangesdatacards_return : ParserRuleReturnScope<IToken>
     {
         private CommonTree tree;
-        override public object Tree
+        public object Tree
         {
         	get { return tree; }
         	set { tree = (CommonTree) value; }
         }
     }
 
-    public class boundsdatacards_return : ParserRuleReturnScope
+    public class boundsdatacards_return : ParserRuleReturnScope<IToken>
     {
         private CommonTree tree;
-        override public object Tree
+        public object Tree
         {
         	get { return tree; }
         	set { tree = (CommonTree) value; }
         }
     }
 
-    public class columndatacard_return : ParserRuleReturnScope
+    public class columndatacard_return : ParserRuleReturnScope<IToken>
     {
         private CommonTree tree;
-        override public object Tree
+        public object Tree
         {
         	get { return tree; }
         	set { tree = (CommonTree) value; }
         }
     }
 
-    public class rhsdatacard_return : ParserRuleReturnScope
+    public class rhsdatacard_return : ParserRuleReturnScope<IToken>
     {
         private CommonTree tree;
-        override public object Tree
+        public object Tree
         {
         	get { return tree; }
         	set { tree = (CommonTree) value; }
         }
     }
 
-    public class rangesdatacard_return : ParserRuleReturnScope
+    public class rangesdatacard_return : ParserRuleReturnScope<IToken>
     {
         private CommonTree tree;
-        override public object Tree
+        public object Tree
         {
         	get { return tree; }
         	set { tree = (CommonTree) value; }
         }
     }
 
-    public class boundsdatacard_return : ParserRuleReturnScope
+    public class boundsdatacard_return : ParserRuleReturnScope<IToken>
     {
         private CommonTree tree;
-        override public object Tree
+        public object Tree
         {
         	get { return tree; }
         	set { tree = (CommonTree) value; }
         }
     }
 
-    public class setdeclarationcard_return : ParserRuleReturnScope
+    public class setdeclarationcard_return : ParserRuleReturnScope<IToken>
     {
         private CommonTree tree;
-        override public object Tree
+        public object Tree
         {
         	get { return tree; }
         	set { tree = (CommonTree) value; }
         }
     }
 
-    public class memberdeclarationcard_return : ParserRuleReturnScope
+    public class memberdeclarationcard_return : ParserRuleReturnScope<IToken>
     {
         private CommonTree tree;
-        override public object Tree
+        public object Tree
         {
         	get { return tree; }
         	set { tree = (CommonTree) value; }
         }
     }
 
-    public class block_return : ParserRuleReturnScope
+    public class block_return : ParserRuleReturnScope<IToken>
     {
         private CommonTree tree;
-        override public object Tree
+        public object Tree
         {
         	get { return tree; }
         	set { tree = (CommonTree) value; }
         }
     }
 
-    public class startmarker_return : ParserRuleReturnScope
+    public class startmarker_return : ParserRuleReturnScope<IToken>
     {
         private CommonTree tree;
-        override public object Tree
+        public object Tree
         {
         	get { return tree; }
         	set { tree = (CommonTree) value; }
         }
     }
 
-    public class endmarker_return : ParserRuleReturnScope
+    public class endmarker_return : ParserRuleReturnScope<IToken>
     {
         private CommonTree tree;
-        override public object Tree
+        public object Tree
         {
         	get { return tree; }
         	set { tree = (CommonTree) value; }

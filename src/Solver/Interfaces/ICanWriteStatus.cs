@@ -5,6 +5,6 @@ namespace Optimization.Solver.Interfaces
         /// <summary>
         /// Status snapshot exposed to callers while the solver runs.
         /// </summary>
-        StatusInformation StatusInformation { get; }
+        StatusInfo StatusInformation { get; }
     }
 }

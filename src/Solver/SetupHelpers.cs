@@ -9,7 +9,7 @@ namespace Optimization.Solver
     /// <summary>
     /// Setup helper for solvers
     /// </summary>
-    internal static class SetupHelper
+    internal static class SetupHelpers
     {
         /// <summary>
         /// Appends the configured library directory of the named solver to this process's PATH so
