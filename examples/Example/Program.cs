@@ -30,3 +30,9 @@ foreach (var fileType in new[] { FileType.LP, FileType.MPS })
         Console.WriteLine($"objective {objective.Name}: {objective.Sense} {string.Join(" + ", objective.Expression.Terms.Select(t => t.Factor + " " + t.Variable.Name))}");
     Console.WriteLine();
 }
+
+// Solve it with one of the Gurobi adapters (here on the stand-in that solves through OR-Tools).
+var solution = new Optimization.Solver.Gurobi650.GurobiSolver().Solve(model);
+Console.WriteLine($"--- solved: {solution.Status}, profit {solution.ObjectiveValues.Values.Single()}");
+foreach (var value in solution.VariableValues)
+    Console.WriteLine($"{value.Key} = {value.Value}");

@@ -4,11 +4,9 @@ using System.Linq;
 using System.ServiceModel;
 using System.ServiceModel.Description;
 using Optimization.Interfaces;
-using Optimization.Services;
 using Optimization.Solver.Gurobi;
 using Optimization.Solver.Interfaces;
 using Gurobi;
-using Optimization.Services.Extensions;
 
 namespace Optimization.Solver.Gurobi46
 {

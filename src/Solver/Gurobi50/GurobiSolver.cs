@@ -5,9 +5,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Gurobi;
 using Optimization.Interfaces;
-using Optimization.ModelLanguage;
-using Optimization.ModelLanguage.Expressions;
-using Optimization.ModelLanguage.Interfaces;
 using Optimization.Solver.Gurobi;
 using Optimization.Solver.Interfaces;
 using Debug = System.Diagnostics.Debug;
@@ -607,14 +604,14 @@ namespace Optimization.Solver.Gurobi50
                         .Select(c => new {c, name = c.Get(GRB.StringAttr.ConstrName)})
                         .Where(a => a.name.EndsWith("_LB"))
                         .Where(a => a.c.Get(GRB.IntAttr.IISConstr) == 1)
-                        .Select(a => _model.GetConstraint(a.name.TrimEnd("_LB".ToCharArray()))).ToList();
+                        .Select(a => _model.GetConstraint(a.name.Substring(0, a.name.Length - 3))).ToList();
                 var conflictUB =
                     _grbModel
                         .GetConstrs()
                         .Select(c => new {c, name = c.Get(GRB.StringAttr.ConstrName)})
                         .Where(a => a.name.EndsWith("_UB"))
                         .Where(a => a.c.Get(GRB.IntAttr.IISConstr) == 1)
-                        .Select(a => _model.GetConstraint(a.name.TrimEnd("_UB".ToCharArray()))).ToList();
+                        .Select(a => _model.GetConstraint(a.name.Substring(0, a.name.Length - 3))).ToList();
 
 
                 // Variable bounds in the IIS are mapped back to model variables by their Gurobi
@@ -692,14 +689,13 @@ namespace Optimization.Solver.Gurobi50
             {
                 IsBusy = true;
 
-                // Removes every row whose name starts with the given name, so both the _LB and _UB
-                // rows go. Any other row sharing that prefix is removed as well.
+                // Removes the _LB and _UB rows of the constraint.
                 foreach (
                     GRBConstr constraint in
                         _grbModel
                             .GetConstrs()
                             .Select(c => new {c, internalname = c.Get(GRB.StringAttr.ConstrName)})
-                            .Where(a => a.internalname.StartsWith(name))
+                            .Where(a => (a.internalname == name + "_LB" || a.internalname == name + "_UB"))
                             .Select(a => a.c))
                 {
                     _grbModel.Remove(constraint);

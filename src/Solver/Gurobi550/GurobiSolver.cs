@@ -6,7 +6,6 @@ using JetBrains.Annotations;
 using Optimization.Interfaces;
 using Optimization.Solver.Gurobi;
 using Optimization.Solver.Interfaces;
-using StatusCode = Optimization.Solver.Interfaces.StatusCode;
 
 namespace Optimization.Solver.Gurobi550
 {
@@ -642,13 +641,11 @@ namespace Optimization.Solver.Gurobi550
 			try
 			{
 				IsBusy = true;
-				// This is a prefix match, so it removes both the _LB and _UB rows. Any other row
-				// whose name begins with the same text goes too. Example: removing "c1" also
-				// removes "c10_LB".
+				// Removes both the _LB and _UB rows of the constraint.
 				foreach (
 					GRBConstr c in
 						_grbModel.GetConstrs().Select(c => new {c, internalname = c.Get(GRB.StringAttr.ConstrName)}).Where(
-							a => a.internalname.StartsWith(name)).Select(a => a.c))
+							a => (a.internalname == name + "_LB" || a.internalname == name + "_UB")).Select(a => a.c))
 				{
 					_grbModel.Remove(c);
 				}

@@ -160,7 +160,7 @@ namespace Optimization.Solver.Gurobi560
                 }
             }
             
-            return result.GetType() == typeof(GRBLinExpr) ? result as GRBLinExpr : result as GRBQuadExpr;
+            return result;
         }
 
         /// <summary>

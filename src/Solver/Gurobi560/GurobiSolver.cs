@@ -6,9 +6,6 @@ using Gurobi;
 using Optimization.Interfaces;
 using Optimization.Solver.Gurobi;
 using Optimization.Solver.Interfaces;
-using Constraint = Optimization.Interfaces.Constraint;
-using Model = Optimization.Interfaces.Model;
-using Objective = Optimization.Interfaces.Objective;
 
 namespace Optimization.Solver.Gurobi560
 {
@@ -321,11 +318,10 @@ namespace Optimization.Solver.Gurobi560
             try
             {
                 IsBusy = true;
-                // Matches by prefix, so both the _LB and _UB rows of the constraint are removed,
-                // together with any other row whose name begins with the same text. GetConstrs
+                // Both the _LB and _UB rows of the constraint are removed. GetConstrs
                 // returns an array, so removing rows inside the loop does not disturb the
                 // enumeration.
-                foreach (var grbVar in _grbModel.GetConstrs().Select(c => new {c, internalname = c.Get(GRB.StringAttr.ConstrName)}).Where(a => a.internalname.StartsWith(name)).Select(a => a.c))
+                foreach (var grbVar in _grbModel.GetConstrs().Select(c => new {c, internalname = c.Get(GRB.StringAttr.ConstrName)}).Where(a => (a.internalname == name + "_LB" || a.internalname == name + "_UB")).Select(a => a.c))
                 {
                     _grbModel.Remove(grbVar);
                 }

@@ -10,7 +10,6 @@ using Gurobi;
 using Optimization.Interfaces;
 using Optimization.Solver.Gurobi;
 using Optimization.Solver.Interfaces;
-using Constraint = Optimization.Interfaces.Constraint;
 
 namespace Optimization.Solver.Gurobi562
 {
@@ -682,12 +681,10 @@ namespace Optimization.Solver.Gurobi562
 			try
 			{
 				IsBusy = true;
-				// Every row whose name starts with the given text is removed. This takes both
-				// "_LB" and "_UB" rows of a constraint, but also rows of other constraints that
-				// share the prefix. Example: "c1" also matches "c10_LB".
+				// Both the "_LB" and "_UB" rows of the constraint are removed.
 				foreach	 (
 					var grbconstr in
-						_grbModel.GetConstrs().Select(c => new {c, internalname = c.Get(GRB.StringAttr.ConstrName)}).Where(a => a.internalname.StartsWith(name)))
+						_grbModel.GetConstrs().Select(c => new {c, internalname = c.Get(GRB.StringAttr.ConstrName)}).Where(a => (a.internalname == name + "_LB" || a.internalname == name + "_UB")))
 				{
 					_grbModel.Remove(grbconstr.c);
 				}

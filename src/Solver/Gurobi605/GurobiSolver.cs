@@ -172,7 +172,7 @@ namespace Optimization.Solver.Gurobi605
                         // of members = 1", with every member weighted 1, and the rows are named
                         // SOS3_Set1, SOS3_Set2 and so on in set order.
                         int counter = 1;
-                        foreach (IDictionary<IVariable, double> sos in model.SOS3Sets)
+                        foreach (var sos in model.SOS3Sets)
                         {
                             var expr = new GRBLinExpr(0);
                             foreach (var varinSos in sos)
@@ -545,9 +545,8 @@ namespace Optimization.Solver.Gurobi605
             try
             {
                 IsBusy = true;
-                // The match is by prefix, so both the "_LB" and the "_UB" rows created for the
-                // constraint are removed.
-                foreach (GRBConstr c in _grbModel.GetConstrs().Select(c => new { c, internalname = c.Get(GRB.StringAttr.ConstrName) }).Where(a => a.internalname.StartsWith(name)).Select(a => a.c))
+                // Both the "_LB" and the "_UB" rows created for the constraint are removed.
+                foreach (GRBConstr c in _grbModel.GetConstrs().Select(c => new { c, internalname = c.Get(GRB.StringAttr.ConstrName) }).Where(a => (a.internalname == name + "_LB" || a.internalname == name + "_UB")).Select(a => a.c))
                 {
                     _grbModel.Remove(c);
                 }

@@ -206,7 +206,7 @@ namespace Optimization.Solver.Gurobi650
                     // These rows have no _LB or _UB suffix, so the IIS mapping does not report
                     // them. They do appear among the dual values.
                     var nonOverlaping = 1;
-                    foreach (IDictionary<IVariable, double> s3Set in model.SOS3Sets)
+                    foreach (var s3Set in model.SOS3Sets)
                     {
                         var sum = new GRBLinExpr(0.0);
                         foreach (var pair in s3Set)
@@ -644,13 +644,11 @@ namespace Optimization.Solver.Gurobi650
             try
             {
                 IsBusy = true;
-                // Every native row whose name starts with the given text is removed. Both rows of
-                // a constraint go together. Any other row whose name begins with the same text
-                // goes too.
+                // Both native rows of the constraint go together.
                 var constraintsToRemove =
                     _grbModel.GetConstrs()
                              .Select(c => new { c, internalname = c.Get(GRB.StringAttr.ConstrName) })
-                             .Where(a => a.internalname.StartsWith(name)).Select(a => a.c);
+                             .Where(a => (a.internalname == name + "_LB" || a.internalname == name + "_UB")).Select(a => a.c);
                 foreach (var c in constraintsToRemove)
                 {
                     _grbModel.Remove(c);

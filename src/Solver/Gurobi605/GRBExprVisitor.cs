@@ -6,7 +6,7 @@ using System.Collections.Generic;
 using System.Diagnostics.Contracts;
 using System.Linq;
 
-namespace Optimization.Solver.Gurobi60
+namespace Optimization.Solver.Gurobi605
 {
     internal partial class GRBExprVisitor : IExpressionVisitor<GRBExpr>
     {

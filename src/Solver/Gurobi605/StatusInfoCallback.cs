@@ -3,7 +3,7 @@ using Optimization.Solver.Interfaces;
 using System.Collections.Generic;
 using System.Linq;
 
-namespace Optimization.Solver.Gurobi562
+namespace Optimization.Solver.Gurobi605
 {
     internal partial class StatusInfoCallback : GRBCallback
     {

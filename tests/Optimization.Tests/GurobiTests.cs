@@ -1,0 +1,127 @@
+using Gurobi;
+using Optimization;
+using Optimization.Interfaces;
+using Optimization.Solver;
+using Optimization.Solver.Gurobi;
+using Optimization.Solver.Interfaces;
+using Xunit;
+
+namespace Optimization.Tests
+{
+    public class GurobiTests
+    {
+        public static IEnumerable<object[]> Versions()
+        {
+            return new[]
+            {
+                typeof(Optimization.Solver.Gurobi46.GurobiSolver), typeof(Optimization.Solver.Gurobi50.GurobiSolver),
+                typeof(Optimization.Solver.Gurobi550.GurobiSolver), typeof(Optimization.Solver.Gurobi560.GurobiSolver),
+                typeof(Optimization.Solver.Gurobi562.GurobiSolver), typeof(Optimization.Solver.Gurobi605.GurobiSolver),
+                typeof(Optimization.Solver.Gurobi650.GurobiSolver)
+            }.Select(type => new object[] { type });
+        }
+
+        private static ISolver Create(Type version, GurobiSolverConfiguration configuration = null)
+        {
+            return (ISolver)Activator.CreateInstance(version, configuration);
+        }
+
+        /// <summary>
+        /// max 3 x + 2 y  s.t.  x + y &lt;= 4.5, x + 3 y &lt;= 6, x integer in [0, 3], y in [0, 10]: x = 3, y = 1.
+        /// </summary>
+        private static Model Mip(out Variable x, out Variable y)
+        {
+            x = new Variable("x", 0, 3, VariableType.Integer);
+            y = new Variable("y", 0, 10, VariableType.Continuous);
+            var model = new Model();
+            model.AddConstraint(x + y <= 4.5, "c1");
+            model.AddConstraint(1 * x + 3 * y <= 6, "c2");
+            model.AddObjective(3 * x + 2 * y, "profit", ObjectiveSense.Maximize);
+            return model;
+        }
+
+        [Theory]
+        [MemberData(nameof(Versions))]
+        public void SolvesAMaximisingMipAndReportsIncumbents(Type version)
+        {
+            Variable x, y;
+            var model = Mip(out x, out y);
+            var solver = Create(version);
+            var events = new List<StatusInfo>();
+            ((IStatus<StatusInfo>)solver).Status += events.Add;
+            var solution = solver.Solve(model);
+            Assert.Equal(SolutionStatus.Optimal, solution.Status);
+            Assert.Equal(ModelStatus.Feasible, solution.ModelStatus);
+            Assert.Equal(3, solution.VariableValues["x"], 6);
+            Assert.Equal(1, solution.VariableValues["y"], 6);
+            Assert.Equal(11, solution.ObjectiveValues.Values.Single(), 6);
+            Assert.Contains(events, e => e.LogMessage != null);
+            var incumbent = events.Last(e => e.Incumbent != null);
+            Assert.Equal(3, incumbent.VariableValues["x"], 6);
+        }
+
+        [Theory]
+        [MemberData(nameof(Versions))]
+        public void EditsToTheRegisteredModelReachTheNextSolve(Type version)
+        {
+            Variable x, y;
+            var model = Mip(out x, out y);
+            var solver = Create(version);
+            solver.Solve(model);
+            x.UpperBound = 2;
+            model.AddConstraint(1 * y <= 1, "c3");
+            var solution = solver.Solve(model);
+            Assert.Equal(2, solution.VariableValues["x"], 6);
+            Assert.Equal(1, solution.VariableValues["y"], 6);
+            // Manual keeps y in the model when c3 goes; removing c3 leaves c30 in place.
+            model.ModelBehavior = ModelBehavior.Manual;
+            model.AddConstraint(1 * y <= 0.5, "c30");
+            model.RemoveConstraint("c3");
+            Assert.Equal(0.5, solver.Solve(model).VariableValues["y"], 6);
+            solver.ClearLastModel();
+        }
+
+        [Theory]
+        [MemberData(nameof(Versions))]
+        public void LPDualsAndConflictsWhenAsked(Type version)
+        {
+            var a = new Variable("a", 0, 10, VariableType.Continuous);
+            var b = new Variable("b", 0, 10, VariableType.Continuous);
+            var lp = new Model();
+            lp.AddConstraint(a + b <= 4, "cap");
+            lp.AddConstraint(1 * a <= 3, "JOB");
+            lp.AddObjective(-2 * a - 1 * b, "cost");
+            var solver = Create(version, new GurobiSolverConfiguration { CalculateDuals = true, ComputeIIS = true });
+            var solution = solver.Solve(lp);
+            Assert.Equal(-7, solution.ObjectiveValues.Values.Single(), 6);
+            Assert.Equal(-1, solution.DualValues["cap_UB"], 6);
+            Assert.Equal(-1, solution.DualValues["JOB_UB"], 6);
+
+            lp.AddConstraint(a + b >= 5, "SUB");
+            solution = solver.Solve(lp);
+            Assert.Equal(SolutionStatus.NoSolutionValues, solution.Status);
+            Assert.Equal(new[] { "SUB" }, solution.ConflictingSet.ConstraintsLB.Select(c => c.Name));
+            Assert.Equal(new[] { "cap" }, solution.ConflictingSet.ConstraintsUB.Select(c => c.Name));
+        }
+
+        [Theory]
+        [MemberData(nameof(Versions))]
+        public void AbortFromAStatusEventInterruptsTheSolve(Type version)
+        {
+            Variable x, y;
+            var solver = Create(version);
+            ((IStatus<StatusInfo>)solver).Status += info => solver.Abort();
+            var solution = solver.Solve(Mip(out x, out y));
+            Assert.Equal(SolutionStatus.NoSolutionValues, solution.Status);
+            Assert.Null(solution.VariableValues);
+        }
+
+        [Fact]
+        public void TheLicensedVendorEnvironmentIsRefused()
+        {
+            var configuration = new GurobiSolverConfiguration { IsvName = "vendor", ApplicationName = "app" };
+            Assert.Throws<GRBException>(() => new Optimization.Solver.Gurobi650.GurobiSolver(configuration));
+            Assert.Throws<GRBException>(() => new Optimization.Solver.Gurobi46.GurobiSolver(configuration));
+        }
+    }
+}
