@@ -2,10 +2,11 @@ using System.Collections.Generic;
 using System.Linq;
 using ILOG.Concert;
 using ILOG.CPLEX;
-using Optimization.Framework;
 
 namespace Optimization.Solver.Cplex11
 {
+    using Cplex = ILOG.CPLEX.Cplex;
+
     /// <summary>
     /// Collects branching data at each node. The three jagged arrays hold two slots each, one per
     /// candidate child.
@@ -26,6 +27,16 @@ namespace Optimization.Solver.Cplex11
             _cplexSolver = cplexSolver;
         }
 
+        /// <summary>
+        /// Runs at each node where the solver branches: hands the node's branches to the solver's Branched
+        /// subscribers; their prune and abort act on the search.
+        /// </summary>
+        public override void Main()
+        {
+            GetBranches(_numVars, _values, _directions);
+            _cplexSolver.OnBranched(new Optimization.Solver.Cplex.CplexBranchingEventArgs(GetBranches(), Prune, Abort, Nremainingnodes, ObjValue));
+        }
+
         private Optimization.Solver.Cplex.CplexBranches GetBranches()
         {
             var previousBranches = GetPreviousBranches();
@@ -35,18 +46,19 @@ namespace Optimization.Solver.Cplex11
 
             for (int i = 0; i < _numVars.GetLength(0); i++)
             {
-                foreach (var nodeBranch in _numVars[i])
+                for (int j = 0; j < _numVars[i].Length; j++)
                 {
+                    var nodeBranch = _numVars[i][j];
                     // Only the first direction and value of each child are read, so every variable
                     // in that child is paired with them.
-                    if (_directions[i][0] == Cplex.BranchDirection.Up)
+                    if (_directions[i][j] == Cplex.BranchDirection.Up)
                     {
                         // Branching up makes the value the new lower bound; the current upper
                         // bound is kept. A later child with the same direction overwrites this
                         // one.
                         leftBranch = new Optimization.Solver.Cplex.CplexBranch()
                         {
-                            LowerBound = _values[i][0],
+                            LowerBound = _values[i][j],
                             UpperBound = nodeBranch.UB,
                             VariableName = nodeBranch.Name
                         };
@@ -58,7 +70,7 @@ namespace Optimization.Solver.Cplex11
                         rightBranch = new Optimization.Solver.Cplex.CplexBranch()
                         {
                             LowerBound = nodeBranch.LB,
-                            UpperBound = _values[i][0],
+                            UpperBound = _values[i][j],
                             VariableName = nodeBranch.Name
                         };
                     }

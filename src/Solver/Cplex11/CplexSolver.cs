@@ -13,6 +13,8 @@ using Optimization.Solver.Cplex;
 
 namespace Optimization.Solver.Cplex11
 {
+    using Cplex = ILOG.CPLEX.Cplex;
+
     [ServiceBehavior(InstanceContextMode = InstanceContextMode.Single)]
     [Solver(SolverName = "Cplex", Version = "11", SolverConfiguration = typeof(CplexSolverConfiguration))]
     public class CplexSolver : ICanManipulateANativeSolver, ICanSetCutOff, ISolver, ICanSolve<Model, Solution>,
@@ -24,7 +26,7 @@ namespace Optimization.Solver.Cplex11
         internal Cplex.Aborter CplexAborter;
         internal IExpressionVisitor<INumExpr> Ev;
         internal NumExprVisitor NumExprVisitor;
-        internal Dictionary<string, INumVar> VariablesInCplex;
+        internal Dictionary<string, INumVar> VariablesInCplex = new Dictionary<string, INumVar>();
         internal Dictionary<string, IRange> ConstraintsInCplex;
         #region NativeMethods
         private const string DllLocation = "Cplex11.dll";
@@ -196,8 +198,7 @@ namespace Optimization.Solver.Cplex11
                     Cplex.SetParam(Cplex.DoubleParam.TreLim, _configuration.TreeMemoryLimit);
 
                 // Callbacks must be attached before solving; the status callback is given the
-                // dictionary reference as it stands here, and BuildUpInternalModel replaces
-                // VariablesInCplex with a new dictionary afterwards.
+                // dictionary that BuildUpInternalModel then fills.
                 ConfigureCallbacks();
 
                 Cplex.SetName(model.Name);
@@ -225,7 +226,7 @@ namespace Optimization.Solver.Cplex11
 
         private void BuildUpInternalModel(IDictionary<string, double> variableValues = null)
         {
-            VariablesInCplex = new Dictionary<string, INumVar>();
+            VariablesInCplex.Clear();
             ConstraintsInCplex = new Dictionary<string, IRange>();
 
             //Variables
@@ -260,7 +261,7 @@ namespace Optimization.Solver.Cplex11
             var objectiveExpr = Ev.Visit(objective.Expression);
             // Sense byte 0 means minimize; any other value maximizes. The same test picks CutUp or
             // CutLo in SetCutOff.
-            Cplex.AddObjective((byte)Model.Objectives.Single().Sense == 0? ObjectiveSense.Minimize : ObjectiveSense.Maximize, objectiveExpr);
+            Cplex.AddObjective((byte)Model.Objectives.Single().Sense == 0? ILOG.Concert.ObjectiveSense.Minimize : ILOG.Concert.ObjectiveSense.Maximize, objectiveExpr);
         }
 
         private void SetStartingValues(IDictionary<string, double> variableValues)

@@ -24,6 +24,16 @@ namespace Optimization.Solver.Cplex124
             _cplexSolver = cplexSolver;
         }
 
+        /// <summary>
+        /// Runs at each node where the solver branches: hands the node's branches to the solver's Branched
+        /// subscribers; their prune and abort act on the search.
+        /// </summary>
+        public override void Main()
+        {
+            GetBranches(_numVars, _values, _directions);
+            _cplexSolver.OnBranched(new CplexBranchingEventArgs(GetBranches(), Prune, Abort, Nremainingnodes, ObjValue));
+        }
+
         private CplexBranches GetBranches()
         {
             var previousBranches = GetPreviousBranches();
@@ -36,13 +46,14 @@ namespace Optimization.Solver.Cplex124
             // bound.
             for (var index = 0; index < _numVars.GetLength(0); index++)
             {
-                foreach (var numVar in _numVars[index])
+                for (int j = 0; j < _numVars[index].Length; j++)
                 {
-                    if (_directions[index][0] == ILOG.CPLEX.Cplex.BranchDirection.Up)
+                    var numVar = _numVars[index][j];
+                    if (_directions[index][j] == ILOG.CPLEX.Cplex.BranchDirection.Up)
                     {
                         left = new CplexBranch
                             {
-                                LowerBound = _values[index][0],
+                                LowerBound = _values[index][j],
                                 UpperBound = numVar.UB,
                                 VariableName = numVar.Name
                             };
@@ -52,7 +63,7 @@ namespace Optimization.Solver.Cplex124
                         right = new CplexBranch
                         {
                             LowerBound = numVar.LB,
-                            UpperBound = _values[index][0],
+                            UpperBound = _values[index][j],
                             VariableName = numVar.Name
                         };
                     }

@@ -47,7 +47,7 @@ namespace Optimization.Solver.Cplex124
         /// them. Names must be unique, since a later entry with the same name overwrites the
         /// earlier one.
         /// </summary>
-        internal Dictionary<string, INumVar> VariablesInCplex;
+        internal Dictionary<string, INumVar> VariablesInCplex = new Dictionary<string, INumVar>();
         internal Dictionary<string, IConstraint> ConstraintsInCplex;
 
         private CplexSolverConfiguration _configuration;
@@ -322,7 +322,7 @@ namespace Optimization.Solver.Cplex124
         /// </summary>
         private void BuildUpInternalModel(IDictionary<string, double> variableValues = null)
         {
-            VariablesInCplex = new Dictionary<string, INumVar>();
+            VariablesInCplex.Clear();
             ConstraintsInCplex = new Dictionary<string, IConstraint>();
 
             #region Transfer variables of our model to Cplex
@@ -363,10 +363,10 @@ namespace Optimization.Solver.Cplex124
 
         private void AddObjective(Objective objective)
         {
-            var obj = objective.Expression.Accept(Ev);
+            var obj = Ev.Visit(objective.Expression);
             // The sense is taken from Model's first objective, not from the argument, so an
             // objective added later through the manipulation interface still uses that sense.
-            Cplex.AddObjective((Model.Objectives.First().Sense == ModelSense.Minimize) ? ObjectiveSense.Minimize : ObjectiveSense.Maximize, obj);
+            Cplex.AddObjective((Model.Objectives.First().Sense == Optimization.ObjectiveSense.Minimize) ? ILOG.Concert.ObjectiveSense.Minimize : ILOG.Concert.ObjectiveSense.Maximize, obj);
         }
 
         private void SetStartingValues(IDictionary<string, double> variableValues)
@@ -429,7 +429,7 @@ namespace Optimization.Solver.Cplex124
 
         private void AddConstraint(Constraint constraint)
         {
-            var c = constraint.Expression.Accept(Ev);
+            var c = Ev.Visit(constraint.Expression);
             // Equal bounds become an equality row. Anything else becomes a range, where infinite
             // bounds give one-sided rows.
             if (constraint.LowerBound == constraint.UpperBound)
@@ -726,7 +726,7 @@ namespace Optimization.Solver.Cplex124
         {
             // CutUp applies when minimizing and CutLo when maximizing; this requires the model to
             // have at least one objective.
-            Cplex.SetParam(Model.Objectives.First().Sense == ModelSense.Minimize ? ILOG.CPLEX.Cplex.DoubleParam.CutUp : ILOG.CPLEX.Cplex.DoubleParam.CutLo, cutoff);
+            Cplex.SetParam(Model.Objectives.First().Sense == Optimization.ObjectiveSense.Minimize ? ILOG.CPLEX.Cplex.DoubleParam.CutUp : ILOG.CPLEX.Cplex.DoubleParam.CutLo, cutoff);
         }
 
         Func<double> ICanSetCutOff.SetCutOff { get; set; }
@@ -829,10 +829,10 @@ namespace Optimization.Solver.Cplex124
                     throw new InvalidOperationException("Error code " + statusP + ": Failed to import presolved model.");
                 statusP = CPXchgprobname(env, lp,new StringBuilder(model.Name).Append("presolved").ToString());
                 if (statusP != 0)
-                    new InvalidOperationException("Error code " + statusP + ": Failed to change the name of the presolved model.");
+                    throw new InvalidOperationException("Error code " + statusP + ": Failed to change the name of the presolved model.");
                 statusP = CPXwriteprob(env, lp, tempFileName, null);
                 if (statusP != 0)
-                    new InvalidOperationException("Error code " + statusP + ": Failed to write model to disk.");
+                    throw new InvalidOperationException("Error code " + statusP + ": Failed to write model to disk.");
 
                 if (lp != IntPtr.Zero)
                 {
@@ -857,7 +857,7 @@ namespace Optimization.Solver.Cplex124
                     var objective = newModel.Objectives.First();
                     // Adding the offset back keeps objective values of the presolved model equal
                     // to those of the original.
-                    objective.Expression = OptimizationExtensionMethods.Plus(objective.Expression, objOffset);
+                    objective.Expression = objective.Expression + objOffset;
                     return newModel;
                 }
             }

@@ -45,11 +45,11 @@ namespace Optimization.Solver.Cplex124
             {
                 return (this.VisitTimes(exp as ITimes));
             }
-            else if (exp as ConstantExpression != null)
+            else if (!object.Equals(exp as ConstantExpression, null))
             {
                 return (this.VisitConstant(exp as ConstantExpression));
             }
-            else if (exp as Term != null)
+            else if (!object.Equals(exp as Term, null))
             {
                 return (this.VisitTerm(exp as Term));
             }
@@ -151,11 +151,11 @@ namespace Optimization.Solver.Cplex124
                 {
                     lastAdded = (this.VisitTimes(exp as ITimes));
                 }
-                else if (exp as ConstantExpression != null)
+                else if (!object.Equals(exp as ConstantExpression, null))
                 {
                     lastAdded = (this.VisitConstant(exp as ConstantExpression));
                 }
-                else if (exp as Term != null)
+                else if (!object.Equals(exp as Term, null))
                 {
                     lastAdded = (this.VisitTerm(exp as Term));
                 }
@@ -185,11 +185,11 @@ namespace Optimization.Solver.Cplex124
             {
                 return this._cplex.Prod(factor, VisitTimes(expr as ITimes));
             }
-            else if (expr as ConstantExpression != null)
+            else if (!object.Equals(expr as ConstantExpression, null))
             {
                 return this._cplex.Prod(factor, VisitConstant(expr as ConstantExpression));
             }
-            else if (expr as Term != null)
+            else if (!object.Equals(expr as Term, null))
             {
                 return this._cplex.Prod(factor, VisitTerm(expr as Term));
             }

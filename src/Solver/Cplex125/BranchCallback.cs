@@ -23,6 +23,16 @@ namespace Optimization.Solver.Cplex125
         }
 
         /// <summary>
+        /// Runs at each node where the solver branches: hands the node's branches to the solver's Branched
+        /// subscribers; their prune and abort act on the search.
+        /// </summary>
+        public override void Main()
+        {
+            GetBranches(_numVars, _values, _directions);
+            _cplexSolver.OnBranched(new CplexBranchingEventArgs(GetBranches(), Prune, Abort, Nremainingnodes, ObjValue));
+        }
+
+        /// <summary>
         /// An implementation of Branches
         /// </summary>
         private CplexBranches GetBranches()
@@ -34,18 +44,19 @@ namespace Optimization.Solver.Cplex125
 
             for (int i = 0; i < _numVars.GetLength(0); i++)
             {
-                foreach (INumVar numVar in _numVars[i])
+                for (int j = 0; j < _numVars[i].Length; j++)
                 {
+                    INumVar numVar = _numVars[i][j];
 
-                    // Only index 0 of each direction and value row is read. Up raises the lower
-                    // bound to that value and becomes the left branch. Any other direction lowers
-                    // the upper bound and becomes the right branch. If several variables are
-                    // listed, the last one processed wins.
-                    if (this._directions[i][0] == ILOG.CPLEX.Cplex.BranchDirection.Up)
+                    // Each variable has its own direction and value. Up raises the lower bound to
+                    // that value and becomes the left branch. Any other direction lowers the upper
+                    // bound and becomes the right branch. If several variables are listed, the last
+                    // one processed wins.
+                    if (this._directions[i][j] == ILOG.CPLEX.Cplex.BranchDirection.Up)
                     {
                         leftBranch = new CplexBranch()
                         {
-                            LowerBound = _values[i][0],
+                            LowerBound = _values[i][j],
                             UpperBound = numVar.UB,
                             VariableName = numVar.Name
                         };
@@ -56,7 +67,7 @@ namespace Optimization.Solver.Cplex125
                         {
 
                             LowerBound = numVar.LB,
-                            UpperBound = _values[i][0],
+                            UpperBound = _values[i][j],
                             VariableName = numVar.Name
                         };
                     }

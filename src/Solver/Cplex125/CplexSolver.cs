@@ -296,7 +296,7 @@ namespace Optimization.Solver.Cplex125
 
         private void BuildUpInternalModel(IDictionary<string, double> variableValues = null)
         {
-            VariablesInCplex = new Dictionary<string, INumVar>();
+            VariablesInCplex.Clear();
             ConstraintsInCplex = new Dictionary<string, IRange>();
             foreach (IVariable v in Model.Variables)
             {
@@ -331,7 +331,7 @@ namespace Optimization.Solver.Cplex125
             // Sense byte 0 maps to Minimize and every other value maps to Maximize, matching
             // SetCutOff. The objective is read again with Single(), so more than one objective
             // throws.
-            Cplex.AddObjective((byte)Model.Objectives.Single().Sense == 0 ? ObjectiveSense.Minimize : ObjectiveSense.Maximize, expr);
+            Cplex.AddObjective((byte)Model.Objectives.Single().Sense == 0 ? ILOG.Concert.ObjectiveSense.Minimize : ILOG.Concert.ObjectiveSense.Maximize, expr);
         }
 
         private void SetStartingValues(IDictionary<string, double> variableValues)
@@ -558,7 +558,7 @@ namespace Optimization.Solver.Cplex125
         internal IExpressionVisitor<INumExpr> Ev;
 
         internal NumExprVisitor NumExprVisitor;
-        internal Dictionary<string, INumVar> VariablesInCplex;
+        internal Dictionary<string, INumVar> VariablesInCplex = new Dictionary<string, INumVar>();
         internal Dictionary<string, IRange> ConstraintsInCplex;
 
         private Solution SolveAndPrepairSolution(INumVar[] numVars, DateTime overallWallTimeStart)
@@ -844,13 +844,13 @@ namespace Optimization.Solver.Cplex125
             status = CPXchgprobname(env, lp, new StringBuilder(model.Name).Append("presolved").ToString());
             if (status != 0)
             {
-                new InvalidOperationException("Error code " + status + ": Failed to change the name of the presolved model.");
+                throw new InvalidOperationException("Error code " + status + ": Failed to change the name of the presolved model.");
             }
 
             status = CPXwriteprob(env, lp, path2file, null);
             if (status != 0)
             {
-                new InvalidOperationException("Error code " + status + ": Failed to write model to disk.");
+                throw new InvalidOperationException("Error code " + status + ": Failed to write model to disk.");
             }
 
             if (lp != IntPtr.Zero)

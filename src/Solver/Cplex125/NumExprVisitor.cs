@@ -8,6 +8,8 @@ using ILOG.CPLEX;
 
 namespace Optimization.Solver.Cplex125
 {
+    using Cplex = ILOG.CPLEX.Cplex;
+
     /// <summary>
     /// Converts framework expressions into CPLEX expressions. AddedVariables records each distinct
     /// CPLEX variable the converted expressions refer to.

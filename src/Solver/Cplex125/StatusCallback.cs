@@ -7,6 +7,8 @@ using Optimization.Solver.Interfaces;
 
 namespace Optimization.Solver.Cplex125
 {
+    using Cplex = ILOG.CPLEX.Cplex;
+
     /// <summary>
     /// CPLEX calls Main repeatedly during the MIP search. Each call forwards one StatusInfo to the
     /// subscriber, if there is one.

@@ -26,6 +26,16 @@ namespace Optimization.Solver.Cplex126
             _cplexSolver = cplexSolver;
         }
 
+        /// <summary>
+        /// Runs at each node where the solver branches: hands the node's branches to the solver's Branched
+        /// subscribers; their prune and abort act on the search.
+        /// </summary>
+        public override void Main()
+        {
+            GetBranches(_numVars, _values, _directions);
+            _cplexSolver.OnBranched(new CplexBranchingEventArgs(GetBranches(), Prune, Abort, Nremainingnodes, ObjValue));
+        }
+
         private CplexBranches GetBranches()
         {
             IEnumerable<CplexBranch> prevBranches = GetPreviousBranches(); 
@@ -33,18 +43,19 @@ namespace Optimization.Solver.Cplex126
             CplexBranch rightBranch = null;
             for (int i = 0; i < _numVars.GetLength(0); i++)
             {
-                foreach (INumVar var in _numVars[i])
+                for (int j = 0; j < _numVars[i].Length; j++)
                 {
+                    INumVar var = _numVars[i][j];
                     // Only the first value and direction of each slot are read. An Up branch keeps
                     // the variable's upper bound and raises the lower bound to the branch value.
                     // Otherwise it keeps the lower bound and lowers the upper bound to that value.
                     // A later variable overwrites an earlier variable's branch.
-                    if (_directions[i][0] == Cplex.BranchDirection.Up )
+                    if (_directions[i][j] == Cplex.BranchDirection.Up )
                     {
                         leftBranch =
                             new CplexBranch()
                                 {
-                                    LowerBound = _values[i][0],
+                                    LowerBound = _values[i][j],
                                     UpperBound = var.UB,
                                     VariableName = var.Name
                                 };
@@ -56,7 +67,7 @@ namespace Optimization.Solver.Cplex126
                             new CplexBranch()
                                 {
                                     LowerBound = var.LB,
-                                    UpperBound = _values[i][0],
+                                    UpperBound = _values[i][j],
                                     VariableName = var.Name
                                 };
                     }

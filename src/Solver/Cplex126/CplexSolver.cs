@@ -91,7 +91,7 @@ namespace Optimization.Solver.Cplex126
 		internal ILOG.CPLEX.Cplex.Aborter CplexAborter;
 		internal IExpressionVisitor<INumExpr> Ev;
 		internal NumExprVisitor NumExprVisitor;
-		internal Dictionary<string, INumVar> VariablesInCplex;
+		internal Dictionary<string, INumVar> VariablesInCplex = new Dictionary<string, INumVar>();
 		internal Dictionary<string, IRange> ConstraintsInCplex;
 
 		#endregion
@@ -275,7 +275,7 @@ namespace Optimization.Solver.Cplex126
 
 		private void BuildUpInternalModel(IDictionary<string, double> variableValues = null)
 		{
-			VariablesInCplex = new Dictionary<string, INumVar>();
+			VariablesInCplex.Clear();
 			ConstraintsInCplex = new Dictionary<string, IRange>();
 
 			foreach (var v in Model.Variables)
@@ -772,13 +772,13 @@ namespace Optimization.Solver.Cplex126
 			status = CPXchgprobname(env, lp, new StringBuilder(model.Name).Append("presolved").ToString());
 			if (status != 0)
 			{
-				new InvalidOperationException("Error code " + status + ": Failed to change the name of the presolved model.");
+				throw new InvalidOperationException("Error code " + status + ": Failed to change the name of the presolved model.");
 			}
 
 			status = CPXwriteprob(env, lp, tempFilename, null);
 			if (status != 0)
 			{
-				new InvalidOperationException("Error code " + status + ": Failed to write model to disk.");
+				throw new InvalidOperationException("Error code " + status + ": Failed to write model to disk.");
 			}
 			if (lp != IntPtr.Zero)
 			{

@@ -8,6 +8,8 @@ using Optimization.Operators.Interfaces;
 
 namespace Optimization.Solver.Cplex126
 {
+    using Cplex = ILOG.CPLEX.Cplex;
+
     /// <summary>
     /// Translates model expressions into Concert expressions for one Cplex instance and records
     /// which Cplex variables the visited expressions use.
@@ -50,11 +52,11 @@ namespace Optimization.Solver.Cplex126
             {
                 return VisitTimes(exp as ITimes);
             }
-            else if ((exp as ConstantExpression) != null)
+            else if (!object.Equals(exp as ConstantExpression, null))
             {
                 return VisitConstant(exp as ConstantExpression);
             }
-            else if ((exp as Term) != null)
+            else if (!object.Equals(exp as Term, null))
             {
                 return VisitTerm(exp as Term);
             }

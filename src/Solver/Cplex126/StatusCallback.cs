@@ -7,6 +7,8 @@ using Optimization.Solver.Interfaces;
 
 namespace Optimization.Solver.Cplex126
 {
+    using Cplex = ILOG.CPLEX.Cplex;
+
     /// <summary>
     /// Reports MIP progress to the given action each time Cplex invokes this info callback.
     /// </summary>

@@ -3,12 +3,12 @@ using Optimization.Interfaces;
 
 namespace Optimization.Solver.Interfaces
 {
-    /// <summary>
-    /// Same shape as the Cplex124 interface but a distinct type, so the two are not
-    /// interchangeable.
-    /// </summary>
     public interface ICanSetCutOff : ISolver
     {
+        /// <summary>
+        /// Because this is a function rather than a value, the cutoff is computed whenever it is
+        /// requested.
+        /// </summary>
         Func<double> SetCutOff { get; set; }
     }
 }

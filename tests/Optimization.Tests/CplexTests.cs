@@ -1,0 +1,159 @@
+using Optimization;
+using Optimization.Interfaces;
+using Optimization.Solver;
+using Optimization.Solver.Cplex;
+using Optimization.Solver.Interfaces;
+using Xunit;
+
+namespace Optimization.Tests
+{
+    public class CplexTests
+    {
+        public static IEnumerable<object[]> Versions()
+        {
+            return new[]
+            {
+                typeof(Optimization.Solver.Cplex11.CplexSolver), typeof(Optimization.Solver.Cplex124.CplexSolver),
+                typeof(Optimization.Solver.Cplex125.CplexSolver), typeof(Optimization.Solver.Cplex126.CplexSolver)
+            }.Select(type => new object[] { type });
+        }
+
+        private static ISolver Create(Type version, bool duals = false)
+        {
+            var configuration = (SolverConfiguration)Activator.CreateInstance(version.Assembly.GetType(version.Namespace + ".CplexSolverConfiguration"));
+            configuration.CalculateDuals = duals;
+            return (ISolver)Activator.CreateInstance(version, configuration);
+        }
+
+        /// <summary>
+        /// max 3 x + 2 y  s.t.  x + y &lt;= 4.5, x + 3 y &lt;= 6, x integer in [0, 10], y in [0, 10]:
+        /// the relaxation has x = 4.5; the optimum is x = 4, y = 0.5, objective 13.
+        /// </summary>
+        private static Model Mip(out Variable x, out Variable y)
+        {
+            x = new Variable("x", 0, 10, VariableType.Integer);
+            y = new Variable("y", 0, 10, VariableType.Continuous);
+            var model = new Model { Name = "mip" };
+            model.AddConstraint(x + y <= 4.5, "c1");
+            model.AddConstraint(1 * x + 3 * y <= 6, "c2");
+            model.AddObjective(3 * x + 2 * y, "profit", ObjectiveSense.Maximize);
+            return model;
+        }
+
+        [Theory]
+        [MemberData(nameof(Versions))]
+        public void SolvesAMipReportingIncumbentsAndDualsOfTheFixedLP(Type version)
+        {
+            Variable x, y;
+            var solver = Create(version, true);
+            var events = new List<StatusInfo>();
+            ((IStatus<StatusInfo>)solver).Status += events.Add;
+            var solution = solver.Solve(Mip(out x, out y));
+            Assert.Equal(SolutionStatus.Optimal, solution.Status);
+            Assert.Equal(4, solution.VariableValues["x"], 6);
+            Assert.Equal(0.5, solution.VariableValues["y"], 6);
+            Assert.Equal(13, solution.ObjectiveValues["profit"], 6);
+            Assert.Equal(13, solution.BestBound.Value, 6);
+            Assert.Equal(2, solution.DualValues["c1"], 6);
+            Assert.Equal(0, solution.DualValues["c2"], 6);
+            var incumbent = events.Last(e => e.Incumbent != null);
+            Assert.Equal(13, incumbent.Incumbent.Value, 6);
+            Assert.Equal(4, incumbent.VariableValues["x"], 6);
+        }
+
+        [Theory]
+        [MemberData(nameof(Versions))]
+        public void BranchedSubscribersSeeTheBranchesAndCanPrune(Type version)
+        {
+            Variable x, y;
+            var solver = Create(version);
+            var seen = new List<CplexBranches>();
+            ((ICplexBranchedCallback)solver).Branched += (sender, e) =>
+            {
+                seen.Add(e.Branches);
+                e.Prune();
+            };
+            var solution = solver.Solve(Mip(out x, out y));
+            var root = Assert.Single(seen);
+            Assert.Equal("x", root.LeftBranch.VariableName);
+            Assert.Equal(5, root.LeftBranch.LowerBound);
+            Assert.Equal(4, root.RightBranch.UpperBound);
+            Assert.Empty(root.PreviousBranches);
+            // The root was pruned, so nothing was found.
+            Assert.Equal(SolutionStatus.NoSolutionValues, solution.Status);
+        }
+
+        [Fact]
+        public void AnLPGivesDualsAndAnInfeasibleModelNoValues()
+        {
+            var a = new Variable("a", 0, 10, VariableType.Continuous);
+            var b = new Variable("b", 0, 10, VariableType.Continuous);
+            var lp = new Model();
+            lp.AddConstraint(a + b <= 4, "cap");
+            lp.AddConstraint(1 * a <= 3, "job");
+            lp.AddObjective(-2 * a - 1 * b, "cost");
+            var solver = Create(typeof(Optimization.Solver.Cplex125.CplexSolver), true);
+            var solution = solver.Solve(lp);
+            Assert.Equal(-7, solution.ObjectiveValues["cost"], 6);
+            Assert.Equal(-1, solution.DualValues["cap"], 6);
+            Assert.Equal(-1, solution.DualValues["job"], 6);
+
+            lp.AddConstraint(a + b >= 5, "more");
+            solution = Create(typeof(Optimization.Solver.Cplex125.CplexSolver)).Solve(lp);
+            Assert.Equal(SolutionStatus.NoSolutionValues, solution.Status);
+            Assert.Equal(ModelStatus.Infeasible, solution.ModelStatus);
+        }
+
+        [Fact]
+        public void CutoffAndAbortStopTheSearch()
+        {
+            Variable x, y;
+            var solver = Create(typeof(Optimization.Solver.Cplex126.CplexSolver));
+            ((ICanSetCutOff)solver).SetCutOff = () => 13.2;
+            Assert.Equal(SolutionStatus.NoSolutionValues, solver.Solve(Mip(out x, out y)).Status);
+            ((ICanSetCutOff)solver).SetCutOff = () => 12;
+            Assert.Equal(13, solver.Solve(Mip(out x, out y)).ObjectiveValues["profit"], 6);
+
+            var aborting = Create(typeof(Optimization.Solver.Cplex124.CplexSolver));
+            ((ICplexBranchedCallback)aborting).Branched += (sender, e) => aborting.Abort();
+            var solution = aborting.Solve(Mip(out x, out y));
+            Assert.Equal(SolutionStatus.NoSolutionValues, solution.Status);
+            Assert.Equal(ModelStatus.Unknown, solution.ModelStatus);
+        }
+
+        [Fact]
+        public void EditsToTheRegisteredModelReachTheNextSolve()
+        {
+            Variable x, y;
+            var model = Mip(out x, out y);
+            var solver = Create(typeof(Optimization.Solver.Cplex11.CplexSolver));
+            solver.Solve(model);
+            x.UpperBound = 3;
+            model.AddConstraint(1 * y <= 0.5, "c3");
+            var solution = solver.Solve(model);
+            Assert.Equal(3, solution.VariableValues["x"], 6);
+            Assert.Equal(0.5, solution.VariableValues["y"], 6);
+        }
+
+        [Fact]
+        public void ExportsTheModelAndGivesThePresolvedModel()
+        {
+            Variable x, y;
+            var path = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".lp");
+            var solver = (Optimization.Solver.Cplex126.CplexSolver)Create(typeof(Optimization.Solver.Cplex126.CplexSolver));
+            solver.OutputFile = new FileInfo(path);
+            solver.Solve(Mip(out x, out y));
+            var exported = new Model();
+            using (var stream = File.OpenRead(path))
+                exported.Load(stream, FileType.LP);
+            File.Delete(path);
+            Assert.Equal(13, Create(typeof(Optimization.Solver.Cplex126.CplexSolver)).Solve(exported).ObjectiveValues.Values.Single(), 6);
+
+            var presolved = solver.GetPresolvedModel(Mip(out x, out y));
+            Assert.Equal(2, presolved.ConstraintsCount);
+            Assert.Equal(VariableType.Integer, presolved.GetVariable("x").Type);
+            // MPS minimises, so the maximisation comes back as the minimisation of its negation.
+            Assert.Equal(-13, Create(typeof(Optimization.Solver.Cplex11.CplexSolver)).Solve(presolved).ObjectiveValues.Values.Single(), 6);
+        }
+    }
+}
