@@ -95,7 +95,7 @@ namespace Optimization.Solver.MOPS
 
             // The library directory must be on PATH before the first native call, or the DLL
             // cannot be loaded.
-            SetupHelper.SetPathForSolverLib("MOPS");
+            SetupHelpers.SetPathForSolverLib("MOPS");
 
             // Any failure of the first native call, including DllNotFoundException and
             // BadImageFormatException, is reported as a missing or mismatched DLL.
