@@ -110,7 +110,7 @@ namespace Optimization.Exporter
             return Regex.Replace(name, @"[^A-Za-z0-9_.\[\]]", "_");
         }
 
-        internal static string Number(double value)
+        private static string Number(double value)
         {
             if (double.IsPositiveInfinity(value))
                 return "+inf";

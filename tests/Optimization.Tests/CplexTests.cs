@@ -84,6 +84,22 @@ namespace Optimization.Tests
         }
 
         [Fact]
+        public void SOSSetsHoldInTheSolution()
+        {
+            var a = new Variable("a", 0, 1, VariableType.Continuous);
+            var b = new Variable("b", 0, 1, VariableType.Continuous);
+            var c = new Variable("c", 0, 1, VariableType.Continuous);
+            var model = new Model();
+            model.AddObjective(a + b + 2 * c, "sum", ObjectiveSense.Maximize);
+            model.AddConstraint(a + b + c <= 2.5, "cap");
+            model.AddSOS2(new Dictionary<Variable, double> { { a, 1 }, { b, 2 }, { c, 3 } });
+            var solution = Create(typeof(Optimization.Solver.Cplex11.CplexSolver)).Solve(model);
+            // Only neighbours may be nonzero: b and c.
+            Assert.Equal(3, solution.ObjectiveValues["sum"], 6);
+            Assert.Equal(0, solution.VariableValues["a"], 6);
+        }
+
+        [Fact]
         public void AnLPGivesDualsAndAnInfeasibleModelNoValues()
         {
             var a = new Variable("a", 0, 10, VariableType.Continuous);

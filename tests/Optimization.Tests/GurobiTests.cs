@@ -116,6 +116,25 @@ namespace Optimization.Tests
             Assert.Null(solution.VariableValues);
         }
 
+        [Theory]
+        [MemberData(nameof(Versions))]
+        public void SOSSetsHoldInTheSolution(Type version)
+        {
+            var a = new Variable("a", 0, 1, VariableType.Continuous);
+            var b = new Variable("b", 0, 1, VariableType.Continuous);
+            var c = new Variable("c", 0, 1, VariableType.Continuous);
+            var d = new Variable("d", 0, 1, VariableType.Continuous);
+            var model = new Model();
+            model.AddObjective(a + b + c + 2 * d, "sum", ObjectiveSense.Maximize);
+            model.AddSOS1(new Dictionary<Variable, double> { { a, 1 }, { b, 2 } });
+            // An SOS3 set is a row: its members add up to 1.
+            model.AddSOS3(new Dictionary<Variable, double> { { c, 1 }, { d, 2 } });
+            var solution = Create(version).Solve(model);
+            Assert.Equal(1 + 2, solution.ObjectiveValues.Values.Single(), 6);
+            Assert.Equal(1, solution.VariableValues["a"] + solution.VariableValues["b"], 6);
+            Assert.Equal(1, solution.VariableValues["d"], 6);
+        }
+
         [Fact]
         public void TheLicensedVendorEnvironmentIsRefused()
         {

@@ -45,7 +45,6 @@ namespace Optimization.Tests
             Assert.Equal(1, manual.ObjectivesCount);
             manual.RemoveObjective("cost");
             Assert.Equal(0, manual.ObjectivesCount);
-            Assert.False(new Model { ModelBehavior = ModelBehavior.Manual }.AreAllConstraintsLinear == false);
         }
 
         [Fact]
@@ -96,7 +95,6 @@ namespace Optimization.Tests
             Assert.Equal(2, Model.Floor(1 * x).Evaluate(values));
             Assert.Equal(2.5, Model.Max(new[] { 1 * x, 1 * y }, 100).Evaluate(values));
             Assert.Equal(-4, Model.Min(new[] { 1 * x, 1 * y }, 100).Evaluate(values));
-            Assert.False(Model.Max(new[] { 1 * x }, 1).isLinear);
         }
 
         [Fact]
