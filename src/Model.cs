@@ -283,6 +283,13 @@ namespace Optimization
             //Save the constraint to the model
             _constraints.Add(constraint.Name, constraint);
 
+            // Variables are added before the solvers are told of the constraint. In Auto mode, any
+            // variable not yet known by name is added and forwarded to solvers as well.
+            if (!(constraint.Expression is ConstantExpression))
+            {
+                automaticAddingOfVariables(constraint.Expression);
+            }
+
             if (NotifySolversIfModelChanges) {
                 foreach (var registeredSolver in RegisteredSolvers) {
                     registeredSolver.AddConstraint(constraint);
@@ -291,13 +298,6 @@ namespace Optimization
             if (NotifySolversIfModelChanges && constraint != null)
             {
                 ((ICanAsAConstraintRegisterAModel)constraint).Register(this);
-            }
-
-            // Variables are added after the solvers already hold the constraint. In Auto mode, any
-            // variable not yet known by name is added and forwarded to solvers as well.
-            if (!(constraint.Expression is ConstantExpression))
-            {
-                automaticAddingOfVariables(constraint.Expression);
             }
         }
 
@@ -446,18 +446,18 @@ namespace Optimization
             if (constraint.LowerBound != Double.NegativeInfinity)
             {
                 var negexpr = ExpressionNormalizer.Visit(-1 * constraint.Expression);
-                // With an explicit bigM the loosening is bigM + L, so the relaxed row becomes -e
-                // <= bigM, that is e >= -bigM. Example with L = -3 and bigM = 100: -e - 97(1-z) <=
-                // 3, which gives -e <= 100 when z = 0.
-                AddConstraint(new Constraint(ExpressionNormalizer.Visit(negexpr - (Double.IsNaN(bigM) ?  negexpr.BigM : ((bigM + constraint.LowerBound))) * (1 - z)), null, Double.NegativeInfinity, constraint.LowerBound * -1, 0));
+                // The loosening is bigM + L (bigM defaults to the BigM of -e), so the relaxed row
+                // becomes -e <= bigM, that is e >= -bigM. Example with L = -3 and bigM = 100:
+                // -e - 97(1-z) <= 3, which gives -e <= 100 when z = 0.
+                AddConstraint(new Constraint(ExpressionNormalizer.Visit(negexpr - ((Double.IsNaN(bigM) ? negexpr.BigM : bigM) + constraint.LowerBound) * (1 - z)), null, Double.NegativeInfinity, constraint.LowerBound * -1, 0));
 
             }
             if (constraint.UpperBound != Double.PositiveInfinity)
             {
-                // With an explicit bigM the loosening is bigM - U, so the relaxed row becomes e <=
-                // bigM. Example with U = 5 and bigM = 100: e - 95(1-z) <= 5, which gives e <= 100
-                // when z = 0.
-                AddConstraint(new Constraint(ExpressionNormalizer.Visit(constraint.Expression - (Double.IsNaN(bigM) ? constraint.Expression.BigM : bigM - constraint.UpperBound) * (1 - z)), null, Double.NegativeInfinity, constraint.UpperBound, 0));
+                // The loosening is bigM - U (bigM defaults to the BigM of e), so the relaxed row
+                // becomes e <= bigM. Example with U = 5 and bigM = 100: e - 95(1-z) <= 5, which
+                // gives e <= 100 when z = 0.
+                AddConstraint(new Constraint(ExpressionNormalizer.Visit(constraint.Expression - ((Double.IsNaN(bigM) ? constraint.Expression.BigM : bigM) - constraint.UpperBound) * (1 - z)), null, Double.NegativeInfinity, constraint.UpperBound, 0));
             }
         }
 

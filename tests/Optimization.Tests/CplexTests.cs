@@ -137,18 +137,30 @@ namespace Optimization.Tests
             Assert.Equal(ModelStatus.Unknown, solution.ModelStatus);
         }
 
-        [Fact]
-        public void EditsToTheRegisteredModelReachTheNextSolve()
+        [Theory]
+        [MemberData(nameof(Versions))]
+        public void EditsToTheRegisteredModelReachTheNextSolve(Type version)
         {
             Variable x, y;
             var model = Mip(out x, out y);
-            var solver = Create(typeof(Optimization.Solver.Cplex11.CplexSolver));
+            var solver = Create(version);
             solver.Solve(model);
             x.UpperBound = 3;
-            model.AddConstraint(1 * y <= 0.5, "c3");
+            // A new variable reaches the solver before the constraint that uses it.
+            model.AddConstraint(y + new Variable("nv", 0, 4, VariableType.Continuous) <= 0.5, "c3");
             var solution = solver.Solve(model);
             Assert.Equal(3, solution.VariableValues["x"], 6);
             Assert.Equal(0.5, solution.VariableValues["y"], 6);
+
+            // After ClearLastModel the old model's edits no longer reach the solver.
+            solver.ClearLastModel();
+            var p = new Variable("x", 0, 5, VariableType.Continuous);
+            var other = new Model();
+            other.AddConstraint(1 * p <= 4, "c");
+            other.AddObjective(1 * p, "o", ObjectiveSense.Maximize);
+            solver.Solve(other);
+            x.UpperBound = 1;
+            Assert.Equal(4, solver.Solve(other).VariableValues["x"], 6);
         }
 
         [Fact]

@@ -69,16 +69,38 @@ namespace Optimization.Tests
             var solver = Create(version);
             solver.Solve(model);
             x.UpperBound = 2;
-            model.AddConstraint(1 * y <= 1, "c3");
+            // A new variable reaches the solver before the constraint that uses it.
+            model.AddConstraint(y + new Variable("nv", 0, 4, VariableType.Continuous) <= 1, "c3");
             var solution = solver.Solve(model);
             Assert.Equal(2, solution.VariableValues["x"], 6);
             Assert.Equal(1, solution.VariableValues["y"], 6);
+            Assert.Equal(0, solution.VariableValues["nv"], 6);
             // Manual keeps y in the model when c3 goes; removing c3 leaves c30 in place.
             model.ModelBehavior = ModelBehavior.Manual;
             model.AddConstraint(1 * y <= 0.5, "c30");
             model.RemoveConstraint("c3");
             Assert.Equal(0.5, solver.Solve(model).VariableValues["y"], 6);
             solver.ClearLastModel();
+
+            // The cleared model's edits no longer reach the solver, which holds another model now.
+            var p = new Variable("x", 0, 5, VariableType.Continuous);
+            var other = new Model();
+            other.AddConstraint(1 * p <= 4, "c");
+            other.AddObjective(1 * p, "o", ObjectiveSense.Maximize);
+            solver.Solve(other);
+            x.UpperBound = 1;
+            Assert.Equal(4, solver.Solve(other).VariableValues["x"], 6);
+        }
+
+        [Fact]
+        public void DefaultBigMAlternativesSwitchOff()
+        {
+            var a = new Variable("a", 0, 10, VariableType.Continuous);
+            var model = new Model();
+            model.AddAlternativeConstraints(new[] { 1 * a <= 2, 1 * a >= 8 });
+            model.AddConstraint(1 * a <= 7, "cap");
+            model.AddObjective(1 * a, "o", ObjectiveSense.Maximize);
+            Assert.Equal(2, new Optimization.Solver.Gurobi650.GurobiSolver().Solve(model).VariableValues["a"], 6);
         }
 
         [Theory]

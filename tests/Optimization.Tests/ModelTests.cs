@@ -53,7 +53,7 @@ namespace Optimization.Tests
             var x = new Variable("x", -10, 0, VariableType.Continuous);
             var y = new Variable("y", -10, 0, VariableType.Continuous);
             var model = new Model();
-            model.AddAlternativeConstraints(new[] { x + y >= -5, 1 * x >= -2 });
+            model.AddAlternativeConstraints(new[] { x + y >= -5, x + y <= -15 });
             // One row per finite side, one switch per constraint, and the row that sums the switches.
             Assert.Equal(3, model.ConstraintsCount);
             Assert.Equal(4, model.VariablesCount);
@@ -111,7 +111,7 @@ namespace Optimization.Tests
             model.AddVariable("y", 0, 1, VariableType.Continuous);
             model.RemoveVariable("y");
             model.RemoveConstraint("c1");
-            Assert.Equal(new[] { "AddConstraint c1", "AddVariable x", "ChangeVariableUpperBound x 5", "ChangeVariableType x Integer",
+            Assert.Equal(new[] { "AddVariable x", "AddConstraint c1", "ChangeVariableUpperBound x 5", "ChangeVariableType x Integer",
                 "ChangeConstraintLowerBound c1 1", "AddVariable y", "RemoveVariable y", "RemoveConstraint c1", "RemoveVariable x" }, solver.Calls);
 
             model.AddConstraint(2 * x <= 8, "c2");

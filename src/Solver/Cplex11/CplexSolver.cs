@@ -123,6 +123,7 @@ namespace Optimization.Solver.Cplex11
         {
             if (!IsBusy)
             {
+                if (Model != null) ((ICanRegisterSolvers)Model).Unregister(this);
                 Model = null;
                 Cplex.SetName("");
                 Cplex.SetWarning(null);

@@ -194,6 +194,7 @@ namespace Optimization.Solver.Cplex124
 
             // Dropping Model makes the next Solve rebuild from scratch even when it is passed the
             // same model instance.
+            if (Model != null) ((ICanRegisterSolvers)Model).Unregister(this);
             Model = null;
             Cplex.SetName("");
             Cplex.SetWarning(null);

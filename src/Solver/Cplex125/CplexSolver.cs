@@ -172,6 +172,7 @@ namespace Optimization.Solver.Cplex125
         {
             if (!IsBusy)
             {
+                if (Model != null) ((ICanRegisterSolvers)Model).Unregister(this);
                 Model = null;
 
                 //Clear Cplex model

@@ -149,6 +149,7 @@ namespace Optimization.Solver.Cplex126
 		{
 			if (!IsBusy)
 			{
+				if (Model != null) ((ICanRegisterSolvers)Model).Unregister(this);
 				Model = null;
 				// This needs Cplex to exist already; calling it before any Solve or
 				// GetPresolvedModel throws NullReferenceException.

@@ -86,6 +86,7 @@ namespace Optimization.Solver.Gurobi46
         {
             if (IsBusy == false)
             {
+                if (_model != null) ((ICanRegisterSolvers)_model).Unregister(this);
                 _model = null;
                 // This throws if no model has been loaded yet.
                 _grbModel.Reset();

@@ -110,6 +110,7 @@ namespace Optimization.Solver.Gurobi50
             // this before any Solve leaves _grbModel null.
             if (!IsBusy)
             {
+                if (_model != null) ((ICanRegisterSolvers)_model).Unregister(this);
                 _model = null;
                 _grbModel.Reset();
                 _grbModel = null;

@@ -112,6 +112,7 @@ namespace Optimization.Solver.Gurobi550
 			{
 				throw new InvalidOperationException();
 			}
+			if (_model != null) ((ICanRegisterSolvers)_model).Unregister(this);
 			_model = null;
 			_grbModel.Reset();
 			_grbModel = null;

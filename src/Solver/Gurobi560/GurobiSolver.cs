@@ -66,6 +66,7 @@ namespace Optimization.Solver.Gurobi560
         {
             if (IsBusy)
                 throw new InvalidOperationException();
+            if (_model != null) ((ICanRegisterSolvers)_model).Unregister(this);
             _model = null;
             _grbModel.Reset();
             _grbModel = null;

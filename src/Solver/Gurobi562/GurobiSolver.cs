@@ -115,6 +115,7 @@ namespace Optimization.Solver.Gurobi562
 		{
 			if (IsBusy == false)
 			{
+				if (_model != null) ((ICanRegisterSolvers)_model).Unregister(this);
 				_model = null;
 				if (_grbModel != null)
 				{

@@ -78,6 +78,7 @@ namespace Optimization.Solver.Gurobi605
         public void ClearLastModel()
         {
             if (IsBusy) throw new InvalidOperationException();
+            if (_model != null) ((ICanRegisterSolvers)_model).Unregister(this);
             _model = null;
             // Clearing _model as well means the next Solve always rebuilds the native model.
             _grbModel.Reset();

@@ -95,6 +95,7 @@ namespace Optimization.Solver.Gurobi650
         {
             if (!IsBusy)
             {
+                if (_model != null) ((ICanRegisterSolvers)_model).Unregister(this);
                 _model = null;
                 _grbModel.Reset();
                 _grbModel = null;
