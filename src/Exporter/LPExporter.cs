@@ -101,7 +101,9 @@ namespace Optimization.Exporter
 
         private static string Text(IExpressionVisitor<string> visitor, Expression expression)
         {
-            // A constant alone has no variable part; its value goes to the right-hand side.
+            // A constant alone has no variable part; its value goes to the right-hand side. The
+            // normalized expression is flat and puts its constant last, where the visitor leaves it.
+            expression = expression.Normalize();
             return expression is ConstantExpression ? "0" : visitor.Visit(expression).Trim();
         }
 

@@ -190,7 +190,7 @@ namespace Optimization.Exporter
 
                 // Negative factors come out as "-2.5 x ", so rewrite them as "- 2.5 x " to match
                 // the spacing of the other operands.
-                if ((s.Contains("-")) && !s.Contains("- "))
+                if ((s.StartsWith("-")) && !s.StartsWith("- "))
                 {
                     sb.Append("- ").Append(s.TrimStart(new char[] { '-' }));
                 }
@@ -200,7 +200,7 @@ namespace Optimization.Exporter
                     // sign.
                     sb.Append("\n   - ").Append(s.Substring(1).TrimStart(new char[] { ' ' }).Substring(1).TrimStart(new char[] { ' ' }));
                 }
-                else if (s.Contains("+") && !s.Contains("+ "))
+                else if (s.StartsWith("+") && !s.StartsWith("+ "))
                 {
                     sb.Append("+ ").Append(s.TrimStart(new char[] { '+' }));
                 }

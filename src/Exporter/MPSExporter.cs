@@ -168,7 +168,7 @@ namespace Optimization.Exporter
                 }
             }
 
-            Expression exp = model.Objectives.First().Expression;
+            Expression exp = model.Objectives.First().Expression.Normalize();
             if (exp.Terms != null)
             {
                 foreach (var term in exp.Terms)
@@ -185,13 +185,15 @@ namespace Optimization.Exporter
 
 
 
-            // The row line keeps the original objective name, not the replacement.
+            // The row line takes the replacement name, as COLUMNS and RHS do.
+            var objectiveName = changedRowNames.ContainsKey(model.Objectives.First().Name) ? changedRowNames[model.Objectives.First().Name] : model.Objectives.First().Name;
             this._stringBuilder.Append(" ")
                 .Append("N")
                 .Append("  ")
-                .AppendLine(model.Objectives.First().Name.Length > 8 ? model.Objectives.First().Name : model.Objectives.First().Name.PadRight(8, ' '));
+                .AppendLine(objectiveName.Length > 8 ? objectiveName : objectiveName.PadRight(8, ' '));
 
-            foreach (var constraint in model.Constraints)
+            // Each row is written from its normalized expression: a flat sum of terms with its constant last.
+            foreach (var constraint in model.Constraints.Select(c => new Constraint(c.Expression.Normalize(), c.Name, c.LowerBound, c.UpperBound)))
             {
 
                 if (constraint.Name.Contains(' ') || constraint.Name.Contains(':') || constraint.Name.Contains('%'))
@@ -216,6 +218,8 @@ namespace Optimization.Exporter
                     }
                 }
 
+                var rowName = changedRowNames.ContainsKey(constraint.Name) ? changedRowNames[constraint.Name] : constraint.Name;
+
                 // Only a lower bound gives a G row; only an upper bound gives an L row; both
                 // bounds give an E row. The right-hand side is the bound minus the expression's
                 // constant. For example, 2 <= x + 5 gives G with right-hand side -3.
@@ -230,7 +234,7 @@ namespace Optimization.Exporter
                         this._stringBuilder.Append(" ")
                             .Append(changed ? "L" : "G")
                             .Append("  ")
-                            .AppendLine(constraint.Name.Length > 8 ? constraint.Name : constraint.Name.PadRight(8, ' '));
+                            .AppendLine(rowName.Length > 8 ? rowName : rowName.PadRight(8, ' '));
                 }
                 else if (constraint.LowerBound == double.NegativeInfinity)
                 {
@@ -242,7 +246,7 @@ namespace Optimization.Exporter
                         this._stringBuilder.Append(" ")
                             .Append(changed ? "G" : "L")
                             .Append("  ")
-                            .AppendLine(constraint.Name.Length > 8 ? constraint.Name : constraint.Name.PadRight(8, ' '));
+                            .AppendLine(rowName.Length > 8 ? rowName : rowName.PadRight(8, ' '));
 
                     
                 }
@@ -252,7 +256,7 @@ namespace Optimization.Exporter
                     this._stringBuilder.Append(" ")
                         .Append("E")
                         .Append("  ")
-                        .AppendLine(constraint.Name.Length > 8 ? constraint.Name : constraint.Name.PadRight(8, ' '));
+                        .AppendLine(rowName.Length > 8 ? rowName : rowName.PadRight(8, ' '));
 
                     // Equal bounds make a plain equality, recorded through AnalyseConstraint.
                     if (constraint.LowerBound == constraint.UpperBound)
@@ -266,18 +270,18 @@ namespace Optimization.Exporter
                     {
                         // Unequal finite bounds are written as an E row with a range. The
                         // right-hand side is the lower bound and the range is upper minus lower.
-                        // For example, 2 <= r <= 5 gives right-hand side 2 and range 3. Here the
-                        // expression constant is not subtracted.
+                        // For example, 2 <= r <= 5 gives right-hand side 2 and range 3. The
+                        // expression constant is subtracted, as for the other rows.
                         double range = constraint.UpperBound - constraint.LowerBound;
 
                         if(range >= 0)
                         {
-                            this.rhs.Add(constraint.Name, constraint.LowerBound);
+                            this.rhs.Add(constraint.Name, constraint.LowerBound - constraint.Expression.Constant);
                             this.range.Add(constraint.Name, range);
                         }
                         else
                         {
-                            this.rhs.Add(constraint.Name, constraint.UpperBound);
+                            this.rhs.Add(constraint.Name, constraint.UpperBound - constraint.Expression.Constant);
                             this.range.Add(constraint.Name, range);
                         }                        
                     }

@@ -57,12 +57,12 @@ namespace Optimization.Tests
             Assert.Equal(expected.ConstraintsCount, actual.ConstraintsCount);
             foreach (var constraint in expected.Constraints)
             {
-                var read = actual.GetConstraint(constraint.Name);
+                var read = actual.GetConstraint(constraint.Name.Replace(' ', '_'));
                 Assert.Equal(constraint.Expression.Evaluate(point) - constraint.LowerBound, read.Expression.Evaluate(point) - read.LowerBound, 9);
                 Assert.Equal(constraint.UpperBound - constraint.Expression.Evaluate(point), read.UpperBound - read.Expression.Evaluate(point), 9);
             }
             var objective = expected.Objectives.Single();
-            Assert.Equal(objective.Expression.Evaluate(point), actual.GetObjective(objective.Name).Expression.Evaluate(point), 9);
+            Assert.Equal(objective.Expression.Evaluate(point), actual.GetObjective(objective.Name.Replace(' ', '_')).Expression.Evaluate(point), 9);
             Assert.Equal(Sets(expected.SOS1Sets), Sets(actual.SOS1Sets));
             Assert.Equal(Sets(expected.SOS2Sets), Sets(actual.SOS2Sets));
             Assert.Equal(Sets(expected.SOS3Sets), Sets(actual.SOS3Sets));
@@ -100,6 +100,35 @@ namespace Optimization.Tests
             var model = Sample();
             AssertSameModel(model, Read(Write(model, FileType.MPS), FileType.MPS));
             AssertSameModel(model, Read(Write(model, FileType.LP), FileType.LP));
+        }
+
+        [Fact]
+        public void LPWriterWritesWrappedRowsAndConstantsInSums()
+        {
+            var v = Enumerable.Range(0, 12).Select(i => new Variable("var_" + i, 0, 10, VariableType.Continuous)).ToList();
+            var model = new Model();
+            model.AddObjective(1 * v[0], "cost");
+            // Twelve terms wrap before a negative one; 1E-05 holds a '-' of its own.
+            model.AddConstraint(Expression.Sum(v.Select((x, i) => (i == 0 ? 1.5 : i % 2 == 0 ? 2.5 : -2.5) * x)) <= 40, "long");
+            model.AddConstraint(0.00001 * v[0] + v[1] <= 3, "tiny");
+            model.AddConstraint(1 * v[0] + 5 + v[1] <= 10, "constant");
+            // A nested sum that wraps inside.
+            model.AddConstraint(1 * v[0] + Expression.Sum(v.Skip(1).Select(x => -2.5 * x)) >= -60, "nested");
+            AssertSameModel(model, Read(Write(model, FileType.LP), FileType.LP));
+        }
+
+        [Fact]
+        public void MPSWriterWritesNormalizedRowsRangesWithAConstantAndRenamedRows()
+        {
+            var x = new Variable("x", 0, 10, VariableType.Continuous);
+            var y = new Variable("y", 0, 10, VariableType.Continuous);
+            var zz = new Variable("zz", 0, 10, VariableType.Continuous);
+            var model = new Model();
+            model.AddObjective(2 * (x + y) - 1 * zz, "total cost");
+            model.AddConstraint(1 * x - (y + zz) <= 10, "difference");
+            model.AddConstraint(2 * (x + y) <= 12, "cap limit");
+            model.AddConstraint(new Constraint(1 * x + 3, "rng", 1, 9));
+            AssertSameModel(model, Read(Write(model, FileType.MPS), FileType.MPS));
         }
 
         [Fact]
