@@ -192,7 +192,8 @@ namespace Optimization.Exporter
                 .Append("  ")
                 .AppendLine(objectiveName.Length > 8 ? objectiveName : objectiveName.PadRight(8, ' '));
 
-            // Each row is written from its normalized expression: a flat sum of terms with its constant last.
+            // Each row is written from its normalized expression: a flat sum of terms with its
+            // constant last.
             foreach (var constraint in model.Constraints.Select(c => new Constraint(c.Expression.Normalize(), c.Name, c.LowerBound, c.UpperBound)))
             {
 
