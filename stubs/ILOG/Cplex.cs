@@ -462,7 +462,9 @@ namespace ILOG.CPLEX
                 {
                     _incumbent = lp.X;
                     _incumbentObjective = lp.Objective;
-                    foreach (var callback in _callbacks.OfType<MIPInfoCallback>())
+                    // At an incumbent only the info callbacks run; control callbacks (branch) run
+                    // where the search branches.
+                    foreach (var callback in _callbacks.OfType<MIPInfoCallback>().Where(c => !(c is ControlCallback)))
                         callback.Main();
                     continue;
                 }

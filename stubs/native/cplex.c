@@ -1,12 +1,13 @@
 /* Stand-in for the CPLEX callable-library functions that CplexSolver.GetPresolvedModel imports, built
  * under the four file names the adapters import (Cplex11.dll, Cplex124.dll, cplex125.dll, Cplex126.dll).
  * A presolve is solver internals: this one removes nothing and writes the problem it read, with an
- * objective offset of 0. A problem is the text of the file it was read from. */
+ * objective offset of 0. A problem is the text of the file it was read from, and the name it was given,
+ * which replaces the name on the text's NAME line when the problem is written. */
 #include <stdio.h>
 #include <stdlib.h>
 #include <string.h>
 
-typedef struct { char *text; } problem;
+typedef struct { char *text; char *name; } problem;
 
 static char *read_file(const char *name)
 {
@@ -28,7 +29,16 @@ static int write_file(const char *name, const problem *lp)
     FILE *file = fopen(name, "wb");
     if (!file || !lp->text)
         return 1422;
-    fputs(lp->text, file);
+    char *line = strncmp(lp->text, "NAME", 4) ? strstr(lp->text, "\nNAME") : lp->text;
+    if (line && line != lp->text)
+        line++;
+    if (lp->name && line)
+    {
+        char *rest = strchr(line, '\n');
+        fprintf(file, "%.*sNAME %s\n%s", (int)(line - lp->text), lp->text, lp->name, rest ? rest + 1 : "");
+    }
+    else
+        fputs(lp->text, file);
     fclose(file);
     return 0;
 }
@@ -65,12 +75,15 @@ int CPXwriteprob(void *env, problem *lp, const char *filename, const char *filet
 
 int CPXchgprobname(void *env, problem *lp, const char *probname)
 {
+    free(lp->name);
+    lp->name = strdup(probname);
     return 0;
 }
 
 int CPXfreeprob(void *env, problem **lp)
 {
     free((*lp)->text);
+    free((*lp)->name);
     free(*lp);
     *lp = NULL;
     return 0;

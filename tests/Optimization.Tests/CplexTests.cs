@@ -81,6 +81,24 @@ namespace Optimization.Tests
             Assert.Empty(root.PreviousBranches);
             // The root was pruned, so nothing was found.
             Assert.Equal(SolutionStatus.NoSolutionValues, solution.Status);
+
+            // A subscriber that neither prunes nor aborts sees the search run through its incumbents.
+            var xi = new Variable("x", 0, 10, VariableType.Integer);
+            var yi = new Variable("y", 0, 10, VariableType.Integer);
+            var z = new Variable("z", 0, 10, VariableType.Continuous);
+            var model = new Model();
+            model.AddConstraint(xi + yi + z == 7, "sum");
+            model.AddConstraint(new Constraint(2 * xi + 3 * yi, "span", 3, 12.5));
+            model.AddObjective(5 * xi + 4 * yi + 3 * z, "value", ObjectiveSense.Maximize);
+            var all = new List<CplexBranches>();
+            var watching = Create(version);
+            ((ICplexBranchedCallback)watching).Branched += (sender, e) => all.Add(e.Branches);
+            solution = watching.Solve(model);
+            Assert.Equal(33, solution.ObjectiveValues["value"], 6);
+            Assert.Equal(6, solution.VariableValues["x"], 6);
+            // Read after the search, the root's previous branches are still the root's.
+            Assert.True(all.Count > 1);
+            Assert.Empty(all[0].PreviousBranches);
         }
 
         [Fact]
@@ -163,21 +181,24 @@ namespace Optimization.Tests
             Assert.Equal(4, solver.Solve(other).VariableValues["x"], 6);
         }
 
-        [Fact]
-        public void ExportsTheModelAndGivesThePresolvedModel()
+        [Theory]
+        [MemberData(nameof(Versions))]
+        public void ExportsTheModelAndGivesThePresolvedModel(Type version)
         {
             Variable x, y;
             var path = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".lp");
-            var solver = (Optimization.Solver.Cplex126.CplexSolver)Create(typeof(Optimization.Solver.Cplex126.CplexSolver));
-            solver.OutputFile = new FileInfo(path);
+            var solver = Create(version);
+            // The solver has no OutputFile of its own, so the configuration's is written.
+            solver.Configuration.GetType().GetProperty("OutputFile").SetValue(solver.Configuration, new FileInfo(path));
             solver.Solve(Mip(out x, out y));
             var exported = new Model();
             using (var stream = File.OpenRead(path))
                 exported.Load(stream, FileType.LP);
             File.Delete(path);
-            Assert.Equal(13, Create(typeof(Optimization.Solver.Cplex126.CplexSolver)).Solve(exported).ObjectiveValues.Values.Single(), 6);
+            Assert.Equal(13, Create(version).Solve(exported).ObjectiveValues.Values.Single(), 6);
 
-            var presolved = solver.GetPresolvedModel(Mip(out x, out y));
+            Model presolved = ((dynamic)solver).GetPresolvedModel(Mip(out x, out y));
+            Assert.Equal("mippresolved", presolved.Name);
             Assert.Equal(2, presolved.ConstraintsCount);
             Assert.Equal(VariableType.Integer, presolved.GetVariable("x").Type);
             // MPS minimises, so the maximisation comes back as the minimisation of its negation.

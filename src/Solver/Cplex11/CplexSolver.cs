@@ -219,7 +219,8 @@ namespace Optimization.Solver.Cplex11
             BuildUpInternalModel(variableValues);
 
             //Outputting the solver specific model
-            if (OutputFile != null) Cplex.ExportModel(OutputFile.FullName);
+            var outputFile = OutputFile ?? _configuration.OutputFile;
+            if (outputFile != null) Cplex.ExportModel(outputFile.FullName);
 
             //Solve the model, retrive and prepair the solution
             return SolveAndPrepairSolution(NumExprVisitor.AddedVariables.Values.ToArray(), overallWallTimeStart);

@@ -82,12 +82,12 @@ namespace Optimization.Solver.Cplex124
         private System.Collections.Generic.IEnumerable<CplexBranch> GetPreviousBranches()
         {
             // A variable whose node bounds differ from its model bounds has been tightened by
-            // earlier branching; only those are returned.
-            return from variable in _cplexSolver.VariablesInCplex.Values
+            // earlier branching; only those are returned, read now while the node is current.
+            return (from variable in _cplexSolver.VariablesInCplex.Values
                    let lb = GetLB(variable)
                    let ub = GetUB(variable)
                    where variable.LB != lb || variable.UB != ub
-                   select new CplexBranch { LowerBound = lb, UpperBound = ub, VariableName = variable.Name };
+                   select new CplexBranch { LowerBound = lb, UpperBound = ub, VariableName = variable.Name }).ToList();
         }
     }
 }

@@ -303,9 +303,10 @@ namespace Optimization.Solver.Cplex124
             
             // The export happens after the build but before solving, so the file shows exactly
             // what was handed to CPLEX.
-            if (OutputFile != null)
+            var outputFile = OutputFile ?? _configuration.OutputFile;
+            if (outputFile != null)
             {
-                Cplex.ExportModel(OutputFile.FullName);
+                Cplex.ExportModel(outputFile.FullName);
             }
 
             #region Solve

@@ -12,8 +12,7 @@ namespace Optimization.Solver.Cplex124
     public class CplexSolverConfiguration : SolverConfiguration
     {
         /// <summary>
-        /// FileInfo cannot be XML-serialized, so it is excluded. This property is separate from
-        /// CplexSolver.OutputFile, which is the one used for export.
+        /// FileInfo cannot be XML-serialized, so it is excluded.
         /// </summary>
         [XmlIgnore]
         /// <summary>

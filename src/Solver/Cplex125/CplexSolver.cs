@@ -288,9 +288,10 @@ namespace Optimization.Solver.Cplex125
         {
             BuildUpInternalModel(variableValues);
 
-            if (OutputFile != null)
+            var outputFile = OutputFile ?? _configuration.OutputFile;
+            if (outputFile != null)
             {
-                Cplex.ExportModel(OutputFile.FullName);
+                Cplex.ExportModel(outputFile.FullName);
             }
             return SolveAndPrepairSolution(NumExprVisitor.AddedVariables.Values.ToArray(), overallWallTimeStart);
         }

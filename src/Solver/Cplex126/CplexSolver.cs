@@ -266,9 +266,10 @@ namespace Optimization.Solver.Cplex126
 			// because they look them up by name in VariablesInCplex.
 			BuildUpInternalModel(variableValues);
 
-			if (OutputFile != null)
+			var outputFile = OutputFile ?? _configuration.OutputFile;
+			if (outputFile != null)
 			{
-				Cplex.ExportModel(OutputFile.FullName);
+				Cplex.ExportModel(outputFile.FullName);
 			}
 			return SolveAndPrepairSolution(NumExprVisitor.AddedVariables.Values.ToArray(), overallWallTimeStart);
 
