@@ -169,16 +169,7 @@ namespace Optimization.Tests
             var solution = solver.Solve(model);
             Assert.Equal(3, solution.VariableValues["x"], 6);
             Assert.Equal(0.5, solution.VariableValues["y"], 6);
-
-            // After ClearLastModel the old model's edits no longer reach the solver.
-            solver.ClearLastModel();
-            var p = new Variable("x", 0, 5, VariableType.Continuous);
-            var other = new Model();
-            other.AddConstraint(1 * p <= 4, "c");
-            other.AddObjective(1 * p, "o", ObjectiveSense.Maximize);
-            solver.Solve(other);
-            x.UpperBound = 1;
-            Assert.Equal(4, solver.Solve(other).VariableValues["x"], 6);
+            GurobiTests.AssertTheClearedModelIsLeft(solver, x);
         }
 
         [Theory]

@@ -80,9 +80,16 @@ namespace Optimization.Tests
             model.AddConstraint(1 * y <= 0.5, "c30");
             model.RemoveConstraint("c3");
             Assert.Equal(0.5, solver.Solve(model).VariableValues["y"], 6);
-            solver.ClearLastModel();
+            AssertTheClearedModelIsLeft(solver, x);
+        }
 
-            // The cleared model's edits no longer reach the solver, which holds another model now.
+        /// <summary>
+        /// After ClearLastModel the cleared model's edits (to its x) no longer reach the solver, which
+        /// holds another model with an x of its own.
+        /// </summary>
+        internal static void AssertTheClearedModelIsLeft(ISolver solver, Variable x)
+        {
+            solver.ClearLastModel();
             var p = new Variable("x", 0, 5, VariableType.Continuous);
             var other = new Model();
             other.AddConstraint(1 * p <= 4, "c");
