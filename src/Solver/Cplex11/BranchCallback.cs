@@ -49,8 +49,7 @@ namespace Optimization.Solver.Cplex11
                 for (int j = 0; j < _numVars[i].Length; j++)
                 {
                     var nodeBranch = _numVars[i][j];
-                    // Only the first direction and value of each child are read, so every variable
-                    // in that child is paired with them.
+                    // Each variable of a child is read with its own direction and value.
                     if (_directions[i][j] == Cplex.BranchDirection.Up)
                     {
                         // Branching up makes the value the new lower bound; the current upper

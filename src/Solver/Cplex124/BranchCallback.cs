@@ -40,8 +40,8 @@ namespace Optimization.Solver.Cplex124
 
             CplexBranch left = null;
             CplexBranch right = null;
-            // Only the first variable and value of each branch is considered; a later variable in
-            // the same branch overwrites the earlier one. An Up direction yields the left branch
+            // Each variable is read with its own direction and value; a later variable in the
+            // same branch overwrites the earlier one. An Up direction yields the left branch
             // with the branch value as lower bound, any other the right branch with it as upper
             // bound.
             for (var index = 0; index < _numVars.GetLength(0); index++)

@@ -46,8 +46,8 @@ namespace Optimization.Solver.Cplex126
                 for (int j = 0; j < _numVars[i].Length; j++)
                 {
                     INumVar var = _numVars[i][j];
-                    // An Up branch keeps
-                    // the variable's upper bound and raises the lower bound to the branch value.
+                    // An Up branch keeps the variable's upper bound and raises the lower bound to
+                    // the branch value.
                     // Otherwise it keeps the lower bound and lowers the upper bound to that value.
                     // A later variable overwrites an earlier variable's branch.
                     if (_directions[i][j] == Cplex.BranchDirection.Up )
