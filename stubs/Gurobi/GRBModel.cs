@@ -1,7 +1,8 @@
 // Stand-in for the Gurobi .NET API: a model that solves through Google.OrTools (SCIP where it has
 // integer variables or SOS sets, GLOP for a pure LP so that duals exist). SOS sets become binary
-// switches over the members' finite bounds. Only linear objectives are solved. No OR-Tools object
-// outlives a call.
+// switches over the members' finite bounds. A quadratic objective is solved by SCIP through
+// OR-Tools' ModelBuilder (stubs/Scip.cs), which gives no node count and cannot be interrupted:
+// Terminate stops such a solve only before it starts. No OR-Tools object outlives a call.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -163,8 +164,6 @@ namespace Gurobi
             _terminate = false;
             foreach (var constraint in _constrs)
                 constraint.Pi = null;
-            if (_objective is GRBQuadExpr && ((GRBQuadExpr)_objective).Quadratic.Count > 0)
-                throw new GRBException("This stand-in solves linear objectives only.");
             Report(GRB.Callback.MESSAGE, new Dictionary<int, object>
             {
                 { GRB.Callback.MSG_STRING, string.Format("Optimize a model with {0} rows, {1} columns\n", _constrs.Count, _vars.Count) },
@@ -177,10 +176,11 @@ namespace Gurobi
             }
             using (var solver = Build(_constrs, _vars.ToDictionary(variable => variable, variable => variable.LB), _vars.ToDictionary(variable => variable, variable => variable.UB), true))
             {
+                var scip = QuadraticTerms.Count == 0 ? null : Stubs.Scip.Solve(solver, Integer, Quadratic, null, ScipParameters(true), !IsMip);
                 _running = solver;
-                var result = solver.Solve(Parameters(solver));
+                var result = scip != null ? scip.Status : solver.Solve(Parameters(solver));
                 _running = null;
-                var time = solver.WallTime() / 1000.0;
+                var time = scip != null ? scip.Time : solver.WallTime() / 1000.0;
                 double limit;
                 var timeLimit = _env.DoubleParams.TryGetValue(GRB.DoubleParam.TimeLimit, out limit) && time >= limit;
                 switch (result)
@@ -207,9 +207,10 @@ namespace Gurobi
                 if (result == Solver.ResultStatus.OPTIMAL || result == Solver.ResultStatus.FEASIBLE)
                 {
                     for (var i = 0; i < _vars.Count; i++)
-                        _vars[i].Value = solver.variables()[i].SolutionValue();
-                    _objVal = solver.Objective().Value();
-                    _objBound = IsMip ? solver.Objective().BestBound() : _objVal.Value;
+                        _vars[i].Value = scip != null ? scip.X[i] : solver.variables()[i].SolutionValue();
+                    _objVal = scip != null ? scip.Objective : solver.Objective().Value();
+                    _objBound = !IsMip ? _objVal.Value : scip != null ? scip.Bound : solver.Objective().BestBound();
+                    // For a quadratic objective the solver holds the LP of its multipliers (see Scip.Solve).
                     if (!IsMip)
                         for (var i = 0; i < _constrs.Count; i++)
                             _constrs[i].Pi = solver.constraints()[i].DualValue();
@@ -217,7 +218,7 @@ namespace Gurobi
                         Report(GRB.Callback.MIPSOL, new Dictionary<int, object>
                         {
                             { GRB.Callback.MIPSOL_OBJ, _objVal.Value }, { GRB.Callback.RUNTIME, time },
-                            { GRB.Callback.MIPSOL_NODCNT, (double)solver.Nodes() }, { GRB.Callback.MIPSOL_SOLCNT, 1.0 }
+                            { GRB.Callback.MIPSOL_NODCNT, scip != null ? 0.0 : solver.Nodes() }, { GRB.Callback.MIPSOL_SOLCNT, 1.0 }
                         });
                 }
                 Report(GRB.Callback.MESSAGE, new Dictionary<int, object>
@@ -238,21 +239,33 @@ namespace Gurobi
         {
             var parameters = new MPSolverParameters();
             double value;
-            int count;
             if (_env.DoubleParams.TryGetValue(GRB.DoubleParam.TimeLimit, out value))
                 solver.SetTimeLimit((long)(value * 1000));
             if (_env.DoubleParams.TryGetValue(GRB.DoubleParam.MIPGap, out value))
                 parameters.SetDoubleParam(MPSolverParameters.DoubleParam.RELATIVE_MIP_GAP, value);
             if (IsMip)
-            {
-                var specific = new List<string>();
-                if (_env.DoubleParams.TryGetValue(GRB.DoubleParam.MIPGapAbs, out value))
-                    specific.Add("limits/absgap = " + value.ToString(CultureInfo.InvariantCulture));
-                if (_env.IntParams.TryGetValue(GRB.IntParam.SolutionLimit, out count))
-                    specific.Add("limits/solutions = " + count);
-                solver.SetSolverSpecificParametersAsString(string.Join("\n", specific));
-            }
+                solver.SetSolverSpecificParametersAsString(ScipParameters(false));
             return parameters;
+        }
+
+        /// <summary>
+        /// The SCIP settings of the parameters; with all, also the time limit and the relative gap,
+        /// which the linear solver takes in its own form.
+        /// </summary>
+        private string ScipParameters(bool all)
+        {
+            var specific = new List<string>();
+            double value;
+            int count;
+            if (all && _env.DoubleParams.TryGetValue(GRB.DoubleParam.TimeLimit, out value))
+                specific.Add("limits/time = " + value.ToString(CultureInfo.InvariantCulture));
+            if (all && _env.DoubleParams.TryGetValue(GRB.DoubleParam.MIPGap, out value))
+                specific.Add("limits/gap = " + value.ToString(CultureInfo.InvariantCulture));
+            if (_env.DoubleParams.TryGetValue(GRB.DoubleParam.MIPGapAbs, out value))
+                specific.Add("limits/absgap = " + value.ToString(CultureInfo.InvariantCulture));
+            if (_env.IntParams.TryGetValue(GRB.IntParam.SolutionLimit, out count))
+                specific.Add("limits/solutions = " + count);
+            return string.Join("\n", specific);
         }
 
         /// <summary>
@@ -326,6 +339,27 @@ namespace Gurobi
             return expression is GRBQuadExpr ? ((GRBQuadExpr)expression).Linear : (GRBLinExpr)expression;
         }
 
+        private List<KeyValuePair<GRBVar[], double>> QuadraticTerms
+        {
+            get { return _objective is GRBQuadExpr ? ((GRBQuadExpr)_objective).Quadratic : new List<KeyValuePair<GRBVar[], double>>(); }
+        }
+
+        /// <summary>
+        /// The quadratic terms of the objective by the indices of their variables.
+        /// </summary>
+        private IList<KeyValuePair<int[], double>> Quadratic
+        {
+            get { return QuadraticTerms.Select(term => new KeyValuePair<int[], double>(term.Key.Select(variable => _vars.IndexOf(variable)).ToArray(), term.Value)).ToList(); }
+        }
+
+        /// <summary>
+        /// Whether the variable of that index in the built model is integer: the SOS switches follow the variables.
+        /// </summary>
+        private bool Integer(int index)
+        {
+            return index >= _vars.Count || _vars[index].VType != GRB.CONTINUOUS;
+        }
+
         /// <summary>
         /// The model with its integer variables fixed at the solution, and without SOS sets: an LP.
         /// </summary>
@@ -343,7 +377,9 @@ namespace Gurobi
             }
             foreach (var constraint in _constrs)
                 fixedModel.AddConstr(Copy(constraint.Expression, copies), constraint.Sense, constraint.Rhs, constraint.Name);
-            fixedModel.SetObjective(Copy(Linear(_objective), copies));
+            var objective = (GRBQuadExpr)Copy(Linear(_objective), copies);
+            objective.Quadratic.AddRange(QuadraticTerms.Select(term => new KeyValuePair<GRBVar[], double>(term.Key.Select(variable => copies[variable]).ToArray(), term.Value)));
+            fixedModel.SetObjective(objective);
             return fixedModel;
         }
 
@@ -399,14 +435,24 @@ namespace Gurobi
         }
 
         /// <summary>
-        /// Writes the model as LP or, for a name ending in .mps, as MPS.
+        /// Writes the model as LP or, for a name ending in .mps, as MPS; a quadratic objective as LP only.
         /// </summary>
         public void Write(string path)
         {
             using (var solver = Build(_constrs, _vars.ToDictionary(variable => variable, variable => variable.LB), _vars.ToDictionary(variable => variable, variable => variable.UB), true))
+            {
+                if (QuadraticTerms.Count > 0)
+                {
+                    if (path.EndsWith(".mps", StringComparison.OrdinalIgnoreCase))
+                        throw new GRBException("This stand-in writes a quadratic objective as LP only.");
+                    using (var model = Stubs.Scip.Model(solver, Integer, Quadratic))
+                        File.WriteAllText(path, model.ExportToLpString(false));
+                    return;
+                }
                 File.WriteAllText(path, path.EndsWith(".mps", StringComparison.OrdinalIgnoreCase)
                     ? solver.ExportModelAsMpsFormat(false, false)
                     : solver.ExportModelAsLpFormat(false));
+            }
         }
 
         public void Dispose()

@@ -1,8 +1,9 @@
 // Stand-in for ILOG.CPLEX.Cplex: the members the CPLEX adapters call. An LP is solved with OR-Tools'
 // GLOP; a MIP by this stand-in's own depth-first branch and bound over GLOP relaxations (branching on
 // the most fractional integer variable, then on violated SOS sets), so that branch callbacks see each
-// node, their prune and abort act on the search, and MIP info callbacks see each incumbent. No
-// OR-Tools object outlives a call.
+// node, their prune and abort act on the search, and MIP info callbacks see each incumbent. A model
+// with quadratic terms (objective or rows) has its relaxations solved by SCIP through OR-Tools'
+// ModelBuilder (stubs/Scip.cs) instead. No OR-Tools object outlives a call.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -294,8 +295,6 @@ namespace ILOG.CPLEX
             _duals = null;
             _bestBound = null;
             Nnodes = 0;
-            if (_ranges.Any(range => range.Expression.Quadratic.Count > 0) || (_objective != null && _objective.Expression.Quadratic.Count > 0))
-                throw new NotSupportedException("This stand-in solves linear models only.");
             Log("Solving " + _name + ": " + _ranges.Count + " rows, " + _vars.Count + " columns.");
             var lower = _vars.Select(v => v.IsInteger && (v.Converted ?? v.Type) == NumVarType.Bool ? Math.Max(v.LB, 0) : v.LB).ToArray();
             var upper = _vars.Select(v => v.IsInteger && (v.Converted ?? v.Type) == NumVarType.Bool ? Math.Min(v.UB, 1) : v.UB).ToArray();
@@ -354,11 +353,18 @@ namespace ILOG.CPLEX
             public Dictionary<NumRange, double> Duals;
         }
 
+        private bool IsQuadratic
+        {
+            get { return IsQC() || ObjectiveExpression.Quadratic.Count > 0; }
+        }
+
         /// <summary>
-        /// The LP over the given bounds, solved by GLOP.
+        /// The LP over the given bounds, solved by GLOP; with quadratic terms, by SCIP, with duals
+        /// where the rows are linear.
         /// </summary>
         private Relaxed Relaxation(double[] lower, double[] upper, bool duals)
         {
+            duals &= !IsQC();
             using (var solver = OrSolver.CreateSolver("GLOP"))
             {
                 var variables = _vars.Select((v, i) => solver.MakeNumVar(lower[i], upper[i], v.Name)).ToArray();
@@ -379,11 +385,17 @@ namespace ILOG.CPLEX
                     if (_objective.Sense == ObjectiveSense.Maximize)
                         solver.Objective().SetMaximization();
                 }
-                var result = new Relaxed { Status = solver.Solve() };
+                Func<NumExpr, List<KeyValuePair<int[], double>>> terms = expression => expression.Quadratic
+                    .Select(term => new KeyValuePair<int[], double>(term.Key.Select(v => index[v]).ToArray(), term.Value)).ToList();
+                var scip = !IsQuadratic ? null : Stubs.Scip.Solve(solver, i => false, terms(ObjectiveExpression),
+                    Enumerable.Range(0, _ranges.Count).Where(i => _ranges[i].Expression.Quadratic.Count > 0).ToDictionary(i => i, i => terms(_ranges[i].Expression)),
+                    "", duals);
+                var result = new Relaxed { Status = scip != null ? scip.Status : solver.Solve() };
                 if (result.Status == OrSolver.ResultStatus.OPTIMAL)
                 {
-                    result.Objective = solver.Objective().Value();
-                    result.X = variables.Select(v => v.SolutionValue()).ToArray();
+                    // For a quadratic model the solver holds the LP of its multipliers (see Scip.Solve).
+                    result.Objective = scip != null ? scip.Objective : solver.Objective().Value();
+                    result.X = scip != null ? scip.X : variables.Select(v => v.SolutionValue()).ToArray();
                     if (duals)
                         result.Duals = _ranges.Select((r, i) => new { r, d = rows[i].DualValue() }).ToDictionary(p => p.r, p => p.d);
                 }

@@ -1,6 +1,6 @@
 // Stand-in for ILOG.CPLEX.Cplex.ExportModel: writes the model as free MPS (a name ending in .mps) or
 // as LP, in the forms the project's own readers read. MPS has no objective sense, so a maximisation
-// is written as the minimisation of its negation.
+// is written as the minimisation of its negation; quadratic terms, "[ f x * y ]", are written as LP only.
 using System.Globalization;
 using System.IO;
 using System.Linq;
@@ -13,6 +13,8 @@ namespace ILOG.CPLEX
     {
         public void ExportModel(string path)
         {
+            if (IsQuadratic && path.EndsWith(".mps", System.StringComparison.OrdinalIgnoreCase))
+                throw new System.NotSupportedException("This stand-in writes quadratic terms as LP only.");
             File.WriteAllText(path, path.EndsWith(".mps", System.StringComparison.OrdinalIgnoreCase) ? Mps() : Lp());
         }
 
@@ -84,8 +86,9 @@ namespace ILOG.CPLEX
 
         private static string Terms(NumExpr expression)
         {
-            var terms = expression.Linear.Select(t => (t.Value < 0 ? "- " : "+ ") + N(System.Math.Abs(t.Value)) + " " + t.Key.Name);
-            return expression.Linear.Count == 0 ? "0" : string.Join(" ", terms);
+            var terms = expression.Linear.Select(t => (t.Value < 0 ? "- " : "+ ") + N(System.Math.Abs(t.Value)) + " " + t.Key.Name)
+                .Concat(expression.Quadratic.Select(t => (t.Value < 0 ? "- [ " : "+ [ ") + N(System.Math.Abs(t.Value)) + " " + t.Key[0].Name + " * " + t.Key[1].Name + " ]"));
+            return expression.Linear.Count + expression.Quadratic.Count == 0 ? "0" : string.Join(" ", terms);
         }
 
         private string Lp()

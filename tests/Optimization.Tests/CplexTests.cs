@@ -139,6 +139,41 @@ namespace Optimization.Tests
         }
 
         [Fact]
+        public void SolvesQuadraticModelsWithDualsAndExportsThem()
+        {
+            var path = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".lp");
+            var solver = Create(typeof(Optimization.Solver.Cplex126.CplexSolver), true);
+            ((dynamic)solver).OutputFile = new FileInfo(path);
+            var solution = solver.Solve(GurobiTests.Quadratic(false));
+            Assert.Equal(2, solution.ObjectiveValues["o"], 6);
+            Assert.Equal(2, solution.VariableValues["x"], 6);
+            Assert.Equal(0, solution.VariableValues["y"], 6);
+            Assert.Equal(-2, solution.DualValues["cap"], 6);
+            var exported = new Model();
+            using (var stream = File.OpenRead(path))
+                exported.Load(stream, FileType.LP);
+            File.Delete(path);
+            Assert.Equal(2, Create(typeof(Optimization.Solver.Cplex126.CplexSolver)).Solve(exported).ObjectiveValues.Values.Single(), 6);
+
+            solution = Create(typeof(Optimization.Solver.Cplex126.CplexSolver), true).Solve(GurobiTests.Quadratic(true));
+            Assert.Equal(0.36, solution.ObjectiveValues["o"], 6);
+            Assert.Equal(2, solution.VariableValues["x"], 6);
+            Assert.Equal(1, solution.VariableValues["y"], 6);
+            Assert.Equal(0, solution.DualValues["cap"], 6);
+
+            // A quadratic row: max x + 2 y over x² + y² <= 4 is 2√5 at (0.894427, 1.788854), to SCIP's tolerance.
+            var x = new Variable("x", 0, 10, VariableType.Continuous);
+            var y = new Variable("y", 0, 10, VariableType.Continuous);
+            var circle = new Model();
+            circle.AddConstraint((1.0 * x) * x + (1.0 * y) * y <= 4, "circle");
+            circle.AddObjective(x + 2 * y, "o", ObjectiveSense.Maximize);
+            solution = Create(typeof(Optimization.Solver.Cplex126.CplexSolver), true).Solve(circle);
+            Assert.Equal(2 * Math.Sqrt(5), solution.ObjectiveValues["o"], 6);
+            Assert.Equal(0.894427, solution.VariableValues["x"], 0.001);
+            Assert.Equal(1.788854, solution.VariableValues["y"], 0.001);
+        }
+
+        [Fact]
         public void CutoffAndAbortStopTheSearch()
         {
             Variable x, y;

@@ -164,6 +164,38 @@ namespace Optimization.Tests
             Assert.Equal(1, solution.VariableValues["d"], 6);
         }
 
+        /// <summary>
+        /// (x - 3)² + (y - 1)² over cap: x + y &lt;= 2, x and y in [0, 10]: 2 at x = 2, y = 0, the dual of cap
+        /// -2. Integer: x integer, (x - 2.6)² + (y - 1)² over x + y &lt;= 3: 0.36 at x = 2, y = 1 (the root
+        /// relaxation has x = 2.3), the dual of cap in the fixed model 0.
+        /// </summary>
+        internal static Model Quadratic(bool integer)
+        {
+            var x = new Variable("x", 0, 10, integer ? VariableType.Integer : VariableType.Continuous);
+            var y = new Variable("y", 0, 10, VariableType.Continuous);
+            var model = new Model();
+            model.AddConstraint(x + y <= (integer ? 3 : 2), "cap");
+            model.AddObjective((1.0 * x) * x + (1.0 * y) * y - (integer ? 5.2 : 6) * x - 2 * y + (integer ? 7.76 : 10), "o");
+            return model;
+        }
+
+        [Fact]
+        public void SolvesQuadraticObjectivesWithDuals()
+        {
+            var solver = Create(typeof(Optimization.Solver.Gurobi650.GurobiSolver), new GurobiSolverConfiguration { CalculateDuals = true });
+            var solution = solver.Solve(Quadratic(false));
+            Assert.Equal(2, solution.ObjectiveValues.Values.Single(), 6);
+            Assert.Equal(2, solution.VariableValues["x"], 6);
+            Assert.Equal(0, solution.VariableValues["y"], 6);
+            Assert.Equal(-2, solution.DualValues["cap_UB"], 6);
+
+            solution = solver.Solve(Quadratic(true));
+            Assert.Equal(0.36, solution.ObjectiveValues.Values.Single(), 6);
+            Assert.Equal(2, solution.VariableValues["x"], 6);
+            Assert.Equal(1, solution.VariableValues["y"], 6);
+            Assert.Equal(0, solution.DualValues["cap_UB"], 6);
+        }
+
         [Fact]
         public void TheLicensedVendorEnvironmentIsRefused()
         {
