@@ -439,19 +439,16 @@ namespace Gurobi
         /// </summary>
         public void Write(string path)
         {
+            var mps = path.EndsWith(".mps", StringComparison.OrdinalIgnoreCase);
+            if (mps && QuadraticTerms.Count > 0)
+                throw new GRBException("This stand-in writes a quadratic objective as LP only.");
             using (var solver = Build(_constrs, _vars.ToDictionary(variable => variable, variable => variable.LB), _vars.ToDictionary(variable => variable, variable => variable.UB), true))
             {
                 if (QuadraticTerms.Count > 0)
-                {
-                    if (path.EndsWith(".mps", StringComparison.OrdinalIgnoreCase))
-                        throw new GRBException("This stand-in writes a quadratic objective as LP only.");
                     using (var model = Stubs.Scip.Model(solver, Integer, Quadratic))
                         File.WriteAllText(path, model.ExportToLpString(false));
-                    return;
-                }
-                File.WriteAllText(path, path.EndsWith(".mps", StringComparison.OrdinalIgnoreCase)
-                    ? solver.ExportModelAsMpsFormat(false, false)
-                    : solver.ExportModelAsLpFormat(false));
+                else
+                    File.WriteAllText(path, mps ? solver.ExportModelAsMpsFormat(false, false) : solver.ExportModelAsLpFormat(false));
             }
         }
 

@@ -13,9 +13,10 @@ namespace ILOG.CPLEX
     {
         public void ExportModel(string path)
         {
-            if (IsQuadratic && path.EndsWith(".mps", System.StringComparison.OrdinalIgnoreCase))
+            var mps = path.EndsWith(".mps", System.StringComparison.OrdinalIgnoreCase);
+            if (mps && IsQuadratic)
                 throw new System.NotSupportedException("This stand-in writes quadratic terms as LP only.");
-            File.WriteAllText(path, path.EndsWith(".mps", System.StringComparison.OrdinalIgnoreCase) ? Mps() : Lp());
+            File.WriteAllText(path, mps ? Mps() : Lp());
         }
 
         private static string N(double value)
