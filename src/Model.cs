@@ -209,8 +209,8 @@ namespace Optimization
         {
             get
             {
-                // Only integer variables break this, so binary variables do not. An empty model
-                // returns true.
+                // Integer variables break this, binary ones too (Binary is Integer). An empty
+                // model returns true.
                 return 0 == _variables.Values.Where(x => x.Type == VariableType.Integer).Count();
             }
         }
@@ -608,8 +608,8 @@ namespace Optimization
                         ((ICanAsAConstraintRegisterAModel)constraint).Unregister(this);
                     }
                     if (!object.Equals(constraint.Expression, null)) {
-                        // In Auto mode every variable of the expression is removed by name,
-                        // regardless of whether other constraints or objectives still use it.
+                        // In Auto mode the variables of the expression that no other
+                        // constraint or objective still uses are removed by name.
                         automaticRemovingOfVariables(constraint.Expression);
                     }
                     
@@ -631,7 +631,7 @@ namespace Optimization
                 var objective = _objectives[name];
                 // Objective removal is never forwarded to solvers. Only the variables of a
                 // non-constant expression are removed, and only in Auto mode.
-                if(_objectives.Remove(name) && !(objective.Expression is ConstantExpression)) 
+                if(_objectives.Remove(name) && !object.Equals(objective.Expression, null) && !(objective.Expression is ConstantExpression)) 
                 {
                     automaticRemovingOfVariables(objective.Expression);
                 }
@@ -746,7 +746,8 @@ namespace Optimization
         {
             if (_modelBehavior == ModelBehavior.Auto && !(expression is ConstantExpression))
             {
-                this.RemoveVariables(expression.Variables.Select(x => x.Name));
+                this.RemoveVariables(expression.Variables.Select(x => x.Name).Where(name => !_constraints.Values.Select(c => c.Expression).Concat(_objectives.Values.Select(o => o.Expression))
+                    .Any(e => !object.Equals(e, null) && e.Variables.Any(v => v.Name == name))));
             }
         }
 

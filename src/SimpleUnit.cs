@@ -203,7 +203,7 @@ namespace Optimization
                 stringBuilder.Append(unit).Append(" + ");
             }
             //remove extraneous + sign
-            stringBuilder.Remove(stringBuilder.Length - 3, 3);
+            if (Numerator.Count > 0) stringBuilder.Remove(stringBuilder.Length - 3, 3);
 
             stringBuilder.Append(" / ");
 

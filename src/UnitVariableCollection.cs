@@ -191,7 +191,7 @@ namespace Optimization
         private readonly Dictionary<object[], UnitVariable> _variables;
         private readonly String _name;
         private double _lowerBound;
-        private double _upperBound;
+        private double _upperBound = double.PositiveInfinity;
         private readonly BoundGenerator _lowerBoundGenerator;
         private readonly BoundGenerator _upperBoundGenerator;
         private readonly VariableType _type;
@@ -251,9 +251,9 @@ namespace Optimization
             // of the product is recomputed each time rather than stored.
             var subProduct = CrossProduct(Drop(lists, 1));
 
-            // With no combinations from the remaining sets, each element of first forms a
-            // combination on its own; at the last set this ends the recursion.
-            if (subProduct.FirstOrDefault() == null)
+            // At the last set, with no sets remaining, each element of first forms a combination
+            // on its own; this ends the recursion. An empty later set leaves no combinations.
+            if (!Drop(lists, 1).Any())
             {
                 // Assumes first.FirstOrDefault() != null)
                 foreach (var cur in first)
@@ -381,7 +381,7 @@ namespace Optimization
                         // Automatic names follow creation order, not the index. In a collection
                         // named Order, the first variable created is Order0 and the next Order1,
                         // whatever indices they have.
-                        var = new UnitVariable(_name + _variables.Count, _lowerBound, _upperBound, _type, _unit);
+                        var = new UnitVariable(_name + _variables.Count, _lowerBoundGenerator != null ? _lowerBoundGenerator(index) : _lowerBound, _upperBoundGenerator != null ? _upperBoundGenerator(index) : _upperBound, _type, _unit);
                     }
                     // The caller's index array itself becomes the key, so an array passed
                     // explicitly must not be changed afterwards.

@@ -33,10 +33,13 @@ namespace Optimization.Tests
             Assert.Throws<ArgumentException>(() => model.AddConstraint(1 * x <= 1, "c1"));
             Assert.Throws<ArgumentException>(() => model.AddVariable("x", 0, 1, VariableType.Continuous));
 
-            // Removing a constraint in Auto takes its variables along.
+            // Removing a constraint in Auto takes along the variables nothing else uses.
             model.RemoveConstraint("c1");
             Assert.Equal(0, model.ConstraintsCount);
-            Assert.Equal(0, model.VariablesCount);
+            Assert.Same(x, model.Variables.Single());
+            model.AddObjective(new Objective(null, "empty"));
+            model.RemoveObjective("empty");
+            Assert.Equal(1, model.ObjectivesCount);
 
             var manual = new Model { ModelBehavior = ModelBehavior.Manual };
             manual.AddConstraint(x + y <= 3, "c1");

@@ -13,6 +13,7 @@ namespace Optimization.Tests
                 new[] { new SimpleUnit("m"), new SimpleUnit("m", 2), new SimpleUnit("s", -1) },
                 new[] { new SimpleUnit("s"), new SimpleUnit("kg") });
             Assert.Equal("m^3 / s^2 + kg", unit.ToString());
+            Assert.Equal(" / s", new ComplexUnit(new SimpleUnit[0], new[] { new SimpleUnit("s") }).ToString());
 
             var metre = new SimpleUnit("m");
             Assert.Same(metre, metre + new SimpleUnit("m"));
@@ -65,6 +66,13 @@ namespace Optimization.Tests
             Assert.Equal("x_3", variable.Name);
             Assert.Equal(3, variable.LowerBound);
             Assert.Equal(6, variable.UpperBound);
+
+            // Without a name generator the bounds are still generated; an unset bound is [0, inf).
+            var lower = new UnitVariableCollection(null, (UnitVariableCollection.BoundGenerator)(index => (int)index[0]), null,
+                VariableType.Continuous, null, new[] { 1, 2, 3 })[2];
+            Assert.Equal(2, lower.LowerBound);
+            Assert.Equal(double.PositiveInfinity, lower.UpperBound);
+            Assert.Empty(new UnitVariableCollection("e", 0, 1, VariableType.Continuous, null, new[] { 1 }, new int[0]).CreateAllVariables());
         }
     }
 }
