@@ -170,7 +170,7 @@ namespace Optimization.Exporter
                 }
                 else if (expr is ConstantExpression)
                 {
-                    // first constant is the b-value in LP - do not add twice!
+                    // the constant is the b-value in LP - do not add twice! Normalized, it is last.
                     if (i != 0 && i != plus.Expressions.Count - 1)
                     {
                         s = this.VisitConstant(expr as ConstantExpression, negate);
@@ -291,7 +291,7 @@ namespace Optimization.Exporter
             }
             else
             {
-                sb.Append(factor).Append(" ").Append(var1);
+                sb.Append(factor >= 0 ? "+ " : "").Append(factor.ToString().Replace(CultureInfo.CurrentCulture.NumberFormat.CurrencyDecimalSeparator, ".")).Append(" ").Append(var1).Append(" ");
             }
 
             return sb.ToString();

@@ -69,15 +69,25 @@ namespace Optimization.Exporter
         {
             this.model = model;
 
-            this.NAME();
-            this.ROWS();
-            this.COLUMNS();
-            this.RHS();
-            this.RANGES();
-            this.BOUNDS();
-            this.SOS();
-            this.ENDATA();
-            
+            // Numbers are written with a decimal point, whatever the culture of the thread.
+            var culture = System.Globalization.CultureInfo.CurrentCulture;
+            System.Globalization.CultureInfo.CurrentCulture = System.Globalization.CultureInfo.InvariantCulture;
+            try
+            {
+                this.NAME();
+                this.ROWS();
+                this.COLUMNS();
+                this.RHS();
+                this.RANGES();
+                this.BOUNDS();
+                this.SOS();
+                this.ENDATA();
+            }
+            finally
+            {
+                System.Globalization.CultureInfo.CurrentCulture = culture;
+            }
+
             String data = this._stringBuilder.ToString();
             byte[] info = encoder.GetBytes(data);
             filestream.Write(info, 0, info.Length);

@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.Text;
 using Optimization;
 using Xunit;
@@ -129,6 +130,16 @@ namespace Optimization.Tests
             model.AddConstraint(2 * (x + y) <= 12, "cap limit");
             model.AddConstraint(new Constraint(1 * x + 3, "rng", 1, 9));
             AssertSameModel(model, Read(Write(model, FileType.MPS), FileType.MPS));
+
+            // A culture with a decimal comma still writes decimal points.
+            var culture = CultureInfo.CurrentCulture;
+            var comma = (CultureInfo)CultureInfo.InvariantCulture.Clone();
+            comma.NumberFormat.NumberDecimalSeparator = ",";
+            CultureInfo.CurrentCulture = comma;
+            model.AddConstraint(0.5 * x + 1.5 * y <= 2.5, "fractions");
+            var text = Write(model, FileType.MPS);
+            CultureInfo.CurrentCulture = culture;
+            AssertSameModel(model, Read(text, FileType.MPS));
         }
 
         [Fact]
