@@ -55,6 +55,7 @@ namespace Optimization.Tests
             Assert.Equal(3, solution.VariableValues["x"], 6);
             Assert.Equal(1, solution.VariableValues["y"], 6);
             Assert.Equal(11, solution.ObjectiveValues.Values.Single(), 6);
+            Assert.Equal(11, solution.BestBound.Value, 6);
             Assert.Contains(events, e => e.LogMessage != null);
             var incumbent = events.Last(e => e.Incumbent != null);
             Assert.Equal(3, incumbent.VariableValues["x"], 6);
@@ -126,6 +127,11 @@ namespace Optimization.Tests
             Assert.Equal(-1, solution.DualValues["cap_UB"], 6);
             Assert.Equal(-1, solution.DualValues["JOB_UB"], 6);
 
+            var max = new Model();
+            max.AddConstraint(a + b <= 4, "cap");
+            max.AddObjective(2 * a + 1 * b, "gain", ObjectiveSense.Maximize);
+            Assert.Equal(2, Create(version, new GurobiSolverConfiguration { CalculateDuals = true }).Solve(max).DualValues["cap_UB"], 6);
+
             lp.AddConstraint(a + b >= 5, "SUB");
             solution = solver.Solve(lp);
             Assert.Equal(SolutionStatus.NoSolutionValues, solution.Status);
@@ -143,6 +149,26 @@ namespace Optimization.Tests
             var solution = solver.Solve(Mip(out x, out y));
             Assert.Equal(SolutionStatus.NoSolutionValues, solution.Status);
             Assert.Null(solution.VariableValues);
+        }
+
+        [Theory]
+        [MemberData(nameof(Versions))]
+        public void LimitsKeepTheIncumbentAndProveNothingWithoutOne(Type version)
+        {
+            Variable x, y;
+            var solution = Create(version, new GurobiSolverConfiguration { SolutionLimit = 1 }).Solve(Mip(out x, out y));
+            Assert.Equal(ModelStatus.Feasible, solution.ModelStatus);
+            Assert.NotNull(solution.VariableValues);
+
+            // 1 ms finds no point of a 400-item knapsack whose items must fill it nearly exactly.
+            var random = new Random(1);
+            var items = Enumerable.Range(0, 400).Select(i => new Variable("v" + i, 0, 1, VariableType.Integer)).ToList();
+            var knapsack = new Model();
+            knapsack.AddConstraint(new Constraint(Expression.Sum(items.Select(v => random.Next(10, 100) * v)), "fill", 6663, 6666));
+            knapsack.AddObjective(Expression.Sum(items.Select(v => random.Next(10, 100) * v)), "value", ObjectiveSense.Maximize);
+            solution = Create(version, new GurobiSolverConfiguration { TimeLimit = 0.001 }).Solve(knapsack);
+            Assert.Equal(SolutionStatus.NoSolutionValues, solution.Status);
+            Assert.Equal(ModelStatus.Unknown, solution.ModelStatus);
         }
 
         [Theory]

@@ -318,6 +318,7 @@ namespace Optimization.Solver.Gurobi46
             }
             finally
             {
+                _grbModel.Update();
                 IsBusy = false;
             }
         }
@@ -701,6 +702,8 @@ namespace Optimization.Solver.Gurobi46
                     break;
                 // Stopping at a time, node or iteration limit may or may not leave a feasible
                 // incumbent, so the status is decided by probing.
+                case Gurobi.SolverStatus.SolutionLimit:
+                case Gurobi.SolverStatus.Interrupted:
                 case Gurobi.SolverStatus.TimeLimit:
                     solutionStatus = GetSolutionStatus(out modelStatus);
                     break;
@@ -750,7 +753,7 @@ namespace Optimization.Solver.Gurobi46
             {
                 // ObjBound is not available for every model, for example an LP. A GRBException
                 // here is ignored and BestBound keeps its default.
-                solution.BestBound = _grbModel.Get(GRB.DoubleAttr.ObjBound);
+                solution.BestBound = _grbModel.Get(GRB.DoubleAttr.ObjBound) * (_model.Objectives.Any(o => o.Sense == ObjectiveSense.Maximize) ? -1.0 : 1.0);
             }
             catch (GRBException) { }
             return solution;
@@ -763,7 +766,7 @@ namespace Optimization.Solver.Gurobi46
             {
                 // This probes for an incumbent after a limit was hit. Reading X throws when no
                 // solution is available, and First() throws when the model has no variables. Both
-                // cases are reported as Infeasible with no values, so a model without variables
+                // cases are reported as Unknown with no values, so a model without variables
                 // that stops at a limit is never reported as feasible.
                 var first = _variablesInGurobi.First();
                 var b = first.Value.Get(GRB.DoubleAttr.X);
@@ -772,7 +775,7 @@ namespace Optimization.Solver.Gurobi46
             }
             catch (Exception)
             {
-                modelStatus = ModelStatus.Infeasible;
+                modelStatus = ModelStatus.Unknown;
                 return SolutionStatus.NoSolutionValues;
             }
 
@@ -787,7 +790,7 @@ namespace Optimization.Solver.Gurobi46
                 dualValues = new Dictionary<string, double>();
                 foreach (var constraint in _grbModel.GetConstrs())
                 {
-                    dualValues.Add(constraint.Get(GRB.StringAttr.ConstrName), constraint.Get(GRB.DoubleAttr.Pi));
+                    dualValues.Add(constraint.Get(GRB.StringAttr.ConstrName), constraint.Get(GRB.DoubleAttr.Pi) * (_model.Objectives.Any(o => o.Sense == ObjectiveSense.Maximize) ? -1.0 : 1.0));
                 }
             }
             else if (!_model.AreAllVariablesInteger)
@@ -807,7 +810,7 @@ namespace Optimization.Solver.Gurobi46
                     // failing the whole result.
                     try
                     {
-                        dualValues.Add(constraint.Get(GRB.StringAttr.ConstrName), constraint.Get(GRB.DoubleAttr.Pi));
+                        dualValues.Add(constraint.Get(GRB.StringAttr.ConstrName), constraint.Get(GRB.DoubleAttr.Pi) * (_model.Objectives.Any(o => o.Sense == ObjectiveSense.Maximize) ? -1.0 : 1.0));
                     }
                     catch (GRBException)
                     {

@@ -361,6 +361,7 @@ namespace Optimization.Solver.Gurobi50
             }
             finally
             {
+                _grbModel.Update();
                 IsBusy = false;
             }
         }
@@ -445,13 +446,15 @@ namespace Optimization.Solver.Gurobi50
                     _SolutionStatus = SolutionStatus.Optimal;
                     _modelStatus = ModelStatus.Feasible;
                     break;
+                case SolverStatus.SolutionLimit:
+                case SolverStatus.Interrupted:
                 case SolverStatus.TimeLimit:
                 case SolverStatus.NodeLimit:
                 case SolverStatus.IterationLimit:
                     _SolutionStatus = GetSolutionStatus(out _modelStatus);
                     break;
-                // Every other status, including an abort through Terminate, reports Unknown and no
-                // values are read.
+                // Every other status reports Unknown and no values are read. A solution limit or
+                // an abort through Terminate is probed like a limit above.
                 default:
                     _SolutionStatus = SolutionStatus.NoSolutionValues;
                     _modelStatus = ModelStatus.Unknown;
@@ -503,10 +506,10 @@ namespace Optimization.Solver.Gurobi50
 
             try
             {
-                // ObjBound is stored as the solver reports it, on the minimized objective, so for
-                // Maximize it carries the solver's sign. The attribute is unavailable for some
+                // ObjBound is reported on the minimized objective, so for Maximize its sign is
+                // flipped back, as for the objective value. The attribute is unavailable for some
                 // outcomes; the GRBException is swallowed and BestBound keeps its default.
-                solu.BestBound = _grbModel.Get(GRB.DoubleAttr.ObjBound);
+                solu.BestBound = _grbModel.Get(GRB.DoubleAttr.ObjBound) * (_model.Objectives.Any(o => o.Sense == ObjectiveSense.Maximize) ? -1.0 : 1.0);
             }
             catch (GRBException)
             {
@@ -521,7 +524,7 @@ namespace Optimization.Solver.Gurobi50
             SolutionStatus ret;
             try
             {
-                // Reached for time, node and iteration limits. Reading X throws when no incumbent
+                // Reached for limits and aborts. Reading X throws when no incumbent
                 // exists, so that case reports no values. A model with no variables makes First()
                 // throw, and it lands in the same branch.
                 KeyValuePair<string, GRBVar> firstVar = _variablesInGurobi.First();
@@ -532,7 +535,7 @@ namespace Optimization.Solver.Gurobi50
             catch (Exception)
             {
                 ret = SolutionStatus.NoSolutionValues;
-                modelStatus = ModelStatus.Infeasible;
+                modelStatus = ModelStatus.Unknown;
             }
 
             return ret;
@@ -548,7 +551,7 @@ namespace Optimization.Solver.Gurobi50
                 dualValues = new Dictionary<string, double>();
                 foreach (GRBConstr constraint in _grbModel.GetConstrs())
                 {
-                    dualValues.Add(constraint.Get(GRB.StringAttr.ConstrName), constraint.Get(GRB.DoubleAttr.Pi));
+                    dualValues.Add(constraint.Get(GRB.StringAttr.ConstrName), constraint.Get(GRB.DoubleAttr.Pi) * (_model.Objectives.Any(o => o.Sense == ObjectiveSense.Maximize) ? -1.0 : 1.0));
                 }
             }
             else if (_model.AreAllVariablesInteger == false)
@@ -565,7 +568,7 @@ namespace Optimization.Solver.Gurobi50
                 {
                     try
                     {
-                        dualValues.Add(constraint.Get(GRB.StringAttr.ConstrName), constraint.Get(GRB.DoubleAttr.Pi));
+                        dualValues.Add(constraint.Get(GRB.StringAttr.ConstrName), constraint.Get(GRB.DoubleAttr.Pi) * (_model.Objectives.Any(o => o.Sense == ObjectiveSense.Maximize) ? -1.0 : 1.0));
                     }
                     catch (GRBException)
                     {

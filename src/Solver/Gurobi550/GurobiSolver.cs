@@ -353,6 +353,7 @@ namespace Optimization.Solver.Gurobi550
 			}
 			finally
 			{
+				_grbModel.Update();
 				IsBusy = false;
 			}
 		}
@@ -427,6 +428,8 @@ namespace Optimization.Solver.Gurobi550
 					solutionStatus = SolutionStatus.Optimal;
 					modelStatus = ModelStatus.Feasible;
 					break;
+				case SolverStatus.SolutionLimit:
+				case SolverStatus.Interrupted:
 				case SolverStatus.TimeLimit:
 					// Hitting a time, node or iteration limit may or may not leave a feasible
 					// solution, so the status is probed rather than assumed.
@@ -485,7 +488,7 @@ namespace Optimization.Solver.Gurobi550
 			// BestBound keeps its default.
 			try
 			{
-				solution.BestBound = _grbModel.Get(GRB.DoubleAttr.ObjBound);
+				solution.BestBound = _grbModel.Get(GRB.DoubleAttr.ObjBound) * (_model.Objectives.Any(o => o.Sense == ObjectiveSense.Maximize) ? -1.0 : 1.0);
 			}
 			catch (GRBException)
 			{
@@ -501,7 +504,7 @@ namespace Optimization.Solver.Gurobi550
 				// Gurobi throws when X is read and no incumbent exists, so reading one variable
 				// shows whether the limit was hit with a solution in hand. With no variables at
 				// all, First() throws too. That case is also reported as
-				// NoSolutionValues/Infeasible.
+				// NoSolutionValues/Unknown.
 				KeyValuePair<string, GRBVar> firstVariable = _variablesInGurobi.First();
 				firstVariable.Value.Get(GRB.DoubleAttr.X);
 				solutionStatus = SolutionStatus.Feasible;
@@ -510,7 +513,7 @@ namespace Optimization.Solver.Gurobi550
 			catch (Exception)
 			{
 				solutionStatus = SolutionStatus.NoSolutionValues;
-				modelStatus = ModelStatus.Infeasible;
+				modelStatus = ModelStatus.Unknown;
 			}
 			return solutionStatus;
 		}
@@ -524,7 +527,7 @@ namespace Optimization.Solver.Gurobi550
 				{
 					// Keys are the Gurobi row names, so each model constraint shows up twice, with
 					// _LB and _UB suffixes.
-					dualValues.Add(constr.Get(GRB.StringAttr.ConstrName), constr.Get(GRB.DoubleAttr.Pi));
+					dualValues.Add(constr.Get(GRB.StringAttr.ConstrName), constr.Get(GRB.DoubleAttr.Pi) * (_model.Objectives.Any(o => o.Sense == ObjectiveSense.Maximize) ? -1.0 : 1.0));
 				}
 			}
 			else if (!_model.AreAllVariablesInteger)
@@ -540,7 +543,7 @@ namespace Optimization.Solver.Gurobi550
 				{
 					try
 					{
-						dualValues.Add(constr.Get(GRB.StringAttr.ConstrName), constr.Get(GRB.DoubleAttr.Pi));
+						dualValues.Add(constr.Get(GRB.StringAttr.ConstrName), constr.Get(GRB.DoubleAttr.Pi) * (_model.Objectives.Any(o => o.Sense == ObjectiveSense.Maximize) ? -1.0 : 1.0));
 					}
 					catch (GRBException)
 					{ // GRB sometimes aborts when fetching the value of constraints

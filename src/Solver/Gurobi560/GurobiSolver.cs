@@ -233,6 +233,7 @@ namespace Optimization.Solver.Gurobi560
             }
             finally
             {
+                _grbModel.Update();
                 IsBusy = false;
             }
         }
@@ -505,7 +506,7 @@ namespace Optimization.Solver.Gurobi560
             {
                 dualValues = new Dictionary<string, double>();
                 foreach (GRBConstr c in _grbModel.GetConstrs())
-                    dualValues.Add(c.Get(GRB.StringAttr.ConstrName), c.Get(GRB.DoubleAttr.Pi));
+                    dualValues.Add(c.Get(GRB.StringAttr.ConstrName), c.Get(GRB.DoubleAttr.Pi) * (_model.Objectives.Any(o => o.Sense == ObjectiveSense.Maximize) ? -1.0 : 1.0));
             }
             else if (!_model.AreAllVariablesInteger)
             {
@@ -518,7 +519,7 @@ namespace Optimization.Solver.Gurobi560
                 foreach (GRBConstr c in newModel.GetConstrs())
                     try
                     {
-                        dualValues.Add(c.Get(GRB.StringAttr.ConstrName), c.Get(GRB.DoubleAttr.Pi));
+                        dualValues.Add(c.Get(GRB.StringAttr.ConstrName), c.Get(GRB.DoubleAttr.Pi) * (_model.Objectives.Any(o => o.Sense == ObjectiveSense.Maximize) ? -1.0 : 1.0));
                     }
                     catch (GRBException)
                     {
@@ -840,6 +841,8 @@ namespace Optimization.Solver.Gurobi560
                     break;
                 // Stopping at a limit may still leave an incumbent; GetSolutionStatus probes for
                 // one.
+                case SolverStatus.SolutionLimit:
+                case SolverStatus.Interrupted:
                 case SolverStatus.TimeLimit: //if the time limit is hit, we still might have a valid solution
                     status = GetSolutionStatus(out modelStatus);
                     break;
@@ -888,7 +891,7 @@ namespace Optimization.Solver.Gurobi560
             // it was given by the constructor.
             try
             {
-                sol.BestBound = _grbModel.Get(GRB.DoubleAttr.ObjBound);
+                sol.BestBound = _grbModel.Get(GRB.DoubleAttr.ObjBound) * (_model.Objectives.Any(o => o.Sense == ObjectiveSense.Maximize) ? -1.0 : 1.0);
             }
             catch (GRBException)
             {
@@ -903,7 +906,7 @@ namespace Optimization.Solver.Gurobi560
             try
             {
                 // Reading X of one variable probes for an incumbent. An empty model makes First()
-                // throw, and that case is reported as infeasible too.
+                // throw, and that case is reported as unknown too.
                 KeyValuePair<string, GRBVar> first = _variablesInGurobi.First();
 
                 first.Value.Get(GRB.DoubleAttr.X);
@@ -914,7 +917,7 @@ namespace Optimization.Solver.Gurobi560
             {
                 //X is not defined, because we don't have a feasible solution
                 status = SolutionStatus.NoSolutionValues;
-                modelStatus = ModelStatus.Infeasible;
+                modelStatus = ModelStatus.Unknown;
             }
             return status;
         }

@@ -375,6 +375,7 @@ namespace Optimization.Solver.Gurobi562
 			}
 			finally
 			{
+				_grbModel.Update();
 				IsBusy = false;
 			}
 		}
@@ -448,6 +449,8 @@ namespace Optimization.Solver.Gurobi562
 					solutionStatus = SolutionStatus.Optimal;
 					modelStatus = ModelStatus.Feasible;
 					break;
+				case SolverStatus.SolutionLimit:
+				case SolverStatus.Interrupted:
 				case SolverStatus.TimeLimit:
 					solutionStatus = GetSolutionStatus(out modelStatus);
 					break;
@@ -504,7 +507,7 @@ namespace Optimization.Solver.Gurobi562
 				// ObjBound is not available for every model or status. In that case the
 				// GRBException is swallowed and BestBound keeps whatever value the Solution
 				// constructor gave it.
-				solution.BestBound = _grbModel.Get(GRB.DoubleAttr.ObjBound);
+				solution.BestBound = _grbModel.Get(GRB.DoubleAttr.ObjBound) * (_model.Objectives.Any(o => o.Sense == ObjectiveSense.Maximize) ? -1.0 : 1.0);
 			}
 			catch (GRBException)
 			{
@@ -515,7 +518,7 @@ namespace Optimization.Solver.Gurobi562
 		/// <summary>
 		/// Under a time, node or iteration limit, Gurobi may or may not hold an incumbent. Reading
 		/// X throws when no incumbent exists, and that is used as the test. First() also throws
-		/// when the model has no variables, so an empty model is reported as Infeasible here.
+		/// when the model has no variables, so an empty model is reported as Unknown here.
 		/// </summary>
 		private SolutionStatus GetSolutionStatus(out ModelStatus modelStatus)
 		{
@@ -530,7 +533,7 @@ namespace Optimization.Solver.Gurobi562
 			catch (Exception)
 			{
 				solutionStatus = SolutionStatus.NoSolutionValues;
-				modelStatus = ModelStatus.Infeasible;
+				modelStatus = ModelStatus.Unknown;
 			}
 			return solutionStatus;
 		}
@@ -548,7 +551,7 @@ namespace Optimization.Solver.Gurobi562
 				dualValues = new Dictionary<string, double>();
 				foreach (var constraint in _grbModel.GetConstrs())
 				{
-					dualValues.Add(constraint.Get(GRB.StringAttr.ConstrName), constraint.Get(GRB.DoubleAttr.Pi));
+					dualValues.Add(constraint.Get(GRB.StringAttr.ConstrName), constraint.Get(GRB.DoubleAttr.Pi) * (_model.Objectives.Any(o => o.Sense == ObjectiveSense.Maximize) ? -1.0 : 1.0));
 				}
 			}
 			else if (!_model.AreAllVariablesInteger)
@@ -563,7 +566,7 @@ namespace Optimization.Solver.Gurobi562
 					// whole dual set.
 					try
 					{
-						dualValues.Add(constraint.Get(GRB.StringAttr.ConstrName), constraint.Get(GRB.DoubleAttr.Pi));
+						dualValues.Add(constraint.Get(GRB.StringAttr.ConstrName), constraint.Get(GRB.DoubleAttr.Pi) * (_model.Objectives.Any(o => o.Sense == ObjectiveSense.Maximize) ? -1.0 : 1.0));
 					}
 					catch (GRBException)
 					{

@@ -289,6 +289,7 @@ namespace Optimization.Solver.Gurobi605
             }
             finally
             {
+                _grbModel.Update();
                 IsBusy = false;
             }
         }
@@ -353,6 +354,8 @@ namespace Optimization.Solver.Gurobi605
                     solutionStatus = SolutionStatus.Optimal;
                     modelstatus = ModelStatus.Feasible;
                     break;
+                case SolverStatus.SolutionLimit:
+                case SolverStatus.Interrupted:
                 case SolverStatus.TimeLimit:
                 case SolverStatus.NodeLimit:
                 case SolverStatus.IterationLimit:
@@ -400,7 +403,7 @@ namespace Optimization.Solver.Gurobi605
             // is swallowed and BestBound keeps its default value.
             try
             {
-                retval.BestBound = _grbModel.Get(GRB.DoubleAttr.ObjBound);
+                retval.BestBound = _grbModel.Get(GRB.DoubleAttr.ObjBound) * (_model.Objectives.Any(o => o.Sense == ObjectiveSense.Maximize) ? -1.0 : 1.0);
             }
             catch (GRBException)
             { }
@@ -414,7 +417,7 @@ namespace Optimization.Solver.Gurobi605
             {
                 // A limit stop may or may not have an incumbent. Reading X of any variable throws
                 // when none exists, and so does First() on a model with no variables. Both cases
-                // report no solution values and an infeasible model.
+                // report no solution values and an unknown model status.
                 var a = _variablesInGurobi.First();
                 var val = a.Value.Get(GRB.DoubleAttr.X);
                 solutionStatus = SolutionStatus.Feasible;
@@ -423,7 +426,7 @@ namespace Optimization.Solver.Gurobi605
             catch (Exception)
             {
                 solutionStatus = SolutionStatus.NoSolutionValues;
-                modelStatus = ModelStatus.Infeasible;
+                modelStatus = ModelStatus.Unknown;
             }
             return solutionStatus;
         }
@@ -443,7 +446,7 @@ namespace Optimization.Solver.Gurobi605
                 dualValues = new Dictionary<string, double>();
                 foreach (GRBConstr c in _grbModel.GetConstrs())
                 {
-                    dualValues.Add(c.Get(GRB.StringAttr.ConstrName), c.Get(GRB.DoubleAttr.Pi));
+                    dualValues.Add(c.Get(GRB.StringAttr.ConstrName), c.Get(GRB.DoubleAttr.Pi) * (_model.Objectives.Any(o => o.Sense == ObjectiveSense.Maximize) ? -1.0 : 1.0));
                 }
             }
             else if (!_model.AreAllVariablesInteger)
@@ -458,7 +461,7 @@ namespace Optimization.Solver.Gurobi605
                     // result can have fewer entries than there are constraints.
                     try
                     {
-                        dualValues.Add(c.Get(GRB.StringAttr.ConstrName), c.Get(GRB.DoubleAttr.Pi));
+                        dualValues.Add(c.Get(GRB.StringAttr.ConstrName), c.Get(GRB.DoubleAttr.Pi) * (_model.Objectives.Any(o => o.Sense == ObjectiveSense.Maximize) ? -1.0 : 1.0));
                     }
                     catch (GRBException)
                     {
@@ -514,7 +517,7 @@ namespace Optimization.Solver.Gurobi605
         public void Abort()
         {
             // Terminate asks a running Optimize to stop early. The solve then ends with an
-            // interrupted status, which falls into the default branch below.
+            // interrupted status, which is probed for an incumbent like a limit.
             _grbModel.Terminate();
         }
 

@@ -334,6 +334,7 @@ namespace Optimization.Solver.Gurobi650
             }
             finally
             {
+                _grbModel.Update();
                 IsBusy = false;
             }
         }
@@ -398,6 +399,8 @@ namespace Optimization.Solver.Gurobi650
                     solutionStatus = SolutionStatus.Optimal;
                     modelStatus = ModelStatus.Feasible;
                     break;
+                case Optimization.Solver.Gurobi.SolverStatus.SolutionLimit:
+                case Optimization.Solver.Gurobi.SolverStatus.Interrupted:
                 case Optimization.Solver.Gurobi.SolverStatus.TimeLimit:
                     // At a limit the status alone does not tell whether an incumbent exists.
                     // Reading a value decides it.
@@ -409,8 +412,7 @@ namespace Optimization.Solver.Gurobi650
                 case Optimization.Solver.Gurobi.SolverStatus.IterationLimit:
                     solutionStatus = GetSolutionStatus(out modelStatus);
                     break;
-                // Every status not listed here yields no values and an unknown model status. This
-                // includes the status left after Abort.
+                // Every status not listed here yields no values and an unknown model status.
                 default:
                     solutionStatus = SolutionStatus.NoSolutionValues;
                     modelStatus = ModelStatus.Unknown;
@@ -463,7 +465,7 @@ namespace Optimization.Solver.Gurobi650
             // left unset.
             try
             {
-                solution.BestBound = _grbModel.Get(GRB.DoubleAttr.ObjBound);
+                solution.BestBound = _grbModel.Get(GRB.DoubleAttr.ObjBound) * (_model.Objectives.Any(o => o.Sense == ObjectiveSense.Maximize) ? -1.0 : 1.0);
             }
             catch (GRBException)
             {
@@ -489,7 +491,7 @@ namespace Optimization.Solver.Gurobi650
             catch (Exception)
             {
                 solStatus = SolutionStatus.NoSolutionValues;
-                modelStatus = ModelStatus.Infeasible;
+                modelStatus = ModelStatus.Unknown;
             }
             return solStatus;
         }
@@ -506,7 +508,7 @@ namespace Optimization.Solver.Gurobi650
                 dualValues = new Dictionary<string, double>();
                 foreach (var constr in _grbModel.GetConstrs())
                 {
-                    dualValues.Add(constr.Get(GRB.StringAttr.ConstrName), constr.Get(GRB.DoubleAttr.Pi));
+                    dualValues.Add(constr.Get(GRB.StringAttr.ConstrName), constr.Get(GRB.DoubleAttr.Pi) * (_model.Objectives.Any(o => o.Sense == ObjectiveSense.Maximize) ? -1.0 : 1.0));
                 }
             }
             else
@@ -524,7 +526,7 @@ namespace Optimization.Solver.Gurobi650
                         // in the result.
                         try
                         {
-                            dualValues.Add(constr.Get(GRB.StringAttr.ConstrName), constr.Get(GRB.DoubleAttr.Pi));
+                            dualValues.Add(constr.Get(GRB.StringAttr.ConstrName), constr.Get(GRB.DoubleAttr.Pi) * (_model.Objectives.Any(o => o.Sense == ObjectiveSense.Maximize) ? -1.0 : 1.0));
                         }
                         catch (GRBException)
                         {
