@@ -573,7 +573,8 @@ namespace Optimization
                 // Solvers are told, and the variable unregisters this model, before it leaves the
                 // dictionary, while _variables[name] can still be read.
                 if (NotifySolversIfModelChanges) {
-                    foreach (var registeredSolver in RegisteredSolvers) {
+                    // A copy is walked, since a solver may unregister when told.
+                    foreach (var registeredSolver in RegisteredSolvers.ToList()) {
                         registeredSolver.RemoveVariable(name);
                     }
                 }

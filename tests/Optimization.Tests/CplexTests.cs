@@ -204,6 +204,17 @@ namespace Optimization.Tests
             var solution = solver.Solve(model);
             Assert.Equal(3, solution.VariableValues["x"], 6);
             Assert.Equal(0.5, solution.VariableValues["y"], 6);
+            // Integer to continuous and back.
+            x.UpperBound = 3.5;
+            x.Type = VariableType.Continuous;
+            Assert.Equal(3.5, solver.Solve(model).VariableValues["x"], 6);
+            x.Type = VariableType.Integer;
+            Assert.Equal(3, solver.Solve(model).VariableValues["x"], 6);
+            // Removing c3 removes nv; later edits and a product of constants still reach the solve.
+            model.RemoveConstraint("c3");
+            y.UpperBound = 0.25;
+            model.AddConstraint(1 * y + (Expression)new ConstantExpression(2) * new ConstantExpression(3) <= 6.2, "c4");
+            Assert.Equal(0.2, solver.Solve(model).VariableValues["y"], 6);
             GurobiTests.AssertTheClearedModelIsLeft(solver, x);
         }
 

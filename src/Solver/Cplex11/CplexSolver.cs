@@ -27,6 +27,7 @@ namespace Optimization.Solver.Cplex11
         internal IExpressionVisitor<INumExpr> Ev;
         internal NumExprVisitor NumExprVisitor;
         internal Dictionary<string, INumVar> VariablesInCplex = new Dictionary<string, INumVar>();
+        internal Dictionary<INumVar, IConversion> ConversionsInCplex = new Dictionary<INumVar, IConversion>();
         internal Dictionary<string, IRange> ConstraintsInCplex;
         #region NativeMethods
         private const string DllLocation = "Cplex11.dll";
@@ -176,6 +177,8 @@ namespace Optimization.Solver.Cplex11
 
                 if (Model != null) ((ICanRegisterSolvers)Model).Register(this);
                 //Here we only support models with one objective, see docs
+                // The previous engine is ended before a new one replaces it.
+                if (Cplex != null) Cplex.End();
                 Cplex = new Cplex();
 
                 if (Output != null)
@@ -270,11 +273,10 @@ namespace Optimization.Solver.Cplex11
         {
             if (variableValues != null)
             {
-                // Values are paired with variables by position: the i-th value in the dictionary's
-                // enumeration order goes to the i-th Cplex variable, not by name. Both counts must
-                // match, e.g. three values for three variables; the zero-filled arrays supply
-                // empty reduced costs, slacks and duals of the same length.
-                var variables = VariablesInCplex.Values.ToArray();
+                // Each value goes to the Cplex variable of its name, so the dictionary may name
+                // some variables in any order; the zero-filled arrays supply empty reduced costs,
+                // slacks and duals of the same length.
+                var variables = variableValues.Keys.Select(name => VariablesInCplex[name]).ToArray();
                 var values = variableValues.Values.ToArray();
                 Cplex.SetVectors(values, new double[variableValues.Values.Count], variables, new double[variableValues.Values.Count], new double[variableValues.Values.Count], new IRange[variableValues.Values.Count]);
             }
@@ -354,10 +356,11 @@ namespace Optimization.Solver.Cplex11
 
         void ICanManipulateANativeSolver.RemoveVariable(string name)
         {
-            // Removing a variable drops the whole mirrored state and forgets the model, so the
+            // Removing a variable drops the whole mirrored state and leaves the model, so the
             // next Solve rebuilds from scratch instead of taking the incremental path.
             VariablesInCplex = new Dictionary<string, INumVar>();
             ConstraintsInCplex = new Dictionary<string, IRange>();
+            if (Model != null) ((ICanRegisterSolvers)Model).Unregister(this);
             Model = null;
         }
 
@@ -383,15 +386,20 @@ namespace Optimization.Solver.Cplex11
 
         void ICanManipulateANativeSolver.ChangeVariableType(string name, VariableType type)
         {
+            // A variable holds one conversion at a time: the earlier one is removed first, which
+            // leaves the variable at its own Type again.
+            IConversion conversion;
+            if (ConversionsInCplex.TryGetValue(VariablesInCplex[name], out conversion) && ConversionsInCplex.Remove(VariablesInCplex[name]))
+                Cplex.Remove(conversion);
             // Continuous to integer picks Bool only when bounds are exactly 0 and 1, matching
             // GetType; a request that matches the current type adds no conversion.
             if (type.Equals(VariableType.Continuous) && !(VariablesInCplex[name].Type).Equals(NumVarType.Float))
-                Cplex.Add(Cplex.Conversion(VariablesInCplex[name], NumVarType.Float));
+                Cplex.Add(ConversionsInCplex[VariablesInCplex[name]] = Cplex.Conversion(VariablesInCplex[name], NumVarType.Float));
             else if (type.Equals(VariableType.Integer) && (VariablesInCplex[name].Type).Equals(NumVarType.Float))
                     if (VariablesInCplex[name].LB == 0 && VariablesInCplex[name].UB == 1)
-                        Cplex.Add(Cplex.Conversion(VariablesInCplex[name], NumVarType.Bool));
+                        Cplex.Add(ConversionsInCplex[VariablesInCplex[name]] = Cplex.Conversion(VariablesInCplex[name], NumVarType.Bool));
                     else
-                        Cplex.Add(Cplex.Conversion(VariablesInCplex[name], NumVarType.Int));
+                        Cplex.Add(ConversionsInCplex[VariablesInCplex[name]] = Cplex.Conversion(VariablesInCplex[name], NumVarType.Int));
         }
 
         void ICanManipulateANativeSolver.ChangeConstraintLowerBound(string name, double lowerbound)
@@ -631,6 +639,8 @@ namespace Optimization.Solver.Cplex11
 
             Model = model;  
                 
+            // The previous engine is ended before a new one replaces it.
+            if (Cplex != null) Cplex.End();
             Cplex = new Cplex();
             Cplex.SetName(model.Name);
 
@@ -645,39 +655,83 @@ namespace Optimization.Solver.Cplex11
             int returnValue = -1;
             IntPtr _cpxEnv = IntPtr.Zero;
             IntPtr _cpxMdl = IntPtr.Zero;
+            double obj = 0.0;
+            try
+            {
+
+                _cpxEnv = CPXopenCPLEX(ref returnValue);
+                if (_cpxEnv == IntPtr.Zero)
+                    throw new InvalidOperationException("Error code " + returnValue + ": Could not open CPLEX environment.");
+
+                returnValue = -1;
+                _cpxMdl = CPXcreateprob(_cpxEnv, ref (returnValue),
+                                       Guid.NewGuid().ToString());
+                if (_cpxMdl == IntPtr.Zero)
+                    throw new InvalidOperationException("Error code " + returnValue + ": Failed to create model.");
+
+                returnValue = CPXreadcopyprob(_cpxEnv, _cpxMdl, inputFile, null);
+                if (returnValue != 0)
+                    throw new InvalidOperationException("Error code " + returnValue + ": Failed to import model.");
+
+                returnValue = CPXpreslvwrite(_cpxEnv, _cpxMdl, presolvedFile, ref obj);
+                if (returnValue != 0)
+                {
+                    var builder = new System.Text.StringBuilder(1024);
+                    CPXgeterrorstring(_cpxEnv, returnValue, builder);
+                    Console.Error.WriteLine(builder);
+                    // Only this one failure code yields null instead of an exception; the environment
+                    // and problem opened above are freed by the finally below.
+                    if (returnValue == 1103) // CPXERR_PRESLV_INFEAS
+                    {
+                        Console.Error.WriteLine("It is e.g. possible that the model is solved to optimality during the presolve or insufficient memory exists to complete the loading of the presolved problem.");
+                        return null;
+                    } 
+                    else
+                        throw new InvalidOperationException("Error code " + returnValue + ": Failed to write presolved model.");
+                }
+
+                if (_cpxMdl != IntPtr.Zero)
+                {
+                    returnValue = CPXfreeprob(_cpxEnv, ref (_cpxMdl));
+                    if (returnValue != 0)
+                        throw new InvalidOperationException("Error code " + returnValue + ": CPXfreeprob failed");
+                }
+                if (_cpxEnv != IntPtr.Zero)
+                {
+                    returnValue = CPXcloseCPLEX(ref (_cpxEnv));
+                    if (returnValue != 0)
+                        throw new InvalidOperationException("Error code " + returnValue + ": Could not close CPLEX environment.");
+                }
+          
+                        // A second native environment is opened to reload the presolved file and write
+                        // it back out as MPS under a new name, so the returned model is parsed from
+                        // the MPS file rather than the .pre file.
+                        returnValue = -1;
+            _cpxEnv = IntPtr.Zero;
+            _cpxMdl = IntPtr.Zero;
 
             _cpxEnv = CPXopenCPLEX(ref returnValue);
             if (_cpxEnv == IntPtr.Zero)
                 throw new InvalidOperationException("Error code " + returnValue + ": Could not open CPLEX environment.");
 
             returnValue = -1;
-            _cpxMdl = CPXcreateprob(_cpxEnv, ref (returnValue),
+            _cpxMdl = CPXcreateprob(_cpxEnv, ref returnValue,
                                    Guid.NewGuid().ToString());
             if (_cpxMdl == IntPtr.Zero)
                 throw new InvalidOperationException("Error code " + returnValue + ": Failed to create model.");
 
-            returnValue = CPXreadcopyprob(_cpxEnv, _cpxMdl, inputFile, null);
+            returnValue = CPXreadcopyprob(_cpxEnv, _cpxMdl, presolvedFile, null);
             if (returnValue != 0)
-                throw new InvalidOperationException("Error code " + returnValue + ": Failed to import model.");
+                throw new InvalidOperationException("Error code " + returnValue + ": Failed to import presolved model.");
 
-            double obj = 0.0;
-            returnValue = CPXpreslvwrite(_cpxEnv, _cpxMdl, presolvedFile, ref obj);
+            returnValue = CPXchgprobname(_cpxEnv, _cpxMdl, new System.Text.StringBuilder(model.Name).Append("presolved").ToString());
             if (returnValue != 0)
-            {
-                var builder = new System.Text.StringBuilder(1024);
-                CPXgeterrorstring(_cpxEnv, returnValue, builder);
-                Console.Error.WriteLine(builder);
-                // Only this one failure code yields null instead of an exception; the environment
-                // and problem opened above are not freed on this path, nor on any throw before the
-                // frees.
-                if (returnValue == 1103) // CPXERR_PRESLV_INFEAS
-                {
-                    Console.Error.WriteLine("It is e.g. possible that the model is solved to optimality during the presolve or insufficient memory exists to complete the loading of the presolved problem.");
-                    return null;
-                } 
-                else
-                    throw new InvalidOperationException("Error code " + returnValue + ": Failed to write presolved model.");
-            }
+                throw new InvalidOperationException("Error code " + returnValue + ": Failed to change the name of the presolved model.");
+
+            returnValue = CPXwriteprob(_cpxEnv, _cpxMdl, modelFile, null);
+
+            if (returnValue != 0)
+                throw new InvalidOperationException("Error code " + returnValue + ": Failed to write model to disk.");
 
             if (_cpxMdl != IntPtr.Zero)
             {
@@ -691,49 +745,13 @@ namespace Optimization.Solver.Cplex11
                 if (returnValue != 0)
                     throw new InvalidOperationException("Error code " + returnValue + ": Could not close CPLEX environment.");
             }
-          
-                    // A second native environment is opened to reload the presolved file and write
-                    // it back out as MPS under a new name, so the returned model is parsed from
-                    // the MPS file rather than the .pre file.
-                    returnValue = -1;
-        _cpxEnv = IntPtr.Zero;
-        _cpxMdl = IntPtr.Zero;
-
-        _cpxEnv = CPXopenCPLEX(ref returnValue);
-        if (_cpxEnv == IntPtr.Zero)
-            throw new InvalidOperationException("Error code " + returnValue + ": Could not open CPLEX environment.");
-
-        returnValue = -1;
-        _cpxMdl = CPXcreateprob(_cpxEnv, ref returnValue,
-                               Guid.NewGuid().ToString());
-        if (_cpxMdl == IntPtr.Zero)
-            throw new InvalidOperationException("Error code " + returnValue + ": Failed to create model.");
-
-        returnValue = CPXreadcopyprob(_cpxEnv, _cpxMdl, presolvedFile, null);
-        if (returnValue != 0)
-            throw new InvalidOperationException("Error code " + returnValue + ": Failed to import presolved model.");
-
-        returnValue = CPXchgprobname(_cpxEnv, _cpxMdl, new System.Text.StringBuilder(model.Name).Append("presolved").ToString());
-        if (returnValue != 0)
-            throw new InvalidOperationException("Error code " + returnValue + ": Failed to change the name of the presolved model.");
-
-        returnValue = CPXwriteprob(_cpxEnv, _cpxMdl, modelFile, null);
-
-        if (returnValue != 0)
-            throw new InvalidOperationException("Error code " + returnValue + ": Failed to write model to disk.");
-
-        if (_cpxMdl != IntPtr.Zero)
-        {
-            returnValue = CPXfreeprob(_cpxEnv, ref (_cpxMdl));
-            if (returnValue != 0)
-                throw new InvalidOperationException("Error code " + returnValue + ": CPXfreeprob failed");
-        }
-        if (_cpxEnv != IntPtr.Zero)
-        {
-            returnValue = CPXcloseCPLEX(ref (_cpxEnv));
-            if (returnValue != 0)
-                throw new InvalidOperationException("Error code " + returnValue + ": Could not close CPLEX environment.");
-        }
+            }
+            finally
+            {
+                // The handles of a step that failed are freed here; the frees above zero them.
+                if (_cpxMdl != IntPtr.Zero) CPXfreeprob(_cpxEnv, ref _cpxMdl);
+                if (_cpxEnv != IntPtr.Zero) CPXcloseCPLEX(ref _cpxEnv);
+            }
 
 
             #endregion

@@ -202,7 +202,10 @@ namespace Optimization.Solver.Cplex11
 
         private INumExpr TimesQuadratic(double factor, INumVar[] vars)
         {
-            // Any length other than two is treated as one variable, giving factor*x; two give the
+            // A product of constants alone is the constant factor.
+            if (vars.Length == 0)
+                return _cplex.LinearNumExpr(factor);
+            // Any other length but two is treated as one variable, giving factor*x; two give the
             // quadratic factor*x*y.
             if (vars.Length != 2)
             {

@@ -48,6 +48,7 @@ namespace Optimization.Solver.Cplex124
         /// earlier one.
         /// </summary>
         internal Dictionary<string, INumVar> VariablesInCplex = new Dictionary<string, INumVar>();
+        internal Dictionary<INumVar, IConversion> ConversionsInCplex = new Dictionary<INumVar, IConversion>();
         internal Dictionary<string, IConstraint> ConstraintsInCplex;
 
         private CplexSolverConfiguration _configuration;
@@ -265,6 +266,8 @@ namespace Optimization.Solver.Cplex124
                     #region Set up CPLEX
                     // A fresh native instance is made for each new model. The previous instance is
                     // not ended here; only Dispose calls End.
+                    // The previous engine is ended before a new one replaces it.
+                    if (Cplex != null) Cplex.End();
                     Cplex = new ILOG.CPLEX.Cplex();
                     if (Output != null)
                     {
@@ -375,10 +378,9 @@ namespace Optimization.Solver.Cplex124
         {
             if (variableValues != null)
             {
-                // Values are paired by position with VariablesInCplex.Values, so variableValues
-                // must list one value per variable in the same order the variables were added. The
+                // Each value goes to the Cplex variable of its name, in the dictionary's order. The
                 // zero-filled arrays are placeholders for the other SetVectors vectors.
-                Cplex.SetVectors(variableValues.Values.ToArray(), new double[variableValues.Values.Count], VariablesInCplex.Values.ToArray(), new double[variableValues.Values.Count], new double[variableValues.Values.Count], new IConstraint[variableValues.Values.Count]);
+                Cplex.SetVectors(variableValues.Values.ToArray(), new double[variableValues.Values.Count], variableValues.Keys.Select(name => VariablesInCplex[name]).ToArray(), new double[variableValues.Values.Count], new double[variableValues.Values.Count], new IConstraint[variableValues.Values.Count]);
             }
         }
 
@@ -458,13 +460,14 @@ namespace Optimization.Solver.Cplex124
         }
 
         /// <summary>
-        /// This only drops the bookkeeping and Model. The next Solve then treats any model as new
+        /// This drops the bookkeeping and leaves the Model. The next Solve then treats any model as new
         /// and rebuilds the native model completely.
         /// </summary>
         void ICanManipulateANativeSolver.RemoveVariable(string name)
         {
             VariablesInCplex = new Dictionary<string, INumVar>();
             ConstraintsInCplex = new Dictionary<string, IConstraint>();
+            if (Model != null) ((ICanRegisterSolvers)Model).Unregister(this);
             Model = null;
         }
 
@@ -495,11 +498,16 @@ namespace Optimization.Solver.Cplex124
         /// </summary>
         void ICanManipulateANativeSolver.ChangeVariableType(string name, VariableType type)
         {
+            // A variable holds one conversion at a time: the earlier one is removed first, which
+            // leaves the variable at its own Type again.
+            IConversion conversion;
+            if (ConversionsInCplex.TryGetValue(VariablesInCplex[name], out conversion) && ConversionsInCplex.Remove(VariablesInCplex[name]))
+                Cplex.Remove(conversion);
             if (type.Equals(VariableType.Continuous))
             {
                 if (!VariablesInCplex[name].Type.Equals(NumVarType.Float))
                 {
-                    Cplex.Add(Cplex.Conversion(VariablesInCplex[name], NumVarType.Float));
+                    Cplex.Add(ConversionsInCplex[VariablesInCplex[name]] = Cplex.Conversion(VariablesInCplex[name], NumVarType.Float));
                 }
             }
             else
@@ -510,11 +518,11 @@ namespace Optimization.Solver.Cplex124
                     {
                         if (VariablesInCplex[name].LB == 0 && VariablesInCplex[name].UB == 1)
                         {
-                            Cplex.Add(Cplex.Conversion(VariablesInCplex[name], NumVarType.Bool));
+                            Cplex.Add(ConversionsInCplex[VariablesInCplex[name]] = Cplex.Conversion(VariablesInCplex[name], NumVarType.Bool));
                         }
                         else
                         {
-                            Cplex.Add(Cplex.Conversion(VariablesInCplex[name], NumVarType.Int));
+                            Cplex.Add(ConversionsInCplex[VariablesInCplex[name]] = Cplex.Conversion(VariablesInCplex[name], NumVarType.Int));
                         }
                     }
                 }
@@ -752,6 +760,8 @@ namespace Optimization.Solver.Cplex124
             }
 
             Model = model;
+            // The previous engine is ended before a new one replaces it.
+            if (Cplex != null) Cplex.End();
             Cplex = new ILOG.CPLEX.Cplex();
             Cplex.SetName(model.Name);
             BuildUpInternalModel();
@@ -761,93 +771,102 @@ namespace Optimization.Solver.Cplex124
                 int statusP = -1;
                 IntPtr env = IntPtr.Zero;
                 IntPtr lp = IntPtr.Zero;
-
-                env = CPXopenCPLEX(ref statusP);
-                if (env == System.IntPtr.Zero)
-                {
-                    throw new InvalidOperationException("Error code " + statusP + ": Could not open CPLEX environment.");
-                }
-                statusP = -1;
-                lp = CPXcreateprob(env, ref statusP, Guid.NewGuid().ToString());
-                if (lp == System.IntPtr.Zero)
-                    throw new InvalidOperationException("Error code " + statusP + ": Failed to create model.");
-
-                // A null file type lets CPLEX infer the format from the file extension.
-                statusP = CPXreadcopyprob(env, lp, tempFileName2, null);
-                if (statusP != 0)
-                    throw new InvalidOperationException("Error code " + statusP + ": Failed to import model.");
                 double objOffset = 0.0;
-                // CPXpreslvwrite reports the constant objective offset removed by presolve; it is
-                // added back to the loaded objective below.
-                statusP = CPXpreslvwrite(env, lp, tempFileName3, ref objOffset);
-                if (statusP != 0)
+                try
                 {
-                    var cplexErrorBuffer = new StringBuilder(1024);
-                    CPXgeterrorstring(env, statusP, cplexErrorBuffer);
-                    Console.Error.WriteLine(cplexErrorBuffer);
-                    // For status 1103 the method returns null without freeing lp or closing env.
-                    if (statusP == 1103)
+
+                    env = CPXopenCPLEX(ref statusP);
+                    if (env == System.IntPtr.Zero)
                     {
-                        Console.Error.WriteLine("It is e.g. possible that the model is solved to optimality during the presolve or insufficient memory exists to complete the loading of the presolved problem.");
-                        return null;
+                        throw new InvalidOperationException("Error code " + statusP + ": Could not open CPLEX environment.");
                     }
-                    else
+                    statusP = -1;
+                    lp = CPXcreateprob(env, ref statusP, Guid.NewGuid().ToString());
+                    if (lp == System.IntPtr.Zero)
+                        throw new InvalidOperationException("Error code " + statusP + ": Failed to create model.");
+
+                    // A null file type lets CPLEX infer the format from the file extension.
+                    statusP = CPXreadcopyprob(env, lp, tempFileName2, null);
+                    if (statusP != 0)
+                        throw new InvalidOperationException("Error code " + statusP + ": Failed to import model.");
+                    // CPXpreslvwrite reports the constant objective offset removed by presolve; it is
+                    // added back to the loaded objective below.
+                    statusP = CPXpreslvwrite(env, lp, tempFileName3, ref objOffset);
+                    if (statusP != 0)
                     {
-                        throw new InvalidOperationException("Error code " + statusP + ": Failed to write presolved model.");
+                        var cplexErrorBuffer = new StringBuilder(1024);
+                        CPXgeterrorstring(env, statusP, cplexErrorBuffer);
+                        Console.Error.WriteLine(cplexErrorBuffer);
+                        // For status 1103 the method returns null without freeing lp or closing env.
+                        if (statusP == 1103)
+                        {
+                            Console.Error.WriteLine("It is e.g. possible that the model is solved to optimality during the presolve or insufficient memory exists to complete the loading of the presolved problem.");
+                            return null;
+                        }
+                        else
+                        {
+                            throw new InvalidOperationException("Error code " + statusP + ": Failed to write presolved model.");
+                        }
+                    }
+
+                    // The presolved file is complete at this point, so the first environment is closed
+                    // before a second one reads that file.
+                    if (lp != IntPtr.Zero)
+                    {
+                        statusP = CPXfreeprob(env, ref lp);
+                        if (statusP != 0)
+                            throw new InvalidOperationException("Error code " + statusP + ": CPXfreeprob failed");
+                    }
+
+                    if (env != IntPtr.Zero)
+                    {
+                        statusP = CPXcloseCPLEX(ref env);
+                        if (statusP != 0)
+                            throw new InvalidOperationException("Error code " + statusP + ": Could not close CPLEX environment.");
+                    }
+                    statusP = -1;
+                    env = IntPtr.Zero;
+                    lp = IntPtr.Zero;
+
+                    env = CPXopenCPLEX(ref statusP);
+                    if (env == System.IntPtr.Zero)
+                    {
+                        throw new InvalidOperationException("Error code " + statusP + ": Could not open CPLEX environment.");
+                    }
+                    statusP = -1;
+                    lp = CPXcreateprob(env, ref statusP, Guid.NewGuid().ToString());
+                    if (lp == System.IntPtr.Zero)
+                        throw new InvalidOperationException("Error code " + statusP + ": Failed to create model.");
+
+                    statusP = CPXreadcopyprob(env, lp, tempFileName3, null);
+                    if (statusP != 0)
+                        throw new InvalidOperationException("Error code " + statusP + ": Failed to import presolved model.");
+                    statusP = CPXchgprobname(env, lp,new StringBuilder(model.Name).Append("presolved").ToString());
+                    if (statusP != 0)
+                        throw new InvalidOperationException("Error code " + statusP + ": Failed to change the name of the presolved model.");
+                    statusP = CPXwriteprob(env, lp, tempFileName, null);
+                    if (statusP != 0)
+                        throw new InvalidOperationException("Error code " + statusP + ": Failed to write model to disk.");
+
+                    if (lp != IntPtr.Zero)
+                    {
+                        statusP = CPXfreeprob(env, ref lp);
+                        if (statusP != 0)
+                            throw new InvalidOperationException("Error code " + statusP + ": CPXfreeprob failed");
+                    }
+
+                    if (env != IntPtr.Zero)
+                    {
+                        statusP = CPXcloseCPLEX(ref env);
+                        if (statusP != 0)
+                            throw new InvalidOperationException("Error code " + statusP + ": Could not close CPLEX environment.");
                     }
                 }
-
-                // The presolved file is complete at this point, so the first environment is closed
-                // before a second one reads that file.
-                if (lp != IntPtr.Zero)
+                finally
                 {
-                    statusP = CPXfreeprob(env, ref lp);
-                    if (statusP != 0)
-                        throw new InvalidOperationException("Error code " + statusP + ": CPXfreeprob failed");
-                }
-
-                if (env != IntPtr.Zero)
-                {
-                    statusP = CPXcloseCPLEX(ref env);
-                    if (statusP != 0)
-                        throw new InvalidOperationException("Error code " + statusP + ": Could not close CPLEX environment.");
-                }
-                statusP = -1;
-                env = IntPtr.Zero;
-                lp = IntPtr.Zero;
-
-                env = CPXopenCPLEX(ref statusP);
-                if (env == System.IntPtr.Zero)
-                {
-                    throw new InvalidOperationException("Error code " + statusP + ": Could not open CPLEX environment.");
-                }
-                statusP = -1;
-                lp = CPXcreateprob(env, ref statusP, Guid.NewGuid().ToString());
-                if (lp == System.IntPtr.Zero)
-                    throw new InvalidOperationException("Error code " + statusP + ": Failed to create model.");
-
-                statusP = CPXreadcopyprob(env, lp, tempFileName3, null);
-                if (statusP != 0)
-                    throw new InvalidOperationException("Error code " + statusP + ": Failed to import presolved model.");
-                statusP = CPXchgprobname(env, lp,new StringBuilder(model.Name).Append("presolved").ToString());
-                if (statusP != 0)
-                    throw new InvalidOperationException("Error code " + statusP + ": Failed to change the name of the presolved model.");
-                statusP = CPXwriteprob(env, lp, tempFileName, null);
-                if (statusP != 0)
-                    throw new InvalidOperationException("Error code " + statusP + ": Failed to write model to disk.");
-
-                if (lp != IntPtr.Zero)
-                {
-                    statusP = CPXfreeprob(env, ref lp);
-                    if (statusP != 0)
-                        throw new InvalidOperationException("Error code " + statusP + ": CPXfreeprob failed");
-                }
-
-                if (env != IntPtr.Zero)
-                {
-                    statusP = CPXcloseCPLEX(ref env);
-                    if (statusP != 0)
-                        throw new InvalidOperationException("Error code " + statusP + ": Could not close CPLEX environment.");
+                    // The handles of a step that failed are freed here; the frees above zero them.
+                    if (lp != IntPtr.Zero) CPXfreeprob(env, ref lp);
+                    if (env != IntPtr.Zero) CPXcloseCPLEX(ref env);
                 }
                 // This ends with no model loaded in the managed solver, so the next Solve will
                 // rebuild.

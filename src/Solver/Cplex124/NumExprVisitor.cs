@@ -206,6 +206,9 @@ namespace Optimization.Solver.Cplex124
         /// </summary>
         private INumExpr TimesQuadratic(double factor, INumVar[] vars)
         {
+            // A product of constants alone is the constant factor.
+            if (vars.Length == 0)
+                return this._cplex.LinearNumExpr(factor);
             if (vars.Length == 2)
             {
                 return this._cplex.Prod(factor, vars[0], vars[1]);

@@ -234,6 +234,8 @@ namespace Optimization.Solver.Cplex125
                     Model = model;
                     ((ICanRegisterSolvers)Model)?.Register(this);
 
+                    // The previous engine is ended before a new one replaces it.
+                    if (Cplex != null) Cplex.End();
                     Cplex = new Cplex();
 
                     if (Output != null)
@@ -340,12 +342,11 @@ namespace Optimization.Solver.Cplex125
         {
             if (variableValues != null)
             {
-                // Start values are matched to variables by position: the n-th value goes to the
-                // n-th entry of VariablesInCplex. The dictionary must list values in the order in
-                // which variables were added, and have the same count.
+                // Start values are matched to variables by name: each value goes to the Cplex
+                // variable its key names, in the dictionary's order.
                 Cplex.SetVectors(variableValues.Values.ToArray(),
                                  new double[variableValues.Values.Count],
-                                 VariablesInCplex.Values.ToArray(),
+                                 variableValues.Keys.Select(name => VariablesInCplex[name]).ToArray(),
                                  new double[variableValues.Values.Count],
                                  new double[variableValues.Values.Count],
                                  new IRange[variableValues.Values.Count]);
@@ -440,6 +441,7 @@ namespace Optimization.Solver.Cplex125
         {
             VariablesInCplex = new Dictionary<string, INumVar>();
             ConstraintsInCplex = new Dictionary<string, IRange>();
+            if (Model != null) ((ICanRegisterSolvers)Model).Unregister(this);
             Model = null;
         }
 
@@ -465,9 +467,14 @@ namespace Optimization.Solver.Cplex125
 
         void ICanManipulateANativeSolver.ChangeVariableType(string name, VariableType type)
         {
+            // A variable holds one conversion at a time: the earlier one is removed first, which
+            // leaves the variable at its own Type again.
+            IConversion conversion;
+            if (ConversionsInCplex.TryGetValue(VariablesInCplex[name], out conversion) && ConversionsInCplex.Remove(VariablesInCplex[name]))
+                Cplex.Remove(conversion);
             if (type.Equals(VariableType.Continuous) && !VariablesInCplex[name].Type.Equals(NumVarType.Float))
             {
-                Cplex.Add(Cplex.Conversion(VariablesInCplex[name], NumVarType.Float));
+                Cplex.Add(ConversionsInCplex[VariablesInCplex[name]] = Cplex.Conversion(VariablesInCplex[name], NumVarType.Float));
             }
             else if (type.Equals(VariableType.Integer) && VariablesInCplex[name].Type.Equals(NumVarType.Float))
             {
@@ -476,11 +483,11 @@ namespace Optimization.Solver.Cplex125
                 // variable in place.
                 if (VariablesInCplex[name].LB == 0 && VariablesInCplex[name].UB == 1)
                 {
-                    Cplex.Add(Cplex.Conversion(VariablesInCplex[name], NumVarType.Bool));
+                    Cplex.Add(ConversionsInCplex[VariablesInCplex[name]] = Cplex.Conversion(VariablesInCplex[name], NumVarType.Bool));
                 }
                 else
                 {
-                    Cplex.Add(Cplex.Conversion(VariablesInCplex[name], NumVarType.Int));
+                    Cplex.Add(ConversionsInCplex[VariablesInCplex[name]] = Cplex.Conversion(VariablesInCplex[name], NumVarType.Int));
                 }
             }
         }
@@ -561,6 +568,7 @@ namespace Optimization.Solver.Cplex125
 
         internal NumExprVisitor NumExprVisitor;
         internal Dictionary<string, INumVar> VariablesInCplex = new Dictionary<string, INumVar>();
+        internal Dictionary<INumVar, IConversion> ConversionsInCplex = new Dictionary<INumVar, IConversion>();
         internal Dictionary<string, IRange> ConstraintsInCplex;
 
         private Solution SolveAndPrepairSolution(INumVar[] numVars, DateTime overallWallTimeStart)
@@ -746,6 +754,8 @@ namespace Optimization.Solver.Cplex125
                 this.ClearLastModel();
             }
             this.Model = model;
+            // The previous engine is ended before a new one replaces it.
+            if (this.Cplex != null) this.Cplex.End();
             this.Cplex = new Cplex();
 
             Cplex.SetName(model.Name);
@@ -757,120 +767,129 @@ namespace Optimization.Solver.Cplex125
             Int32 status = -1;
             IntPtr env = IntPtr.Zero;
             IntPtr lp = IntPtr.Zero;
-
-            // Two separate native environments are used. The first reads the exported MPS and
-            // writes the presolved .pre file. The second reads the .pre file back and writes it as
-            // a plain model file that Model.Load can parse.
-            env = CPXopenCPLEX(ref status);
-            if (env == IntPtr.Zero)
-            {
-                throw new InvalidOperationException("Error code " + status + ": Could not open CPLEX environment.");
-            }
-
-            status = -1;
-            lp = CPXcreateprob(env, ref status, Guid.NewGuid().ToString());
-            if (lp == IntPtr.Zero)
-            {
-                throw new InvalidOperationException("Error code " + status + ": Failed to create model.");
-            }
-
-            status = CPXreadcopyprob(env, lp, pathfile, null);
-            if (status != 0)
-            {
-                throw new InvalidOperationException("Error code " + status + ": Failed to import model.");
-            }
-
             double objoff = 0.0;
-            // CPXpreslvwrite reports in objoff the constant that presolve moved out of the
-            // objective. It is added back to the loaded model below so its objective values match
-            // the original. For example, fixed variables that contribute 5 give objoff = 5.
-            status = CPXpreslvwrite(env, lp, pathpre, ref objoff);
-            if (status != 0)
+            try
             {
-                StringBuilder errbuf = new StringBuilder(1024);
-                CPXgeterrorstring(env, status, errbuf);
-                Console.Error.WriteLine(errbuf);
-                // Status 1103 means presolve did not finish. This returns null instead of
-                // throwing, so callers must handle a null presolved model.
-                if (status == 1103) // presolve failed to complete
-                {
-                    Console.Error.WriteLine("It is e.g. possible that the model is solved to " +
-                        "optimality during the presolve or insufficient memory exists to complete " +
-                        "the loading of the presolved problem.");
-                    return null;
-                }
-                throw new InvalidOperationException("Error code " + status + ": Failed to write presolved model.");
-            }
 
-            if (lp != IntPtr.Zero)
-            {
-                status = CPXfreeprob(env, ref lp);
+                // Two separate native environments are used. The first reads the exported MPS and
+                // writes the presolved .pre file. The second reads the .pre file back and writes it as
+                // a plain model file that Model.Load can parse.
+                env = CPXopenCPLEX(ref status);
+                if (env == IntPtr.Zero)
+                {
+                    throw new InvalidOperationException("Error code " + status + ": Could not open CPLEX environment.");
+                }
+
+                status = -1;
+                lp = CPXcreateprob(env, ref status, Guid.NewGuid().ToString());
+                if (lp == IntPtr.Zero)
+                {
+                    throw new InvalidOperationException("Error code " + status + ": Failed to create model.");
+                }
+
+                status = CPXreadcopyprob(env, lp, pathfile, null);
                 if (status != 0)
                 {
-                    throw new InvalidOperationException("Error code " + status + ": CPXfreeprob failed");
+                    throw new InvalidOperationException("Error code " + status + ": Failed to import model.");
                 }
-            }
 
-            if (env != IntPtr.Zero)
-            {
-                status = CPXcloseCPLEX(ref env);
+                // CPXpreslvwrite reports in objoff the constant that presolve moved out of the
+                // objective. It is added back to the loaded model below so its objective values match
+                // the original. For example, fixed variables that contribute 5 give objoff = 5.
+                status = CPXpreslvwrite(env, lp, pathpre, ref objoff);
                 if (status != 0)
                 {
-                    throw new InvalidOperationException("Error code " + status + ": Could not close CPLEX environment.");
+                    StringBuilder errbuf = new StringBuilder(1024);
+                    CPXgeterrorstring(env, status, errbuf);
+                    Console.Error.WriteLine(errbuf);
+                    // Status 1103 means presolve did not finish. This returns null instead of
+                    // throwing, so callers must handle a null presolved model.
+                    if (status == 1103) // presolve failed to complete
+                    {
+                        Console.Error.WriteLine("It is e.g. possible that the model is solved to " +
+                            "optimality during the presolve or insufficient memory exists to complete " +
+                            "the loading of the presolved problem.");
+                        return null;
+                    }
+                    throw new InvalidOperationException("Error code " + status + ": Failed to write presolved model.");
                 }
-            }
 
-            status = -1;
-            env = IntPtr.Zero;
-            lp = IntPtr.Zero;
+                if (lp != IntPtr.Zero)
+                {
+                    status = CPXfreeprob(env, ref lp);
+                    if (status != 0)
+                    {
+                        throw new InvalidOperationException("Error code " + status + ": CPXfreeprob failed");
+                    }
+                }
 
-            env = CPXopenCPLEX(ref status);
-            if (env == IntPtr.Zero)
-            {
-                throw new InvalidOperationException("Error code " + status + ": Could not open CPLEX environment.");
-            }
+                if (env != IntPtr.Zero)
+                {
+                    status = CPXcloseCPLEX(ref env);
+                    if (status != 0)
+                    {
+                        throw new InvalidOperationException("Error code " + status + ": Could not close CPLEX environment.");
+                    }
+                }
 
-            status = -1;
-            lp = CPXcreateprob(env, ref status, Guid.NewGuid().ToString());
-            if (lp == IntPtr.Zero)
-            {
-                throw new InvalidOperationException("Error code " + status + ": Failed to create model.");
-            }
+                status = -1;
+                env = IntPtr.Zero;
+                lp = IntPtr.Zero;
 
-            status = CPXreadcopyprob(env, lp, pathpre, null);
-            if (status != 0)
-            {
-                throw new InvalidOperationException("Error code " + status + ": Failed to import presolved model.");
-            }
+                env = CPXopenCPLEX(ref status);
+                if (env == IntPtr.Zero)
+                {
+                    throw new InvalidOperationException("Error code " + status + ": Could not open CPLEX environment.");
+                }
 
-            status = CPXchgprobname(env, lp, new StringBuilder(model.Name).Append("presolved").ToString());
-            if (status != 0)
-            {
-                throw new InvalidOperationException("Error code " + status + ": Failed to change the name of the presolved model.");
-            }
+                status = -1;
+                lp = CPXcreateprob(env, ref status, Guid.NewGuid().ToString());
+                if (lp == IntPtr.Zero)
+                {
+                    throw new InvalidOperationException("Error code " + status + ": Failed to create model.");
+                }
 
-            status = CPXwriteprob(env, lp, path2file, null);
-            if (status != 0)
-            {
-                throw new InvalidOperationException("Error code " + status + ": Failed to write model to disk.");
-            }
-
-            if (lp != IntPtr.Zero)
-            {
-                status = CPXfreeprob(env, ref lp);
+                status = CPXreadcopyprob(env, lp, pathpre, null);
                 if (status != 0)
                 {
-                    throw new InvalidOperationException("Error code " + status + ": CPXfreeprob failed");
+                    throw new InvalidOperationException("Error code " + status + ": Failed to import presolved model.");
                 }
-            }
 
-            if (env != IntPtr.Zero)
-            {
-                status = CPXcloseCPLEX(ref env);
+                status = CPXchgprobname(env, lp, new StringBuilder(model.Name).Append("presolved").ToString());
                 if (status != 0)
                 {
-                    throw new InvalidOperationException("Error code " + status + ": Could not close CPLEX environment.");
+                    throw new InvalidOperationException("Error code " + status + ": Failed to change the name of the presolved model.");
                 }
+
+                status = CPXwriteprob(env, lp, path2file, null);
+                if (status != 0)
+                {
+                    throw new InvalidOperationException("Error code " + status + ": Failed to write model to disk.");
+                }
+
+                if (lp != IntPtr.Zero)
+                {
+                    status = CPXfreeprob(env, ref lp);
+                    if (status != 0)
+                    {
+                        throw new InvalidOperationException("Error code " + status + ": CPXfreeprob failed");
+                    }
+                }
+
+                if (env != IntPtr.Zero)
+                {
+                    status = CPXcloseCPLEX(ref env);
+                    if (status != 0)
+                    {
+                        throw new InvalidOperationException("Error code " + status + ": Could not close CPLEX environment.");
+                    }
+                }
+            }
+            finally
+            {
+                // The handles of a step that failed are freed here; the frees above zero them.
+                if (lp != IntPtr.Zero) CPXfreeprob(env, ref lp);
+                if (env != IntPtr.Zero) CPXcloseCPLEX(ref env);
             }
 
             // The internal model built for export is cleared before loading, so the solver holds

@@ -154,6 +154,9 @@ namespace Optimization.Solver.Cplex125
         /// </summary>
         private INumExpr TimesQuadratic(double factor, INumVar[] vars)
         {
+            // A product of constants alone is the constant factor.
+            if (vars.Length == 0)
+                return _cplex.LinearNumExpr(factor);
             if (vars.Length != 2)
                 return _cplex.Prod(factor, vars[0]);
             return _cplex.Prod(factor, vars[0], vars[1]);

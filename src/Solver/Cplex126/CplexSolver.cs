@@ -92,6 +92,7 @@ namespace Optimization.Solver.Cplex126
 		internal IExpressionVisitor<INumExpr> Ev;
 		internal NumExprVisitor NumExprVisitor;
 		internal Dictionary<string, INumVar> VariablesInCplex = new Dictionary<string, INumVar>();
+		internal Dictionary<INumVar, IConversion> ConversionsInCplex = new Dictionary<INumVar, IConversion>();
 		internal Dictionary<string, IRange> ConstraintsInCplex;
 
 		#endregion
@@ -211,6 +212,8 @@ namespace Optimization.Solver.Cplex126
 					(Model as ICanRegisterSolvers).Register(this);
 				}
 
+				// The previous engine is ended before a new one replaces it.
+				if (Cplex != null) Cplex.End();
 				Cplex = new ILOG.CPLEX.Cplex();
 				if (Output != null) 
 				{
@@ -318,11 +321,10 @@ namespace Optimization.Solver.Cplex126
 		{
 			if (variableValues != null)
 			{
-				// The value array and the variable array must be the same length; a dictionary
-				// with a different count than the model's variables makes the engine reject the
-				// call.
+				// Each value goes to the Cplex variable its key names, in the dictionary's order,
+				// so the value and variable arrays have the same length.
 				Cplex.SetVectors(variableValues.Values.ToArray(), new double[variableValues.Values.Count],
-					VariablesInCplex.Values.ToArray(), new double[variableValues.Values.Count],
+					variableValues.Keys.Select(name => VariablesInCplex[name]).ToArray(), new double[variableValues.Values.Count],
 					new double[variableValues.Values.Count], new IRange[variableValues.Values.Count]);
 			}
 		}
@@ -394,13 +396,14 @@ namespace Optimization.Solver.Cplex126
 		}
 
 		/// <summary>
-		/// Only the local bookkeeping is dropped here; setting Model to null forces the next Solve
+		/// The local bookkeeping is dropped and the model left here; setting Model to null forces the next Solve
 		/// to rebuild the whole engine model.
 		/// </summary>
 		void ICanManipulateANativeSolver.RemoveVariable(string name)
 		{
             VariablesInCplex = new Dictionary<string, INumVar>();
             ConstraintsInCplex = new Dictionary<string, IRange>();
+            if (Model != null) ((ICanRegisterSolvers)Model).Unregister(this);
             Model = null;
 		}
 
@@ -425,21 +428,26 @@ namespace Optimization.Solver.Cplex126
 
 		void ICanManipulateANativeSolver.ChangeVariableType(string name, VariableType type)
 		{
+			// A variable holds one conversion at a time: the earlier one is removed first, which
+			// leaves the variable at its own Type again.
+			IConversion conversion;
+			if (ConversionsInCplex.TryGetValue(VariablesInCplex[name], out conversion) && ConversionsInCplex.Remove(VariablesInCplex[name]))
+				Cplex.Remove(conversion);
 			// The type is changed by adding a conversion object and the variable is left as it is;
 			// integers with bounds 0 and 1 become Bool, matching GetType.
 			if (type.Equals(VariableType.Continuous) && !VariablesInCplex[name].Type.Equals(NumVarType.Float))
 			{
-				Cplex.Add(Cplex.Conversion(VariablesInCplex[name], NumVarType.Float));
+				Cplex.Add(ConversionsInCplex[VariablesInCplex[name]] = Cplex.Conversion(VariablesInCplex[name], NumVarType.Float));
 			}
 			else if (type.Equals(VariableType.Integer) && VariablesInCplex[name].Type.Equals(NumVarType.Float))
 			{
 				if (VariablesInCplex[name].LB == 0 && VariablesInCplex[name].UB == 1)
 				{
-					Cplex.Add(Cplex.Conversion(VariablesInCplex[name], NumVarType.Bool));
+					Cplex.Add(ConversionsInCplex[VariablesInCplex[name]] = Cplex.Conversion(VariablesInCplex[name], NumVarType.Bool));
 				}
 				else
 				{
-					Cplex.Add(Cplex.Conversion(VariablesInCplex[name], NumVarType.Int));
+					Cplex.Add(ConversionsInCplex[VariablesInCplex[name]] = Cplex.Conversion(VariablesInCplex[name], NumVarType.Int));
 				}
 			}
 		}
@@ -682,6 +690,8 @@ namespace Optimization.Solver.Cplex126
 				ClearLastModel();
 			}
 			Model = model;
+			// The previous engine is ended before a new one replaces it.
+			if (Cplex != null) Cplex.End();
 			Cplex = new ILOG.CPLEX.Cplex();
 			Cplex.SetName(model.Name);
 
@@ -691,112 +701,121 @@ namespace Optimization.Solver.Cplex126
 			int status = -1;
 			IntPtr env = IntPtr.Zero;
 			IntPtr lp = IntPtr.Zero;
-
-			env = CPXopenCPLEX(ref status);
-
-			if (env == IntPtr.Zero)
-			{
-				throw new InvalidOperationException("Error code " + status + ": Could not open CPLEX environment.");
-			}
-			status = -1;
-			var p_env = env;
-			var probname = Guid.NewGuid().ToString();
-			lp = CPXcreateprob(p_env, ref status, probname.ToString());
-			if (lp == IntPtr.Zero)
-			{
-				throw new InvalidOperationException("Error code " + status + ": Failed to create model.");
-			}
-			status = CPXreadcopyprob(env, lp, tempPresolveFilename, null);
-			if (status != 0)
-			{
-				throw new InvalidOperationException("Error code " + status + ": Failed to import model.");
-			}
 			double objOffset = 0;
-			// The presolve drops an objective constant, and that constant is added back to the
-			// loaded objective at the end.
-			status = CPXpreslvwrite(env, lp, tempPreSolveRefiledFilename, ref objOffset);
-			if (status != 0)
+			try
 			{
-				var buffer = new StringBuilder(1024);
-				CPXgeterrorstring(env, status, buffer);
-				Console.Error.WriteLine(buffer);
-				// For this status code the method returns null instead of throwing.
-				if (status == 1103)
-				{
-					Console.Error.WriteLine("It is e.g. possible that the model is solved to optimality during the presolve or insufficient memory exists to complete the loading of the presolved problem.");
 
-					return null;
+				env = CPXopenCPLEX(ref status);
+
+				if (env == IntPtr.Zero)
+				{
+					throw new InvalidOperationException("Error code " + status + ": Could not open CPLEX environment.");
 				}
-				throw new InvalidOperationException("Error code " + status + ": Failed to write presolved model.");
-			}
-			if (lp != IntPtr.Zero)
-			{
-				status = CPXfreeprob(env, ref lp);
+				status = -1;
+				var p_env = env;
+				var probname = Guid.NewGuid().ToString();
+				lp = CPXcreateprob(p_env, ref status, probname.ToString());
+				if (lp == IntPtr.Zero)
+				{
+					throw new InvalidOperationException("Error code " + status + ": Failed to create model.");
+				}
+				status = CPXreadcopyprob(env, lp, tempPresolveFilename, null);
 				if (status != 0)
 				{
-					throw new InvalidOperationException("Error code " + status + ": " + "CPXfreeprob failed");
+					throw new InvalidOperationException("Error code " + status + ": Failed to import model.");
 				}
-			}
-			if (env != IntPtr.Zero)
-			{
-				status = CPXcloseCPLEX(ref env);
+				// The presolve drops an objective constant, and that constant is added back to the
+				// loaded objective at the end.
+				status = CPXpreslvwrite(env, lp, tempPreSolveRefiledFilename, ref objOffset);
 				if (status != 0)
 				{
-					throw new InvalidOperationException("Error code " + status + ": " + "Could not close CPLEX environment.");
+					var buffer = new StringBuilder(1024);
+					CPXgeterrorstring(env, status, buffer);
+					Console.Error.WriteLine(buffer);
+					// For this status code the method returns null instead of throwing.
+					if (status == 1103)
+					{
+						Console.Error.WriteLine("It is e.g. possible that the model is solved to optimality during the presolve or insufficient memory exists to complete the loading of the presolved problem.");
+
+						return null;
+					}
+					throw new InvalidOperationException("Error code " + status + ": Failed to write presolved model.");
 				}
-			}
+				if (lp != IntPtr.Zero)
+				{
+					status = CPXfreeprob(env, ref lp);
+					if (status != 0)
+					{
+						throw new InvalidOperationException("Error code " + status + ": " + "CPXfreeprob failed");
+					}
+				}
+				if (env != IntPtr.Zero)
+				{
+					status = CPXcloseCPLEX(ref env);
+					if (status != 0)
+					{
+						throw new InvalidOperationException("Error code " + status + ": " + "Could not close CPLEX environment.");
+					}
+				}
 
-			// A second environment is opened because the written presolved file has to be reread
-			// as an ordinary problem before it can be saved as MPS.
-			status = -1;
-			env = IntPtr.Zero;
-			lp = IntPtr.Zero;
+				// A second environment is opened because the written presolved file has to be reread
+				// as an ordinary problem before it can be saved as MPS.
+				status = -1;
+				env = IntPtr.Zero;
+				lp = IntPtr.Zero;
 
-			env = CPXopenCPLEX(ref status);
-			if (env == IntPtr.Zero)
-			{
-				throw new InvalidOperationException("Error code " + status + ": Could not open CPLEX environment.");
-			}
-			status = -1;
-			p_env = env;
-			probname = Guid.NewGuid().ToString();
-			lp = CPXcreateprob(p_env, ref status, probname.ToString());
-			if (lp == IntPtr.Zero)
-			{
-				throw new InvalidOperationException("Error code " + status + ": Failed to create model.");
-			}
-			status = CPXreadcopyprob(env, lp, tempPreSolveRefiledFilename, null);
-			if (status != 0)
-			{
-				throw new InvalidOperationException("Error code " + status + ": Failed to import presolved model.");
-			}
-			//give the presolved model a (fictional) name
-			status = CPXchgprobname(env, lp, new StringBuilder(model.Name).Append("presolved").ToString());
-			if (status != 0)
-			{
-				throw new InvalidOperationException("Error code " + status + ": Failed to change the name of the presolved model.");
-			}
-
-			status = CPXwriteprob(env, lp, tempFilename, null);
-			if (status != 0)
-			{
-				throw new InvalidOperationException("Error code " + status + ": Failed to write model to disk.");
-			}
-			if (lp != IntPtr.Zero)
-			{
-				status = CPXfreeprob(env, ref lp);
+				env = CPXopenCPLEX(ref status);
+				if (env == IntPtr.Zero)
+				{
+					throw new InvalidOperationException("Error code " + status + ": Could not open CPLEX environment.");
+				}
+				status = -1;
+				p_env = env;
+				probname = Guid.NewGuid().ToString();
+				lp = CPXcreateprob(p_env, ref status, probname.ToString());
+				if (lp == IntPtr.Zero)
+				{
+					throw new InvalidOperationException("Error code " + status + ": Failed to create model.");
+				}
+				status = CPXreadcopyprob(env, lp, tempPreSolveRefiledFilename, null);
 				if (status != 0)
 				{
-					throw new InvalidOperationException("Error code " + status + ": " + "CPXfreeprob failed");
+					throw new InvalidOperationException("Error code " + status + ": Failed to import presolved model.");
 				}
-			}
-			if (env != IntPtr.Zero)
-			{
-				status = CPXcloseCPLEX(ref env);
+				//give the presolved model a (fictional) name
+				status = CPXchgprobname(env, lp, new StringBuilder(model.Name).Append("presolved").ToString());
 				if (status != 0)
 				{
-					throw new InvalidOperationException("Error code " + status + ": " + "Could not close CPLEX environment.");
+					throw new InvalidOperationException("Error code " + status + ": Failed to change the name of the presolved model.");
 				}
+
+				status = CPXwriteprob(env, lp, tempFilename, null);
+				if (status != 0)
+				{
+					throw new InvalidOperationException("Error code " + status + ": Failed to write model to disk.");
+				}
+				if (lp != IntPtr.Zero)
+				{
+					status = CPXfreeprob(env, ref lp);
+					if (status != 0)
+					{
+						throw new InvalidOperationException("Error code " + status + ": " + "CPXfreeprob failed");
+					}
+				}
+				if (env != IntPtr.Zero)
+				{
+					status = CPXcloseCPLEX(ref env);
+					if (status != 0)
+					{
+						throw new InvalidOperationException("Error code " + status + ": " + "Could not close CPLEX environment.");
+					}
+				}
+			}
+			finally
+			{
+				// The handles of a step that failed are freed here; the frees above zero them.
+				if (lp != IntPtr.Zero) CPXfreeprob(env, ref lp);
+				if (env != IntPtr.Zero) CPXcloseCPLEX(ref env);
 			}
 			// The engine model is cleared before loading, so the solver holds no model afterwards.
 			ClearLastModel();
