@@ -68,6 +68,8 @@ namespace Optimization.Tests
             Variable x, y;
             var model = Mip(out x, out y);
             var solver = Create(version);
+            // Nothing to clear yet.
+            solver.ClearLastModel();
             solver.Solve(model);
             x.UpperBound = 2;
             // A new variable reaches the solver before the constraint that uses it.

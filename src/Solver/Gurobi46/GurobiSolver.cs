@@ -88,8 +88,11 @@ namespace Optimization.Solver.Gurobi46
             {
                 if (_model != null) ((ICanRegisterSolvers)_model).Unregister(this);
                 _model = null;
-                // This throws if no model has been loaded yet.
-                _grbModel.Reset();
+                if (_grbModel != null)
+                {
+                    _grbModel.Reset();
+                    _grbModel.Dispose();
+                }
                 _grbModel = null;
                 _variablesInGurobi = new Dictionary<string, GRBVar>();
                 GC.Collect();
@@ -141,6 +144,8 @@ namespace Optimization.Solver.Gurobi46
                 _model = model;
                 if (_model != null) ((ICanRegisterSolvers)_model).Register(this);
 
+                // The native model of the previous solve is freed before it is replaced.
+                if (_grbModel != null) _grbModel.Dispose();
                 _grbModel = new GRBModel(_gurobiEnvironment);
                 ConfigureCallbacks();
 
@@ -816,6 +821,7 @@ namespace Optimization.Solver.Gurobi46
                     {
                     }
                 }
+                fixedModel.Dispose();
             }
             return dualValues;
         }

@@ -106,13 +106,17 @@ namespace Optimization.Solver.Gurobi50
 
         public void ClearLastModel()
         {
-            // Reset discards the native solution information before the model is dropped. Calling
-            // this before any Solve leaves _grbModel null.
+            // Reset discards the native solution information and Dispose frees the model before
+            // it is dropped. Before any Solve there is no model to free.
             if (!IsBusy)
             {
                 if (_model != null) ((ICanRegisterSolvers)_model).Unregister(this);
                 _model = null;
-                _grbModel.Reset();
+                if (_grbModel != null)
+                {
+                    _grbModel.Reset();
+                    _grbModel.Dispose();
+                }
                 _grbModel = null;
                 _variablesInGurobi = new Dictionary<string, GRBVar>();
                 GC.Collect();
@@ -165,6 +169,8 @@ namespace Optimization.Solver.Gurobi50
 
                 // A fresh native model is created on the shared environment for each rebuild. The
                 // previous one is simply dropped, not disposed.
+                // The native model of the previous solve is freed before it is replaced.
+                if (_grbModel != null) _grbModel.Dispose();
                 _grbModel = new GRBModel(_gurobiEnvironment);
 
 
@@ -574,6 +580,7 @@ namespace Optimization.Solver.Gurobi50
                     {
                     }
                 }
+                fixedModel.Dispose();
             }
             return dualValues;
         }

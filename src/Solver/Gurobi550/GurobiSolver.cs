@@ -114,7 +114,11 @@ namespace Optimization.Solver.Gurobi550
 			}
 			if (_model != null) ((ICanRegisterSolvers)_model).Unregister(this);
 			_model = null;
-			_grbModel.Reset();
+			if (_grbModel != null)
+			{
+				_grbModel.Reset();
+				_grbModel.Dispose();
+			}
 			_grbModel = null;
 			// The name map is cleared along with the model, so the next Solve rebuilds everything.
 			_variablesInGurobi = new Dictionary<string, GRBVar>();
@@ -163,6 +167,8 @@ namespace Optimization.Solver.Gurobi550
 					{
 						((ICanRegisterSolvers) _model).Register(this);
 					}
+					// The native model of the previous solve is freed before it is replaced.
+					if (_grbModel != null) _grbModel.Dispose();
 					_grbModel = new GRBModel(_gurobiEnvironment);
 					ConfigureCallbacks();
 					_variablesInGurobi = new Dictionary<string, GRBVar>();
@@ -549,6 +555,7 @@ namespace Optimization.Solver.Gurobi550
 					{ // GRB sometimes aborts when fetching the value of constraints
 					}
 				}
+				fixedModel.Dispose();
 			}
 			return dualValues;
 		}

@@ -68,7 +68,11 @@ namespace Optimization.Solver.Gurobi560
                 throw new InvalidOperationException();
             if (_model != null) ((ICanRegisterSolvers)_model).Unregister(this);
             _model = null;
-            _grbModel.Reset();
+            if (_grbModel != null)
+            {
+                _grbModel.Reset();
+                _grbModel.Dispose();
+            }
             _grbModel = null;
             _variablesInGurobi = new Dictionary<string, GRBVar>();
             GC.Collect();
@@ -112,6 +116,8 @@ namespace Optimization.Solver.Gurobi560
                     _model = model;
                     if (_model != null)
                         ((ICanRegisterSolvers) _model).Register(this);
+                    // The native model of the previous solve is freed before it is replaced.
+                    if (_grbModel != null) _grbModel.Dispose();
                     _grbModel = new GRBModel(_gurobiEnvironment);
                     ConfigureCallbacks();
                     _variablesInGurobi = new Dictionary<string, GRBVar>();
@@ -525,6 +531,7 @@ namespace Optimization.Solver.Gurobi560
                     {
                         //ignore constraint
                     }
+                newModel.Dispose();
             }
             return dualValues;
         }

@@ -123,6 +123,7 @@ namespace Optimization.Solver.Gurobi562
 					// dropped. The dictionary is replaced so that a later Solve starts from an
 					// empty lookup.
 					_grbModel.Reset();
+					_grbModel.Dispose();
 				}
 				_grbModel = null;
 				_variablesInGurobi = new Dictionary<string, GRBVar>();
@@ -173,6 +174,8 @@ namespace Optimization.Solver.Gurobi562
 				{
 					((ICanRegisterSolvers)_model).Register(this);
 				}
+				// The native model of the previous solve is freed before it is replaced.
+				if (_grbModel != null) _grbModel.Dispose();
 				_grbModel = new GRBModel(_gurobiEnvironment);
 				// setup callbacks
 				ConfigureCallbacks();
@@ -572,6 +575,7 @@ namespace Optimization.Solver.Gurobi562
 					{
 					}
 				}
+				fixedModel.Dispose();
 			}
 			return dualValues;
 		}

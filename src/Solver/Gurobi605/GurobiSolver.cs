@@ -81,7 +81,11 @@ namespace Optimization.Solver.Gurobi605
             if (_model != null) ((ICanRegisterSolvers)_model).Unregister(this);
             _model = null;
             // Clearing _model as well means the next Solve always rebuilds the native model.
-            _grbModel.Reset();
+            if (_grbModel != null)
+            {
+                _grbModel.Reset();
+                _grbModel.Dispose();
+            }
             _grbModel = null;
             _variablesInGurobi = new Dictionary<string, GRBVar>();
             GC.Collect();
@@ -108,6 +112,8 @@ namespace Optimization.Solver.Gurobi605
                     _model = model;
                     if (_model != null) ((ICanRegisterSolvers)_model).Register(this);
 
+                    // The native model of the previous solve is freed before it is replaced.
+                    if (_grbModel != null) _grbModel.Dispose();
                     _grbModel = new GRBModel(_gurobiEnvironment);
                     ConfigureCallbacks();
                     _variablesInGurobi = new Dictionary<string, GRBVar>();
@@ -467,6 +473,7 @@ namespace Optimization.Solver.Gurobi605
                     {
                     }
                 }
+                relaxedModel.Dispose();
             }
             return dualValues;
         }

@@ -97,7 +97,11 @@ namespace Optimization.Solver.Gurobi650
             {
                 if (_model != null) ((ICanRegisterSolvers)_model).Unregister(this);
                 _model = null;
-                _grbModel.Reset();
+                if (_grbModel != null)
+                {
+                    _grbModel.Reset();
+                    _grbModel.Dispose();
+                }
                 _grbModel = null;
                 _variablesInGurobi = new Dictionary<string, GRBVar>();
                 GC.Collect();
@@ -145,6 +149,8 @@ namespace Optimization.Solver.Gurobi650
                     }
 
                     // Each rebuild starts from an empty native model and an empty name map.
+                    // The native model of the previous solve is freed before it is replaced.
+                    if (_grbModel != null) _grbModel.Dispose();
                     _grbModel = new GRBModel(_gurobiEnvironment);
                     ConfigureCallbacks();
                     _variablesInGurobi = new Dictionary<string, GRBVar>();
@@ -537,6 +543,7 @@ namespace Optimization.Solver.Gurobi650
                             // Maybe one of the constraints is nonlinear.
                         }
                     }
+                    model.Dispose();
                 }
             }
             return dualValues;
