@@ -131,6 +131,9 @@ namespace Optimization.Tests
 
             var max = new Model();
             max.AddConstraint(a + b <= 4, "cap");
+            // Products with one variable or none are linear: 6 b + 6 <= 24.
+            Expression two = new ConstantExpression(2), three = new ConstantExpression(3);
+            max.AddConstraint(two * (three * (Term)b) + two * three <= 24, "scaled");
             max.AddObjective(2 * a + 1 * b, "gain", ObjectiveSense.Maximize);
             Assert.Equal(2, Create(version, new GurobiSolverConfiguration { CalculateDuals = true }).Solve(max).DualValues["cap_UB"], 6);
 

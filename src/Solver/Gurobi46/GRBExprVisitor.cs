@@ -226,11 +226,16 @@ namespace Optimization.Solver.Gurobi46
         }
 
         /// <summary>
-        /// The result is always a GRBQuadExpr, even for a single variable. So any sum containing a
-        /// product is promoted to quadratic in VisitPlus.
+        /// Two variables give a GRBQuadExpr, which promotes an enclosing sum to quadratic in
+        /// VisitPlus; one variable gives a linear expression.
         /// </summary>
         private GRBExpr TimesQuadratic(double factor, GRBVar[] vars)
         {
+            // A product of constants alone is the constant factor; one variable is linear.
+            if (vars.Length == 0)
+                return new GRBLinExpr(factor);
+            if (vars.Length == 1)
+                return factor * vars[0];
             GRBQuadExpr quadraticExpr = new GRBQuadExpr();
             quadraticExpr = vars.Length != 2 ? factor * vars[0] : factor * vars[0] * vars[1];
             return quadraticExpr;

@@ -190,6 +190,11 @@ namespace Optimization.Solver.Gurobi50
 
         private GRBExpr TimesQuadratic(double factor, GRBVar[] vars)
         {
+            // A product of constants alone is the constant factor; one variable is linear.
+            if (vars.Length == 0)
+                return new GRBLinExpr(factor);
+            if (vars.Length == 1)
+                return factor * vars[0];
             var quadr = new GRBQuadExpr();
 
             // One variable yields factor·x and two yield factor·x·y. The same variable twice gives

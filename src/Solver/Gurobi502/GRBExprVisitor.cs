@@ -190,16 +190,18 @@ namespace Optimization.Solver.Gurobi502 {
         }
 
         private GRBExpr TimesQuadratic(Double factor, GRBVar[] vars) {
+            // A product of constants alone is the constant factor.
+            if (vars.Length == 0)
+                return new GRBLinExpr(factor);
 
             GRBQuadExpr expr = new GRBQuadExpr();
             if (vars.Length == 2) { // Quadratic expression exists
                 // Factor 6 with x and y yields the quadratic 6·x·y.
                 return factor * vars[0] * vars[1];
             } else { // only Linear expression
-                // Assigning to a GRBQuadExpr makes even a one-variable product come back
-                // quadratic, so a sum containing it turns quadratic too.
-                expr = factor * vars[0];
-                return expr;
+                // A one-variable product comes back linear, so a sum containing it stays
+                // linear.
+                return factor * vars[0];
             }
         }
 

@@ -194,17 +194,20 @@ namespace Optimization.Solver.Gurobi560
         }
 
         /// <summary>
-        /// Even one variable comes back quadratic-typed, e.g. 2 * 3x gives 6x, which makes an
-        /// enclosing sum quadratic.
+        /// One variable comes back linear, e.g. 2 * 3x gives 6x; two make an enclosing sum
+        /// quadratic.
         /// </summary>
         GRBExpr TimesQuadratic(double factor, GRBVar[] vars)
         {
+            // A product of constants alone is the constant factor.
+            if (vars.Length == 0)
+                return new GRBLinExpr(factor);
             GRBQuadExpr quad = new GRBQuadExpr();
 
             if (vars.Length == 2)
                 return factor * vars[0] * vars[1];
             else
-                return (GRBQuadExpr)(factor * vars[0]);
+                return factor * vars[0];
         }
     }
 }

@@ -224,11 +224,16 @@ namespace Optimization.Solver.Gurobi563
         }
 
         /// <summary>
-        /// The result is always a quadratic expression, even for a single variable (factor times
-        /// x). So any sum holding a product is built as quadratic.
+        /// Two variables give a quadratic expression, so a sum holding that product is built as
+        /// quadratic; one variable (factor times x) gives a linear expression.
         /// </summary>
         private GRBExpr TimesQuadratic(double factor, GRBVar[] vars)
         {
+            // A product of constants alone is the constant factor; one variable is linear.
+            if (vars.Length == 0)
+                return new GRBLinExpr(factor);
+            if (vars.Length == 1)
+                return factor * vars[0];
             GRBQuadExpr retVal = new GRBQuadExpr();
             retVal = (vars.Length != 2 ? factor * vars[0] : factor * vars[0] * vars[1]);
             return retVal;

@@ -223,14 +223,17 @@ namespace Optimization.Solver.Gurobi650
         }
 
         /// <summary>
-        /// Expects one or two variables. Two gives factor*x*y, and one gives factor*x converted to
-        /// a quadratic expression with no quadratic terms.
+        /// Expects at most two variables. Two gives factor*x*y, one gives the linear factor*x and
+        /// none the constant factor.
         /// </summary>
         private GRBExpr TimesQuadratic(double factor, GRBVar[] vars)
         {
+            // A product of constants alone is the constant factor.
+            if (vars.Length == 0)
+                return new GRBLinExpr(factor);
             if (vars.Length == 2)
                 return factor*vars[0]*vars[1];
-            else return (GRBQuadExpr)(factor * vars[0]);
+            else return factor * vars[0];
         }
 
         #endregion
