@@ -148,7 +148,7 @@ namespace Optimization.Solver.MOPS
             ret = MOPSDLLFunctions.GetParameter("XINF", msg);
             if (ret != 0)
                 throw new ApplicationException("Could not read parameter 'XINF' from MOPS.");
-            _xinf = Convert.ToDouble(msg.ToString());
+            _xinf = Convert.ToDouble(msg.ToString(), System.Globalization.CultureInfo.InvariantCulture);
         }
 
 		/// <summary>
@@ -291,15 +291,16 @@ namespace Optimization.Solver.MOPS
             foreach (var constraint in model.Constraints)
 			{
                 // The constant part is moved into the bounds. For example, 2x + 5 in [0, 10]
-                // becomes row 2x with bounds [-5, 5].
+                // becomes row 2x with bounds [-5, 5]. Bounds beyond ±_xinf are clamped, as for
+                // the variables.
                 MOPSTermList cCoefs = Vis.Visit(constraint.Expression);
                 md.llist.Add(cCoefs);
                 // Terms are counted as entries, so a variable repeated in one constraint counts
                 // more than once.
                 md.NNZ += cCoefs.TermList.Count;
 
-                md.LowerBounds[md.NVar + i] = constraint.LowerBound - cCoefs.Constant;
-                md.UpperBounds[md.NVar + i] = constraint.UpperBound - cCoefs.Constant;
+                md.LowerBounds[md.NVar + i] = Math.Max(constraint.LowerBound - cCoefs.Constant, -(_xinf));
+                md.UpperBounds[md.NVar + i] = Math.Min(constraint.UpperBound - cCoefs.Constant, _xinf);
                 i++;
 			}
         }
@@ -590,11 +591,11 @@ namespace Optimization.Solver.MOPS
 
             // display objective function value of LP-relaxation
             if (MOPSDLLFunctions.GetParameter("XLPFUN", param) == 0)
-                LPObjectiveValue = Convert.ToDouble(param.ToString());
+                LPObjectiveValue = Convert.ToDouble(param.ToString(), System.Globalization.CultureInfo.InvariantCulture);
 
             // display objective function value of best IP-solution
             if (MOPSDLLFunctions.GetParameter("XIPFUN", param) == 0)
-                IPObjectiveValue = Convert.ToDouble(param.ToString());
+                IPObjectiveValue = Convert.ToDouble(param.ToString(), System.Globalization.CultureInfo.InvariantCulture);
 
             // The stop is requested at the first callback after Abort was called.
             if (IsAbortRequested)
@@ -676,6 +677,8 @@ namespace Optimization.Solver.MOPS
 			_model = model;
 			// The finally block resets IsBusy even if a step throws.
 			IsBusy = true;
+			// An Abort of an earlier solve does not stop this one.
+			IsAbortRequested = false;
 
 			try
 			{
