@@ -247,7 +247,8 @@ namespace Optimization.Exporter
                 }
                 else
                 {
-                    return sb.Append(factor).Append("[ ").Append(this.VisitTimes(expr as ITimes, false)).Append(" ] ").ToString();
+                    // The factor joins the nested product, as in "[ 3 x * y ]", which a reader takes.
+                    return this.VisitTimes(new Times(new Expression[] { new ConstantExpression(factor) }.Concat(((ITimes)expr).Expressions)), false);
                 }
             }
             else if (expr is ConstantExpression)
@@ -285,9 +286,9 @@ namespace Optimization.Exporter
             if (vars.Length == 2)
             {
                 string var2 = changedVariableNames.ContainsKey(vars[1]) ? changedVariableNames[vars[1]] : vars[1];
-                // Two variables form a quadratic term, written as "[ 3 x * y ]" under their new
+                // Two variables form a quadratic term, written as "+ [ 3 x * y ]" under their new
                 // names.
-                sb.Append("[ ").Append(factor.ToString().Replace(CultureInfo.CurrentCulture.NumberFormat.CurrencyDecimalSeparator, ".")).Append(" ").Append(var1).Append(" * ").Append(var2).Append(" ]");
+                sb.Append("+ [ ").Append(factor.ToString().Replace(CultureInfo.CurrentCulture.NumberFormat.CurrencyDecimalSeparator, ".")).Append(" ").Append(var1).Append(" * ").Append(var2).Append(" ] ");
             }
             else
             {

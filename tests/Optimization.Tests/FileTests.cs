@@ -108,7 +108,8 @@ namespace Optimization.Tests
         {
             var v = Enumerable.Range(0, 12).Select(i => new Variable("var_" + i, 0, 10, VariableType.Continuous)).ToList();
             var model = new Model();
-            model.AddObjective(1 * v[0], "cost");
+            // Quadratic terms, one of them scaled.
+            model.AddObjective(1 * v[0] - 2 * v[0] * (Term)v[1] + 3 * ((Term)v[0] * v[1]), "cost");
             // Twelve terms wrap before a negative one; 1E-05 holds a '-' of its own.
             model.AddConstraint(Expression.Sum(v.Select((x, i) => (i == 0 ? 1.5 : i % 2 == 0 ? 2.5 : -2.5) * x)) <= 40, "long");
             model.AddConstraint(0.00001 * v[0] + v[1] <= 3, "tiny");
