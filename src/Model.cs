@@ -747,8 +747,9 @@ namespace Optimization
         {
             if (_modelBehavior == ModelBehavior.Auto && !(expression is ConstantExpression))
             {
-                this.RemoveVariables(expression.Variables.Select(x => x.Name).Where(name => !_constraints.Values.Select(c => c.Expression).Concat(_objectives.Values.Select(o => o.Expression))
-                    .Any(e => !object.Equals(e, null) && e.Variables.Any(v => v.Name == name))));
+                var used = new HashSet<string>(_constraints.Values.Select(c => c.Expression).Concat(_objectives.Values.Select(o => o.Expression))
+                    .Where(e => !object.Equals(e, null)).SelectMany(e => e.Variables).Select(v => v.Name));
+                this.RemoveVariables(expression.Variables.Select(x => x.Name).Where(name => !used.Contains(name)));
             }
         }
 

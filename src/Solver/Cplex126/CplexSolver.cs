@@ -396,8 +396,8 @@ namespace Optimization.Solver.Cplex126
 		}
 
 		/// <summary>
-		/// The local bookkeeping is dropped and the model left here; setting Model to null forces the next Solve
-		/// to rebuild the whole engine model.
+		/// The local bookkeeping is dropped and the model left here; setting Model to null forces
+		/// the next Solve to rebuild the whole engine model.
 		/// </summary>
 		void ICanManipulateANativeSolver.RemoveVariable(string name)
 		{

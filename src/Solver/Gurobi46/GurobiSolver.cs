@@ -788,6 +788,8 @@ namespace Optimization.Solver.Gurobi46
 
         private Dictionary<string, double> GetDualValues(Dictionary<string, double> dualValues)
         {
+            // A maximised objective was loaded negated, so its duals change sign back.
+            var sign = _model.Objectives.Any(o => o.Sense == ObjectiveSense.Maximize) ? -1.0 : 1.0;
             // For an LP the duals are read directly. Keys are the internal row names, so they
             // carry the _LB/_UB suffix and include the SOS3_Set rows.
             if (_grbModel.Get(GRB.IntAttr.IsMIP) == 0)
@@ -795,7 +797,7 @@ namespace Optimization.Solver.Gurobi46
                 dualValues = new Dictionary<string, double>();
                 foreach (var constraint in _grbModel.GetConstrs())
                 {
-                    dualValues.Add(constraint.Get(GRB.StringAttr.ConstrName), constraint.Get(GRB.DoubleAttr.Pi) * (_model.Objectives.Any(o => o.Sense == ObjectiveSense.Maximize) ? -1.0 : 1.0));
+                    dualValues.Add(constraint.Get(GRB.StringAttr.ConstrName), constraint.Get(GRB.DoubleAttr.Pi) * sign);
                 }
             }
             else if (!_model.AreAllVariablesInteger)
@@ -815,7 +817,7 @@ namespace Optimization.Solver.Gurobi46
                     // failing the whole result.
                     try
                     {
-                        dualValues.Add(constraint.Get(GRB.StringAttr.ConstrName), constraint.Get(GRB.DoubleAttr.Pi) * (_model.Objectives.Any(o => o.Sense == ObjectiveSense.Maximize) ? -1.0 : 1.0));
+                        dualValues.Add(constraint.Get(GRB.StringAttr.ConstrName), constraint.Get(GRB.DoubleAttr.Pi) * sign);
                     }
                     catch (GRBException)
                     {

@@ -549,6 +549,8 @@ namespace Optimization.Solver.Gurobi50
 
         private Dictionary<string, double> GetDualValues(Dictionary<string, double> dualValues)
         {
+            // A maximised objective was loaded negated, so its duals change sign back.
+            var sign = _model.Objectives.Any(o => o.Sense == ObjectiveSense.Maximize) ? -1.0 : 1.0;
             // The LP case reads Pi straight from every Gurobi row. Keys are Gurobi row names, so
             // they carry the _LB/_UB or SOS3 names, and a range constraint yields two entries. For
             // Maximize the duals refer to the negated objective.
@@ -557,7 +559,7 @@ namespace Optimization.Solver.Gurobi50
                 dualValues = new Dictionary<string, double>();
                 foreach (GRBConstr constraint in _grbModel.GetConstrs())
                 {
-                    dualValues.Add(constraint.Get(GRB.StringAttr.ConstrName), constraint.Get(GRB.DoubleAttr.Pi) * (_model.Objectives.Any(o => o.Sense == ObjectiveSense.Maximize) ? -1.0 : 1.0));
+                    dualValues.Add(constraint.Get(GRB.StringAttr.ConstrName), constraint.Get(GRB.DoubleAttr.Pi) * sign);
                 }
             }
             else if (_model.AreAllVariablesInteger == false)
@@ -574,7 +576,7 @@ namespace Optimization.Solver.Gurobi50
                 {
                     try
                     {
-                        dualValues.Add(constraint.Get(GRB.StringAttr.ConstrName), constraint.Get(GRB.DoubleAttr.Pi) * (_model.Objectives.Any(o => o.Sense == ObjectiveSense.Maximize) ? -1.0 : 1.0));
+                        dualValues.Add(constraint.Get(GRB.StringAttr.ConstrName), constraint.Get(GRB.DoubleAttr.Pi) * sign);
                     }
                     catch (GRBException)
                     {

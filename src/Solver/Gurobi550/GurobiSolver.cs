@@ -526,6 +526,8 @@ namespace Optimization.Solver.Gurobi550
 
 		private Dictionary<string, double> GetDualValues(Dictionary<string, double> dualValues)
 		{
+			// A maximised objective was loaded negated, so its duals change sign back.
+			var sign = _model.Objectives.Any(o => o.Sense == ObjectiveSense.Maximize) ? -1.0 : 1.0;
 			if (_grbModel.Get(GRB.IntAttr.IsMIP) == 0)
 			{
 				dualValues = new Dictionary<string, double>();
@@ -533,7 +535,7 @@ namespace Optimization.Solver.Gurobi550
 				{
 					// Keys are the Gurobi row names, so each model constraint shows up twice, with
 					// _LB and _UB suffixes.
-					dualValues.Add(constr.Get(GRB.StringAttr.ConstrName), constr.Get(GRB.DoubleAttr.Pi) * (_model.Objectives.Any(o => o.Sense == ObjectiveSense.Maximize) ? -1.0 : 1.0));
+					dualValues.Add(constr.Get(GRB.StringAttr.ConstrName), constr.Get(GRB.DoubleAttr.Pi) * sign);
 				}
 			}
 			else if (!_model.AreAllVariablesInteger)
@@ -549,7 +551,7 @@ namespace Optimization.Solver.Gurobi550
 				{
 					try
 					{
-						dualValues.Add(constr.Get(GRB.StringAttr.ConstrName), constr.Get(GRB.DoubleAttr.Pi) * (_model.Objectives.Any(o => o.Sense == ObjectiveSense.Maximize) ? -1.0 : 1.0));
+						dualValues.Add(constr.Get(GRB.StringAttr.ConstrName), constr.Get(GRB.DoubleAttr.Pi) * sign);
 					}
 					catch (GRBException)
 					{ // GRB sometimes aborts when fetching the value of constraints

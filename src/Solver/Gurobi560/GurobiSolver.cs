@@ -506,13 +506,15 @@ namespace Optimization.Solver.Gurobi560
 
         private Dictionary<string, double> GetDualValues(Dictionary<string, double> dualValues)
         {
+            // A maximised objective was loaded negated, so its duals change sign back.
+            var sign = _model.Objectives.Any(o => o.Sense == ObjectiveSense.Maximize) ? -1.0 : 1.0;
             // Duals are keyed by native row name, so each value carries the _LB or _UB suffix. An
             // LP reads Pi directly.
             if (_grbModel.Get(GRB.IntAttr.IsMIP) == GRB.FALSE) //can't get dual values of MIPS
             {
                 dualValues = new Dictionary<string, double>();
                 foreach (GRBConstr c in _grbModel.GetConstrs())
-                    dualValues.Add(c.Get(GRB.StringAttr.ConstrName), c.Get(GRB.DoubleAttr.Pi) * (_model.Objectives.Any(o => o.Sense == ObjectiveSense.Maximize) ? -1.0 : 1.0));
+                    dualValues.Add(c.Get(GRB.StringAttr.ConstrName), c.Get(GRB.DoubleAttr.Pi) * sign);
             }
             else if (!_model.AreAllVariablesInteger)
             {
@@ -525,7 +527,7 @@ namespace Optimization.Solver.Gurobi560
                 foreach (GRBConstr c in newModel.GetConstrs())
                     try
                     {
-                        dualValues.Add(c.Get(GRB.StringAttr.ConstrName), c.Get(GRB.DoubleAttr.Pi) * (_model.Objectives.Any(o => o.Sense == ObjectiveSense.Maximize) ? -1.0 : 1.0));
+                        dualValues.Add(c.Get(GRB.StringAttr.ConstrName), c.Get(GRB.DoubleAttr.Pi) * sign);
                     }
                     catch (GRBException)
                     {

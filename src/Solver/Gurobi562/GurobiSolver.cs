@@ -549,12 +549,14 @@ namespace Optimization.Solver.Gurobi562
 		/// </summary>
 		private Dictionary<string, double> GetDualValues(Dictionary<string, double> dualValues)
 		{
+			// A maximised objective was loaded negated, so its duals change sign back.
+			var sign = _model.Objectives.Any(o => o.Sense == ObjectiveSense.Maximize) ? -1.0 : 1.0;
 			if (_grbModel.Get(GRB.IntAttr.IsMIP) == 0)
 			{
 				dualValues = new Dictionary<string, double>();
 				foreach (var constraint in _grbModel.GetConstrs())
 				{
-					dualValues.Add(constraint.Get(GRB.StringAttr.ConstrName), constraint.Get(GRB.DoubleAttr.Pi) * (_model.Objectives.Any(o => o.Sense == ObjectiveSense.Maximize) ? -1.0 : 1.0));
+					dualValues.Add(constraint.Get(GRB.StringAttr.ConstrName), constraint.Get(GRB.DoubleAttr.Pi) * sign);
 				}
 			}
 			else if (!_model.AreAllVariablesInteger)
@@ -569,7 +571,7 @@ namespace Optimization.Solver.Gurobi562
 					// whole dual set.
 					try
 					{
-						dualValues.Add(constraint.Get(GRB.StringAttr.ConstrName), constraint.Get(GRB.DoubleAttr.Pi) * (_model.Objectives.Any(o => o.Sense == ObjectiveSense.Maximize) ? -1.0 : 1.0));
+						dualValues.Add(constraint.Get(GRB.StringAttr.ConstrName), constraint.Get(GRB.DoubleAttr.Pi) * sign);
 					}
 					catch (GRBException)
 					{

@@ -439,6 +439,8 @@ namespace Optimization.Solver.Gurobi605
 
         private Dictionary<string, double> GetDualValues(Dictionary<string, double> dualValues)
         {
+            // A maximised objective was loaded negated, so its duals change sign back.
+            var sign = _model.Objectives.Any(o => o.Sense == ObjectiveSense.Maximize) ? -1.0 : 1.0;
 
             //Compute dual values
             int numberOfIntegers = _grbModel.Get(GRB.IntAttr.NumIntVars);
@@ -452,7 +454,7 @@ namespace Optimization.Solver.Gurobi605
                 dualValues = new Dictionary<string, double>();
                 foreach (GRBConstr c in _grbModel.GetConstrs())
                 {
-                    dualValues.Add(c.Get(GRB.StringAttr.ConstrName), c.Get(GRB.DoubleAttr.Pi) * (_model.Objectives.Any(o => o.Sense == ObjectiveSense.Maximize) ? -1.0 : 1.0));
+                    dualValues.Add(c.Get(GRB.StringAttr.ConstrName), c.Get(GRB.DoubleAttr.Pi) * sign);
                 }
             }
             else if (!_model.AreAllVariablesInteger)
@@ -467,7 +469,7 @@ namespace Optimization.Solver.Gurobi605
                     // result can have fewer entries than there are constraints.
                     try
                     {
-                        dualValues.Add(c.Get(GRB.StringAttr.ConstrName), c.Get(GRB.DoubleAttr.Pi) * (_model.Objectives.Any(o => o.Sense == ObjectiveSense.Maximize) ? -1.0 : 1.0));
+                        dualValues.Add(c.Get(GRB.StringAttr.ConstrName), c.Get(GRB.DoubleAttr.Pi) * sign);
                     }
                     catch (GRBException)
                     {

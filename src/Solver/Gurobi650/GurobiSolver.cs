@@ -508,13 +508,15 @@ namespace Optimization.Solver.Gurobi650
         /// </summary>
         private Dictionary<string, double> GetDualValues(Dictionary<string, double> dualValues)
         {
+            // A maximised objective was loaded negated, so its duals change sign back.
+            var sign = _model.Objectives.Any(o => o.Sense == ObjectiveSense.Maximize) ? -1.0 : 1.0;
             if (_grbModel.Get(GRB.IntAttr.IsMIP) == 0)
             {
                 // LP!
                 dualValues = new Dictionary<string, double>();
                 foreach (var constr in _grbModel.GetConstrs())
                 {
-                    dualValues.Add(constr.Get(GRB.StringAttr.ConstrName), constr.Get(GRB.DoubleAttr.Pi) * (_model.Objectives.Any(o => o.Sense == ObjectiveSense.Maximize) ? -1.0 : 1.0));
+                    dualValues.Add(constr.Get(GRB.StringAttr.ConstrName), constr.Get(GRB.DoubleAttr.Pi) * sign);
                 }
             }
             else
@@ -532,7 +534,7 @@ namespace Optimization.Solver.Gurobi650
                         // in the result.
                         try
                         {
-                            dualValues.Add(constr.Get(GRB.StringAttr.ConstrName), constr.Get(GRB.DoubleAttr.Pi) * (_model.Objectives.Any(o => o.Sense == ObjectiveSense.Maximize) ? -1.0 : 1.0));
+                            dualValues.Add(constr.Get(GRB.StringAttr.ConstrName), constr.Get(GRB.DoubleAttr.Pi) * sign);
                         }
                         catch (GRBException)
                         {
