@@ -248,10 +248,9 @@ namespace Optimization
         {
             Contract.Requires(!object.Equals(expression1, null));
 
-            var value = constant;
             // Lower and upper bounds are equal, so the expression is fixed at exactly that
             // constant.
-            var constraint = new Constraint(expression1, lowerBound: value, upperBound: constant);
+            var constraint = new Constraint(expression1, lowerBound: constant, upperBound: constant);
 
             //@?Postcondition: constraint != null
             Contract.Ensures(constraint != null);

@@ -46,8 +46,7 @@ namespace Optimization.Operators
 		{
 			get
 			{
-				var isLinear = false;
-				return isLinear;
+				return false;
 			}
 		}
 
@@ -68,8 +67,7 @@ namespace Optimization.Operators
 		{
 			get
 			{
-				var preservesLinearity = false;
-				return preservesLinearity;
+				return false;
 			}
 		}
 	}

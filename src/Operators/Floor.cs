@@ -33,8 +33,7 @@ namespace Optimization.Operators
 		{
 			get
 			{
-				var isLinear = false;
-				return isLinear;
+				return false;
 			}
 		}
 
@@ -42,8 +41,7 @@ namespace Optimization.Operators
 		{
 			get
 			{
-				var preservesLinearity = false;
-				return preservesLinearity;
+				return false;
 			}
 		}
 	}

@@ -50,8 +50,7 @@ namespace Optimization.Operators
 		{
 			get
 			{
-				var isLinear = false;
-				return isLinear;
+				return false;
 			}
 		}
 
@@ -59,8 +58,7 @@ namespace Optimization.Operators
 		{
 			get
 			{
-				var preservesLinearity = false;
-				return preservesLinearity;
+				return false;
 			}
 		}
 	}
