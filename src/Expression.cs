@@ -730,9 +730,9 @@ namespace Optimization
             Contract.Requires(!object.Equals(expression1, null));
 
             // Example: 5 - e becomes (-1.0 * e) + 5.
-            Expression quotient = Sum(new List<Expression>(new[] { -1.0 * expression1, (ConstantExpression)constant }));
-            Contract.Ensures(!object.Equals(quotient, null));
-            return quotient;
+            Expression difference = Sum(new List<Expression>(new[] { -1.0 * expression1, (ConstantExpression)constant }));
+            Contract.Ensures(!object.Equals(difference, null));
+            return difference;
         }
 
         [Pure]

@@ -445,11 +445,11 @@ namespace Optimization
 
             if (constraint.LowerBound != Double.NegativeInfinity)
             {
-                var negexpr = ExpressionNormalizer.Visit(-1 * constraint.Expression);
+                var negatedExpression = ExpressionNormalizer.Visit(-1 * constraint.Expression);
                 // The loosening is bigM + L (bigM defaults to the BigM of -e), so the relaxed row
                 // becomes -e <= bigM, that is e >= -bigM. Example with L = -3 and bigM = 100:
                 // -e - 97(1-z) <= 3, which gives -e <= 100 when z = 0.
-                AddConstraint(new Constraint(ExpressionNormalizer.Visit(negexpr - ((Double.IsNaN(bigM) ? negexpr.BigM : bigM) + constraint.LowerBound) * (1 - z)), null, Double.NegativeInfinity, constraint.LowerBound * -1, 0));
+                AddConstraint(new Constraint(ExpressionNormalizer.Visit(negatedExpression - ((Double.IsNaN(bigM) ? negatedExpression.BigM : bigM) + constraint.LowerBound) * (1 - z)), null, Double.NegativeInfinity, constraint.LowerBound * -1, 0));
 
             }
             if (constraint.UpperBound != Double.PositiveInfinity)
@@ -842,12 +842,12 @@ namespace Optimization
         public Model DeepClone() {
             // The copy must not drive the original's solvers or be notified through the original's
             // variables, so both registrations are cleared on the copy.
-            var x = this.Clone();
-            x.RegisteredSolvers.Clear();
-            foreach (var variable in x.Variables.Where(variable => variable is Variable)) {
+            var clone = this.Clone();
+            clone.RegisteredSolvers.Clear();
+            foreach (var variable in clone.Variables.Where(variable => variable is Variable)) {
                 ((Variable) variable).RegisteredModels.Clear();
             }
-            return x;
+            return clone;
         }
     }
 }

@@ -80,9 +80,9 @@ namespace Optimization
         {
             // Both lists are merged and cancelled before being stored, so Numerator and
             // Denominator hold each basis at most once and never on both sides.
-            var new_unit_tuple = Simplify(numerator, denominator);
-            Numerator = new_unit_tuple.Item1;
-            Denominator = new_unit_tuple.Item2;
+            var simplified = Simplify(numerator, denominator);
+            Numerator = simplified.Item1;
+            Denominator = simplified.Item2;
         }
 
         /// <summary>
