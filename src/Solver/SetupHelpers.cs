@@ -1,5 +1,4 @@
 using System;
-using System.Configuration;
 using System.IO;
 using Optimization.Configuration;
 
@@ -21,7 +20,7 @@ namespace Optimization.Solver
 			string solverLibPath = "";
 
 			//Reads the central Config
-			var solverConfigSection = (OptimizationConfigSection)ConfigurationManager.GetSection("optimization");
+			var solverConfigSection = OptimizationConfigSection.Instance;
 
 			if (solverConfigSection != null && solverConfigSection.SolverItems[solvername] != null)
 			{
