@@ -64,31 +64,31 @@ namespace Optimization.Exporter
         private string VisitTerm(Term term, bool negate)
         {
 
-            string var = changedVariableNames.ContainsKey(term.Variable.Name) ? changedVariableNames[term.Variable.Name] : term.Variable.Name;
+            string name = changedVariableNames.ContainsKey(term.Variable.Name) ? changedVariableNames[term.Variable.Name] : term.Variable.Name;
             lineBreak = false;
 
             // Estimated width is the name plus the factor text plus 2. After a wrap, the new line
             // starts at that width plus 6 for the indent. For example, x with factor 2 gives 1 + 1
             // + 6 = 8.
-            if (_count + var.Length + term.Factor.ToString().Length + 2 > 75)
+            if (_count + name.Length + term.Factor.ToString().Length + 2 > 75)
             {
                 lineBreak = true;
-                _count = var.Length + term.Factor.ToString().Length + 6;
+                _count = name.Length + term.Factor.ToString().Length + 6;
             }
             else
             {
-                _count += var.Length + term.Factor.ToString().Length + 2;
+                _count += name.Length + term.Factor.ToString().Length + 2;
             }
 
             // Factors of 1 and -1 are left out. Negate flips the sign, so factor -1 with negate
             // writes "+ x ".
             if ((term.Factor == 1 && !negate) || ((term.Factor == -1) && negate))
             {
-                return (lineBreak ? "\n ".PadRight(4, ' ') : "") + "+ " + var + " ";
+                return (lineBreak ? "\n ".PadRight(4, ' ') : "") + "+ " + name + " ";
             }
             else if ((term.Factor == -1 && !negate) || ((term.Factor == 1) && negate))
             {
-                return (lineBreak ? "\n ".PadRight(4, ' ') : "") + "- " + var + " ";
+                return (lineBreak ? "\n ".PadRight(4, ' ') : "") + "- " + name + " ";
             }
             else
             {
@@ -96,7 +96,7 @@ namespace Optimization.Exporter
                 // Non-negative factors get "+ ", while negative ones keep their own minus for
                 // VisitPlus to space out. The culture's currency decimal separator is replaced
                 // with ".".
-                return (lineBreak ? "\n ".PadRight(4, ' ') : "") + (f >= 0 ? "+ " : "" )+ f.ToString().Replace(CultureInfo.CurrentCulture.NumberFormat.CurrencyDecimalSeparator, ".") + " " + var + " ";
+                return (lineBreak ? "\n ".PadRight(4, ' ') : "") + (f >= 0 ? "+ " : "" )+ f.ToString().Replace(CultureInfo.CurrentCulture.NumberFormat.CurrencyDecimalSeparator, ".") + " " + name + " ";
             }
         }
 

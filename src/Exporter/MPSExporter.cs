@@ -16,7 +16,7 @@ namespace Optimization.Exporter
         private Model model;
 
         private Stream filestream;
-        private Encoding encoder;
+        private Encoding encoding;
 
         /// <summary>
         /// Keyed by the variable's own name. Each value maps a row name, already replaced where
@@ -49,7 +49,7 @@ namespace Optimization.Exporter
             this._stringBuilder = new StringBuilder();
             // The system's default code page is used, not UTF-8, so characters outside that code
             // page do not round-trip.
-            this.encoder = Encoding.Default;
+            this.encoding = Encoding.Default;
 
             this.variables = new Dictionary<string, Dictionary<string, double>>();
             this.rhs = new Dictionary<string, double>();
@@ -89,7 +89,7 @@ namespace Optimization.Exporter
             }
 
             String data = this._stringBuilder.ToString();
-            byte[] info = encoder.GetBytes(data);
+            byte[] info = encoding.GetBytes(data);
             filestream.Write(info, 0, info.Length);
             // The stream is flushed but left open; closing it is the caller's job.
             filestream.Flush();
@@ -118,7 +118,7 @@ namespace Optimization.Exporter
 
                 // Names holding a space, ':' or '%' get a replacement name. Other names are
                 // written unchanged.
-                if(variable.Name.Contains((' ')) || variable.Name.Contains((':')) || variable.Name.Contains(('%'))) {
+                if(variable.Name.Contains(' ') || variable.Name.Contains(':') || variable.Name.Contains('%')) {
 
                     // Spaces become underscores; ':' and '%' are dropped. For example, "cap: a%"
                     // becomes "cap_a".
