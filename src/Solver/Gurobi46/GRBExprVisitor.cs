@@ -236,8 +236,7 @@ namespace Optimization.Solver.Gurobi46
                 return new GRBLinExpr(factor);
             if (vars.Length == 1)
                 return factor * vars[0];
-            GRBQuadExpr quadraticExpr = new GRBQuadExpr();
-            quadraticExpr = vars.Length != 2 ? factor * vars[0] : factor * vars[0] * vars[1];
+            GRBQuadExpr quadraticExpr = vars.Length != 2 ? factor * vars[0] : factor * vars[0] * vars[1];
             return quadraticExpr;
         }
         #endregion

@@ -195,11 +195,9 @@ namespace Optimization.Solver.Gurobi50
                 return new GRBLinExpr(factor);
             if (vars.Length == 1)
                 return factor * vars[0];
-            var quadr = new GRBQuadExpr();
-
             // One variable yields factor·x and two yield factor·x·y. The same variable twice gives
             // factor·x².
-            quadr = vars.Length != 2 ? (factor * vars[0]) : (factor * vars[0] * vars[1]);
+            GRBQuadExpr quadr = vars.Length != 2 ? (factor * vars[0]) : (factor * vars[0] * vars[1]);
 
             return quadr;
         }

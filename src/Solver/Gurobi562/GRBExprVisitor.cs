@@ -193,7 +193,6 @@ namespace Optimization.Solver.Gurobi562 {
             if (vars.Length == 0)
                 return new GRBLinExpr(factor);
 
-            GRBQuadExpr expr = new GRBQuadExpr();
             if (vars.Length == 2) { // Quadratic expression exists
                 // Factor 6 with x and y yields the quadratic 6·x·y.
                 return factor * vars[0] * vars[1];

@@ -234,8 +234,7 @@ namespace Optimization.Solver.Gurobi605
                 return new GRBLinExpr(factor);
             if (vars.Length == 1)
                 return factor * vars[0];
-            GRBQuadExpr retVal = new GRBQuadExpr();
-            retVal = (vars.Length != 2 ? factor * vars[0] : factor * vars[0] * vars[1]);
+            GRBQuadExpr retVal = (vars.Length != 2 ? factor * vars[0] : factor * vars[0] * vars[1]);
             return retVal;
         }
     }
