@@ -168,8 +168,7 @@ namespace Optimization.Solver.Gurobi50
 
 
                 // A fresh native model is created on the shared environment for each rebuild. The
-                // previous one is simply dropped, not disposed.
-                // The native model of the previous solve is freed before it is replaced.
+                // native model of the previous solve is freed before it is replaced.
                 if (_grbModel != null) _grbModel.Dispose();
                 _grbModel = new GRBModel(_gurobiEnvironment);
 
@@ -206,12 +205,11 @@ namespace Optimization.Solver.Gurobi50
 
                 _grbModel.Update();
 
-                // The third AddSOS argument is the SOS type, so the variable named priority holds
-                // 1 here and 2 below. Weights are the dictionary values, in the dictionary's
-                // enumeration order.
+                // The third AddSOS argument is the SOS type. Weights are the dictionary values, in
+                // the dictionary's enumeration order.
                 foreach (Dictionary<Variable, double> sOS1Set in model.SOS1Sets)
                 {
-                    int priority = 1;
+                    int type = GRB.SOS_TYPE1;
                     var weights = new double[sOS1Set.Count];
                     var vars = new GRBVar[sOS1Set.Count];
                     int counter = 0;
@@ -221,12 +219,12 @@ namespace Optimization.Solver.Gurobi50
                         weights[counter] = variable.Value;
                         counter++;
                     }
-                    _grbModel.AddSOS(vars, weights, priority);
+                    _grbModel.AddSOS(vars, weights, type);
                 }
 
                 foreach (Dictionary<Variable, double> sOS2Set in model.SOS2Sets)
                 {
-                    int priority = 2;
+                    int type = GRB.SOS_TYPE2;
                     var weights = new double[sOS2Set.Count];
                     var vars = new GRBVar[sOS2Set.Count];
                     int counter = 0;
@@ -236,7 +234,7 @@ namespace Optimization.Solver.Gurobi50
                         weights[counter] = variable.Value;
                         counter++;
                     }
-                    _grbModel.AddSOS(vars, weights, priority);
+                    _grbModel.AddSOS(vars, weights, type);
                 }
 
                 int number = 1;
@@ -333,13 +331,13 @@ namespace Optimization.Solver.Gurobi50
             if (constraint.LowerBound != Double.NegativeInfinity)
             {
                 _grbModel.AddConstr(expr, GRB.GREATER_EQUAL,
-                                    (constraint.LowerBound != Double.PositiveInfinity ? constraint.LowerBound : 1e100),
+                                    (constraint.LowerBound != Double.PositiveInfinity ? constraint.LowerBound : GRB.INFINITY),
                                     constraint.Name + "_LB");
             }
             if (constraint.UpperBound != Double.PositiveInfinity)
             {
                 _grbModel.AddConstr(expr, GRB.LESS_EQUAL,
-                                    (constraint.UpperBound != Double.PositiveInfinity ? constraint.UpperBound : 1e100),
+                                    (constraint.UpperBound != Double.PositiveInfinity ? constraint.UpperBound : GRB.INFINITY),
                                     constraint.Name + "_UB");
             }
         }
@@ -500,7 +498,7 @@ namespace Optimization.Solver.Gurobi50
                 }
             }
 
-            var solu = new Solution(_model.Name,
+            var solution = new Solution(_model.Name,
                                     multiThreadWallTime,
                                     _modelStatus,
                                     _SolutionStatus,
@@ -515,13 +513,13 @@ namespace Optimization.Solver.Gurobi50
                 // ObjBound is reported on the minimized objective, so for Maximize its sign is
                 // flipped back, as for the objective value. The attribute is unavailable for some
                 // outcomes; the GRBException is swallowed and BestBound keeps its default.
-                solu.BestBound = _grbModel.Get(GRB.DoubleAttr.ObjBound) * (_model.Objectives.Any(o => o.Sense == ObjectiveSense.Maximize) ? -1.0 : 1.0);
+                solution.BestBound = _grbModel.Get(GRB.DoubleAttr.ObjBound) * (_model.Objectives.Any(o => o.Sense == ObjectiveSense.Maximize) ? -1.0 : 1.0);
             }
             catch (GRBException)
             {
             }
 
-            return solu;
+            return solution;
         }
 
 
@@ -552,8 +550,7 @@ namespace Optimization.Solver.Gurobi50
             // A maximised objective was loaded negated, so its duals change sign back.
             var sign = _model.Objectives.Any(o => o.Sense == ObjectiveSense.Maximize) ? -1.0 : 1.0;
             // The LP case reads Pi straight from every Gurobi row. Keys are Gurobi row names, so
-            // they carry the _LB/_UB or SOS3 names, and a range constraint yields two entries. For
-            // Maximize the duals refer to the negated objective.
+            // they carry the _LB/_UB or SOS3 names, and a range constraint yields two entries.
             if (_grbModel.Get(GRB.IntAttr.IsMIP) == 0)
             {
                 dualValues = new Dictionary<string, double>();

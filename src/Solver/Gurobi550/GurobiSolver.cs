@@ -198,7 +198,7 @@ namespace Optimization.Solver.Gurobi550
 					_grbModel.Update();
 					foreach (Dictionary<Variable, double> set in model.SOS1Sets)
 					{
-						const int sosType = 1;
+						const int sosType = GRB.SOS_TYPE1;
 						var doubles = new double[set.Count];
 						var grbVars = new GRBVar[set.Count];
 						var j = 0;
@@ -215,7 +215,7 @@ namespace Optimization.Solver.Gurobi550
 					}
 					foreach (Dictionary<Variable, double> set in model.SOS2Sets)
 					{
-						const int sosType = 2;
+						const int sosType = GRB.SOS_TYPE2;
 						var doubles = new double[set.Count];
 						var grbVars = new GRBVar[set.Count];
 						var j = 0;
@@ -229,7 +229,7 @@ namespace Optimization.Solver.Gurobi550
 					}
 					// SOS3 sets are written as an equality row, sum of members = 1, named
 					// SOS3_Set1, SOS3_Set2 and so on. Numbering starts at 1.
-					int sos3done = 1;
+					int sos3Number = 1;
 					foreach (Dictionary<Variable, double> set in model.SOS3Sets)
 					{
 						var grbLinExpr = new GRBLinExpr(0);
@@ -237,8 +237,8 @@ namespace Optimization.Solver.Gurobi550
 						{
 							grbLinExpr.AddTerm(1, _variablesInGurobi[variableDoublePair.Key.Name]);
 						}
-						_grbModel.AddConstr(grbLinExpr, GRB.EQUAL, 1, "SOS3_Set" + sos3done);
-						sos3done++;
+						_grbModel.AddConstr(grbLinExpr, GRB.EQUAL, 1, "SOS3_Set" + sos3Number);
+						sos3Number++;
 					}
 					_grbModel.Update();
 					solution = GetSolution(overallWallTimeStart);
@@ -316,29 +316,29 @@ namespace Optimization.Solver.Gurobi550
 			}
 			var expr1 = (GRBLinExpr) expr;
 			// Each model constraint becomes two Gurobi rows, Name_LB (expr >= lower) and Name_UB
-			// (expr <= upper). Infinite bounds are written as +/-1e100. Bound changes, IIS mapping
+			// (expr <= upper). Infinite bounds are written as +/-GRB.INFINITY. Bound changes, IIS mapping
 			// and removal all find rows through these suffixes.
 			if (constraint.LowerBound == Double.NegativeInfinity)
 			{
-				_grbModel.AddConstr(expr1, GRB.GREATER_EQUAL, -1e100, constraint.Name + "_LB");
+				_grbModel.AddConstr(expr1, GRB.GREATER_EQUAL, -GRB.INFINITY, constraint.Name + "_LB");
 			}
 			else
 			{
 				_grbModel.AddConstr(
 					expr1,
 					GRB.GREATER_EQUAL,
-					constraint.LowerBound != Double.PositiveInfinity ? constraint.LowerBound : 1e100, constraint.Name + "_LB");
+					constraint.LowerBound != Double.PositiveInfinity ? constraint.LowerBound : GRB.INFINITY, constraint.Name + "_LB");
 			}
 			if (constraint.UpperBound == Double.PositiveInfinity)
 			{
-				_grbModel.AddConstr(expr1, GRB.LESS_EQUAL, 1e100, constraint.Name + "_UB");
+				_grbModel.AddConstr(expr1, GRB.LESS_EQUAL, GRB.INFINITY, constraint.Name + "_UB");
 			}
 			else
 			{
 				_grbModel.AddConstr(
 					expr1,
 					GRB.LESS_EQUAL,
-					constraint.UpperBound != Double.PositiveInfinity ? constraint.UpperBound : 1e100, constraint.Name + "_UB");
+					constraint.UpperBound != Double.PositiveInfinity ? constraint.UpperBound : GRB.INFINITY, constraint.Name + "_UB");
 			}
 		}
 

@@ -150,7 +150,7 @@ namespace Optimization.Solver.Gurobi560
                     // passed as its SOS weight.
                     foreach (Dictionary<Variable, double> sos1 in model.SOS1Sets)
                     {
-                        int type = 1;
+                        int type = GRB.SOS_TYPE1;
                         var weight = new double[sos1.Count];
                         var vars = new GRBVar[sos1.Count];
                         var i = 0;
@@ -164,7 +164,7 @@ namespace Optimization.Solver.Gurobi560
                     }
                     foreach (Dictionary<Variable, double> sos2 in model.SOS2Sets)
                     {
-                        int type = 2;
+                        int type = GRB.SOS_TYPE2;
                         var weight = new double[sos2.Count];
                         var vars = new GRBVar[sos2.Count];
                         var i = 0;
@@ -276,10 +276,10 @@ namespace Optimization.Solver.Gurobi560
             // (<=). An infinite side adds no row, and a constraint with both sides infinite adds
             // nothing. Example: "c" with 2 <= expr <= 5 gives c_LB: expr >= 2 and c_UB: expr <= 5.
             // ChangeConstraint*Bound, RemoveConstraint and ComputeIIS all rely on these suffixes.
-            // A lower bound of positive infinity is passed as 1e100.
+            // A lower bound of positive infinity is passed as GRB.INFINITY.
             if (constraint.LowerBound != double.NegativeInfinity)
                 _grbModel.AddConstr(expr, GRB.GREATER_EQUAL,
-                                    constraint.LowerBound != double.PositiveInfinity ? constraint.LowerBound : 1e100,
+                                    constraint.LowerBound != double.PositiveInfinity ? constraint.LowerBound : GRB.INFINITY,
                                     constraint.Name + "_LB");
             if (constraint.UpperBound != double.PositiveInfinity)
                 _grbModel.AddConstr(expr, GRB.LESS_EQUAL, constraint.UpperBound, constraint.Name + "_UB");

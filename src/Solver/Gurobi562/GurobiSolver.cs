@@ -209,7 +209,7 @@ namespace Optimization.Solver.Gurobi562
                 // adding SOS1 constraints
                 foreach (Dictionary<Variable, double> set in model.SOS1Sets)
                 {
-                    int typ = 1;
+                    int type = GRB.SOS_TYPE1;
                     double[] weight = new double[set.Count];
                     GRBVar[] vars = new GRBVar[set.Count];
 
@@ -225,13 +225,13 @@ namespace Optimization.Solver.Gurobi562
                         i++;
                     }
 
-                    _grbModel.AddSOS(vars, weight, typ);
+                    _grbModel.AddSOS(vars, weight, type);
                 }
 
                 // adding SOS2 constraints
                 foreach (Dictionary<Variable, double> set in model.SOS2Sets)
                 {
-                    int typ = 2;
+                    int type = GRB.SOS_TYPE2;
                     double[] weight = new double[set.Count];
                     GRBVar[] vars = new GRBVar[set.Count];
 
@@ -244,7 +244,7 @@ namespace Optimization.Solver.Gurobi562
                         i++;
                     }
 
-                    _grbModel.AddSOS(vars, weight, typ);
+                    _grbModel.AddSOS(vars, weight, type);
                 }
 
                 int j = 1;
@@ -257,7 +257,7 @@ namespace Optimization.Solver.Gurobi562
                     {
                         sum.AddTerm(1, _variablesInGurobi[pair.Key.Name]);
                     }
-                    _grbModel.AddConstr(sum, '=', 1, "SOS3_Set" + j);
+                    _grbModel.AddConstr(sum, GRB.EQUAL, 1, "SOS3_Set" + j);
                     j += 1;
                 }
 
@@ -348,14 +348,14 @@ namespace Optimization.Solver.Gurobi562
 			if (constraint.LowerBound != double.NegativeInfinity)
 			{
 				// Only the finite sides reach AddConstr. A lower bound of +infinity is passed as
-				// 1e+100.
-				_grbModel.AddConstr(linExpr, GRB.GREATER_EQUAL, constraint.LowerBound != double.PositiveInfinity ? constraint.LowerBound : 1e+100, constraint.Name + "_LB");
+				// GRB.INFINITY.
+				_grbModel.AddConstr(linExpr, GRB.GREATER_EQUAL, constraint.LowerBound != double.PositiveInfinity ? constraint.LowerBound : GRB.INFINITY, constraint.Name + "_LB");
 			}
 			if (constraint.UpperBound != double.PositiveInfinity)
 			{
 				_grbModel.AddConstr(linExpr, GRB.LESS_EQUAL, constraint.UpperBound != double.PositiveInfinity
 				              			                             ? constraint.UpperBound
-				              			                             : 1e+100, constraint.Name + "_UB");
+				              			                             : GRB.INFINITY, constraint.Name + "_UB");
 			}
 		}
 
@@ -528,8 +528,8 @@ namespace Optimization.Solver.Gurobi562
 			SolutionStatus solutionStatus;
 			try
 			{
-				var foo = _variablesInGurobi.First();
-				foo.Value.Get(GRB.DoubleAttr.X);
+				var first = _variablesInGurobi.First();
+				first.Value.Get(GRB.DoubleAttr.X);
 				solutionStatus = SolutionStatus.Feasible;
 				modelStatus = ModelStatus.Feasible;
 			}

@@ -144,7 +144,7 @@ namespace Optimization.Solver.Gurobi605
                     //Add SOS sets
                     foreach (Dictionary<Variable, double> sos1Set in model.SOS1Sets)
                     {
-                        int type = 1;
+                        int type = GRB.SOS_TYPE1;
                         var weights = new double[sos1Set.Count];
                         var vars = new GRBVar[sos1Set.Count];
                         int counter = 0;
@@ -162,7 +162,7 @@ namespace Optimization.Solver.Gurobi605
                     }
                     foreach (Dictionary<Variable, double> sos2Set in model.SOS2Sets)
                     {
-                        int type = 2;
+                        int type = GRB.SOS_TYPE2;
                         var weights = new double[sos2Set.Count];
                         var vars = new GRBVar[sos2Set.Count];
                         int counter = 0;
@@ -274,13 +274,13 @@ namespace Optimization.Solver.Gurobi605
             // that side.
             if (constraint.LowerBound != double.NegativeInfinity)
             {
-                // A lower bound of +infinity is passed to the solver as 1e+100 rather than as
-                // infinity.
-                _grbModel.AddConstr(expr, GRB.GREATER_EQUAL, new GRBLinExpr(constraint.LowerBound != double.PositiveInfinity ? constraint.LowerBound : 1e+100), constraint.Name + "_LB");
+                // A lower bound of +infinity is passed to the solver as GRB.INFINITY rather than
+                // as infinity.
+                _grbModel.AddConstr(expr, GRB.GREATER_EQUAL, new GRBLinExpr(constraint.LowerBound != double.PositiveInfinity ? constraint.LowerBound : GRB.INFINITY), constraint.Name + "_LB");
             }
             if (constraint.UpperBound != double.PositiveInfinity)
             {
-                _grbModel.AddConstr(expr, GRB.LESS_EQUAL, new GRBLinExpr(constraint.UpperBound != double.PositiveInfinity ? constraint.UpperBound : 1e+100), constraint.Name + "_UB");
+                _grbModel.AddConstr(expr, GRB.LESS_EQUAL, new GRBLinExpr(constraint.UpperBound != double.PositiveInfinity ? constraint.UpperBound : GRB.INFINITY), constraint.Name + "_UB");
             }
         }
 

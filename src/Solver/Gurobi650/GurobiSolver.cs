@@ -180,7 +180,7 @@ namespace Optimization.Solver.Gurobi650
 
                     foreach (Dictionary<Variable, double> s1Set in model.SOS1Sets)
                     {
-                        const int sostype = 1;
+                        const int sostype = GRB.SOS_TYPE1;
                         var weight = new double[s1Set.Count];
                         var vars = new GRBVar[s1Set.Count];
                         var i = 0;
@@ -196,7 +196,7 @@ namespace Optimization.Solver.Gurobi650
                     }
                     foreach (Dictionary<Variable, double> s2Set in model.SOS2Sets)
                     {
-                        const int sostype = 2;
+                        const int sostype = GRB.SOS_TYPE2;
                         var weight = new double[s2Set.Count];
                         var vars = new GRBVar[s2Set.Count];
                         var i = 0;
@@ -212,7 +212,7 @@ namespace Optimization.Solver.Gurobi650
                     // of its variables = 1", named SOS3_Set1, SOS3_Set2 and so on in set order.
                     // These rows have no _LB or _UB suffix, so the IIS mapping does not report
                     // them. They do appear among the dual values.
-                    var nonOverlaping = 1;
+                    var sos3Number = 1;
                     foreach (var s3Set in model.SOS3Sets)
                     {
                         var sum = new GRBLinExpr(0.0);
@@ -220,8 +220,8 @@ namespace Optimization.Solver.Gurobi650
                         {
                             sum.AddTerm(1.0, _variablesInGurobi[pair.Key.Name]);
                         }
-                        _grbModel.AddConstr(sum, GRB.EQUAL, new GRBLinExpr(1.0), "SOS3_Set" + nonOverlaping);
-                        nonOverlaping += 1;
+                        _grbModel.AddConstr(sum, GRB.EQUAL, new GRBLinExpr(1.0), "SOS3_Set" + sos3Number);
+                        sos3Number += 1;
                     }
                     _grbModel.Update();
                 }
