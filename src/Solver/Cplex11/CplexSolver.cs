@@ -314,7 +314,7 @@ namespace Optimization.Solver.Cplex11
 
             // SOS3 sets are not native to Cplex; each becomes an equality forcing the plain sum of
             // its members to 1, named SOS3_Set1, SOS3_Set2 and so on. Their weights are ignored.
-            int NusCount = 1;
+            int sos3Number = 1;
             foreach (var set in Model.SOS3Sets)
             {
                 ILinearNumExpr expr = Cplex.LinearNumExpr(0);
@@ -322,8 +322,8 @@ namespace Optimization.Solver.Cplex11
                 {
                     expr.AddTerm(1, VariablesInCplex[item.Key.Name]);
                 }
-                Cplex.AddEq(expr, 1, "SOS3_Set" + NusCount);
-                NusCount++;
+                Cplex.AddEq(expr, 1, "SOS3_Set" + sos3Number);
+                sos3Number++;
             }
         }
 
@@ -481,8 +481,8 @@ namespace Optimization.Solver.Cplex11
             // The single wall time is wrapped in a set under the key "CPLEX" because the solution
             // expects timings per solver; it spans from entering Solve, so model building is
             // included.
-            var dummy = new HashSet<TimeSpan>(); dummy.Add(totalSolveTime);
-            var wallTimes = new Dictionary<string, IEnumerable<TimeSpan>>(); wallTimes.Add("CPLEX", dummy);
+            var solveTimes = new HashSet<TimeSpan>(); solveTimes.Add(totalSolveTime);
+            var wallTimes = new Dictionary<string, IEnumerable<TimeSpan>>(); wallTimes.Add("CPLEX", solveTimes);
 
             Solution solution;
             if (!feasible)

@@ -686,14 +686,14 @@ namespace Optimization.Solver.Cplex124
                 if (!Cplex.IsMIP())
                 {
                     dualValues = new Dictionary<string, double>();
-                    var materator = Cplex.GetRangeEnumerator();
+                    var enumerator = Cplex.GetRangeEnumerator();
                     // The loop ends when Current is null, not when MoveNext returns false, so this
                     // relies on the enumerator behaving that way at the end.
-                    materator.MoveNext();
-                    while (materator.Current != null)
+                    enumerator.MoveNext();
+                    while (enumerator.Current != null)
                     {
-                        dualValues.Add(((IConstraint)materator.Current).Name, Cplex.GetDual((IConstraint)materator.Current));
-                        materator.MoveNext();
+                        dualValues.Add(((IConstraint)enumerator.Current).Name, Cplex.GetDual((IConstraint)enumerator.Current));
+                        enumerator.MoveNext();
                     }
                 }
                 else
@@ -706,12 +706,12 @@ namespace Optimization.Solver.Cplex124
                         Cplex.SetOut(null);
                         Cplex.SolveFixed();
                         Cplex.SetOut(tempOut);
-                        var materator = Cplex.GetRangeEnumerator();
-                        materator.MoveNext();
-                        while (materator.Current != null)
+                        var enumerator = Cplex.GetRangeEnumerator();
+                        enumerator.MoveNext();
+                        while (enumerator.Current != null)
                         {
-                            dualValues.Add(((IConstraint)materator.Current).Name, Cplex.GetDual((IConstraint)materator.Current));
-                            materator.MoveNext();
+                            dualValues.Add(((IConstraint)enumerator.Current).Name, Cplex.GetDual((IConstraint)enumerator.Current));
+                            enumerator.MoveNext();
                         }
                     }
                 }
@@ -884,7 +884,7 @@ namespace Optimization.Solver.Cplex124
             }
         }
 
-        #region Evemts
+        #region Events
         /// <summary>
         /// Occurs when [branched].
         /// </summary>

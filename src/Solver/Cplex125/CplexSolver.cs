@@ -538,7 +538,7 @@ namespace Optimization.Solver.Cplex125
 
         #endregion
 
-        #region Callback methodss
+        #region Callback methods
         private void ConfigureCallbacks()
         {
             //Register callbacks
@@ -587,10 +587,10 @@ namespace Optimization.Solver.Cplex125
             // well as the CPLEX run.
             TimeSpan overallWallTimeElapsed = DateTime.Now - overallWallTimeStart;
 
-            HashSet<TimeSpan> temp = new HashSet<TimeSpan>();
-            temp.Add(overallWallTimeElapsed);
-            Dictionary<string, IEnumerable<TimeSpan>> t = new Dictionary<string, IEnumerable<TimeSpan>>();
-            t.Add("CPLEX", temp);
+            HashSet<TimeSpan> solveTimes = new HashSet<TimeSpan>();
+            solveTimes.Add(overallWallTimeElapsed);
+            Dictionary<string, IEnumerable<TimeSpan>> wallTimes = new Dictionary<string, IEnumerable<TimeSpan>>();
+            wallTimes.Add("CPLEX", solveTimes);
 
             Solution solution;
 

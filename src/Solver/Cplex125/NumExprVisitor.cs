@@ -72,7 +72,7 @@ namespace Optimization.Solver.Cplex125
         /// </summary>
         private INumExpr VisitTimes(ITimes times)
         {
-            var factor = (double)1;
+            var factor = 1.0;
             var expr = new List<Expression>();
             var quadTerms = new List<INumVar>();
             foreach (var expression in times.Expressions)

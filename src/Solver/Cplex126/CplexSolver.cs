@@ -288,8 +288,7 @@ namespace Optimization.Solver.Cplex126
 				AddVariable(v);
 			}
 			
-			// Starting values are matched by position against VariablesInCplex, so they must come
-			// in the same order as Model.Variables.
+			// Starting values are matched by name against VariablesInCplex.
 			SetStartingValues(variableValues);
 
 			NumExprVisitor = new NumExprVisitor(VariablesInCplex, Cplex);
@@ -298,8 +297,8 @@ namespace Optimization.Solver.Cplex126
 			// Only one objective is supported; Single() throws when there is more than one.
 			if (Model.ObjectivesCount != 0)
 			{
-				Objective ob = Model.Objectives.Single();
-				AddObjective(ob);
+				Objective objective = Model.Objectives.Single();
+				AddObjective(objective);
 			}
 
 
@@ -335,33 +334,33 @@ namespace Optimization.Solver.Cplex126
 			{
 				var varSet = new List<INumVar>();
 				var weightSet = new List<double>();
-				foreach (var se1V in sos1Set)
+				foreach (var member in sos1Set)
 				{
-					varSet.Add(VariablesInCplex[se1V.Key.Name]);
-					weightSet.Add(se1V.Value);
+					varSet.Add(VariablesInCplex[member.Key.Name]);
+					weightSet.Add(member.Value);
 				}
 				Cplex.AddSOS1(varSet.ToArray<INumVar>(), weightSet.ToArray<double>());
 			}
-			foreach (var sos1Set in Model.SOS2Sets)
+			foreach (var sos2Set in Model.SOS2Sets)
 			{
 				var varSet = new List<INumVar>();
 				var weightSet = new List<double>();
-				foreach (var se1V in sos1Set)
+				foreach (var member in sos2Set)
 				{
-					varSet.Add(VariablesInCplex[se1V.Key.Name]);
-					weightSet.Add(se1V.Value);
+					varSet.Add(VariablesInCplex[member.Key.Name]);
+					weightSet.Add(member.Value);
 				}
 				Cplex.AddSOS2(varSet.ToArray<INumVar>(), weightSet.ToArray<double>());
 			}
 			// These sets become "sum of members = 1" equality rows named SOS3_Set1, SOS3_Set2 and
 			// so on, not native SOS constraints.
 			var nrOfSOS3 = 1;
-			foreach (var sos1Set in Model.SOS3Sets)
+			foreach (var sos3Set in Model.SOS3Sets)
 			{
 				var varSet = Cplex.LinearNumExpr(0);
-				foreach (var se1V in sos1Set)
+				foreach (var member in sos3Set)
 				{
-					varSet.AddTerm(1, VariablesInCplex[se1V.Key.Name]);
+					varSet.AddTerm(1, VariablesInCplex[member.Key.Name]);
 				}
 				Cplex.AddEq(varSet, 1, "SOS3_Set" + nrOfSOS3);
 				nrOfSOS3++;

@@ -88,7 +88,7 @@ namespace Optimization.Solver.Cplex126
         {
             // Holds the product of all constant operands and term factors. For example, 2 * 3x * y
             // gives 6 and vars [x, y].
-            var SummedConsant = 1.0;
+            var factor = 1.0;
             var plusExpression = new List<Expression>();
             var varList = new List<INumVar>();
 
@@ -96,7 +96,7 @@ namespace Optimization.Solver.Cplex126
             {
                 if (exp is ConstantExpression)
                 {
-                    SummedConsant *= ((ConstantExpression)exp).Constant;
+                    factor *= ((ConstantExpression)exp).Constant;
                 }
                 if (exp is ITimes || exp is IPlus)
                 {
@@ -107,7 +107,7 @@ namespace Optimization.Solver.Cplex126
                     varList.Add(_variablesInCplex[((Term)exp).Variable.Name]);
                     if (!AddedVariables.ContainsKey(((Term)exp).Variable.Name))
                         AddedVariables.Add(((Term)exp).Variable.Name, _variablesInCplex[((Term)exp).Variable.Name]);
-                    SummedConsant *= ((Term)exp).Factor;
+                    factor *= ((Term)exp).Factor;
                 }
             }
 
@@ -122,9 +122,9 @@ namespace Optimization.Solver.Cplex126
             // A nested operand is scaled by the collected constant. Otherwise the terms form a
             // linear or quadratic product.
             if (plusExpression.Count == 1)
-                return TimesScalar(SummedConsant, plusExpression.ElementAt(0));
+                return TimesScalar(factor, plusExpression.ElementAt(0));
             else
-                return TimesQuadratic(SummedConsant, varList.ToArray());
+                return TimesQuadratic(factor, varList.ToArray());
         }
 
         private INumExpr VisitPlus(IPlus plus)
