@@ -42,6 +42,6 @@ namespace Optimization.Solver.MOPS
 		public double[] activities;
 
 		public Dictionary<string, int> variablesInMOPS;
-		public List<MOPSTermList> llist;
+		public List<MOPSTermList> constraintTermLists;
 	}
 }

@@ -250,7 +250,7 @@ namespace Optimization.Solver.MOPS
             }
 
             // ....objective:
-            MOPSExprVisitor Vis = new MOPSExprVisitor(md.variablesInMOPS);
+            MOPSExprVisitor visitor = new MOPSExprVisitor(md.variablesInMOPS);
 
             md.Direction = 1;
             md.ObjFuncConst = 0;
@@ -262,7 +262,7 @@ namespace Optimization.Solver.MOPS
                 if (model.Objectives.Single().Sense == ObjectiveSense.Maximize)
                     md.Direction = -1;
 
-                MOPSTermList objFuncTerms = Vis.Visit(model.Objectives.Single().Expression);
+                MOPSTermList objFuncTerms = visitor.Visit(model.Objectives.Single().Expression);
 
                 foreach (var objTerms in objFuncTerms.TermList)
                 {
@@ -283,8 +283,8 @@ namespace Optimization.Solver.MOPS
         /// <param name="md">Model Data</param>
         private void ReadConstraints(Model model, MOPSModelData md)
         {
-            md.llist = new List<MOPSTermList>(model.ConstraintsCount);
-            MOPSExprVisitor Vis = new MOPSExprVisitor(md.variablesInMOPS);
+            md.constraintTermLists = new List<MOPSTermList>(model.ConstraintsCount);
+            MOPSExprVisitor visitor = new MOPSExprVisitor(md.variablesInMOPS);
 
             md.NNZ = 0;
             int i = 0;
@@ -293,8 +293,8 @@ namespace Optimization.Solver.MOPS
                 // The constant part is moved into the bounds. For example, 2x + 5 in [0, 10]
                 // becomes row 2x with bounds [-5, 5]. Bounds beyond ±_xinf are clamped, as for
                 // the variables.
-                MOPSTermList cCoefs = Vis.Visit(constraint.Expression);
-                md.llist.Add(cCoefs);
+                MOPSTermList cCoefs = visitor.Visit(constraint.Expression);
+                md.constraintTermLists.Add(cCoefs);
                 // Terms are counted as entries, so a variable repeated in one constraint counts
                 // more than once.
                 md.NNZ += cCoefs.TermList.Count;
@@ -319,16 +319,16 @@ namespace Optimization.Solver.MOPS
             // get non-zero coefficients in sparse row format
             int ctr = 0;
             int row = 0;
-            foreach (MOPSTermList exp in md.llist)
+            foreach (MOPSTermList exp in md.constraintTermLists)
             {
                 // Rows are 1-based and follow the order of model.Constraints, matching the row
                 // bounds stored after the NVar column bounds.
                 row++;
-                foreach (MOPSTerm local in exp.TermList)
+                foreach (MOPSTerm term in exp.TermList)
                 {
                     md.RowIndices[ctr] = row;
-                    md.ColumnIndices[ctr] = local.VariableIndex;
-                    md.NonZeroValues[ctr] = local.Factor;
+                    md.ColumnIndices[ctr] = term.VariableIndex;
+                    md.NonZeroValues[ctr] = term.Factor;
                     ctr++;
                 }
             }
@@ -348,7 +348,7 @@ namespace Optimization.Solver.MOPS
                 try
                 {
                     // Return values 1 and 2 are reported as errors. Any other value is accepted.
-                    int ret = MOPSDLLFunctions.PutModel(0, (double)_xinf,
+                    int ret = MOPSDLLFunctions.PutModel(0, _xinf,
                         md.NCon, md.NVar, md.NNZ,
                         iaHandle.AddrOfPinnedObject(),
                         jaHandle.AddrOfPinnedObject(),
