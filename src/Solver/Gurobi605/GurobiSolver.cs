@@ -498,17 +498,17 @@ namespace Optimization.Solver.Gurobi605
                 _grbModel.ComputeIIS();
                 // IIS rows are mapped back to model constraints by stripping the "_LB" or "_UB"
                 // suffix. Rows without either suffix, such as the SOS3 rows, are never reported.
-                var conflictingConstraints = _grbModel.GetConstrs().Select(c => new { c, name = c.Get(GRB.StringAttr.ConstrName) })
+                var conflictingLowerBoundConstraints = _grbModel.GetConstrs().Select(c => new { c, name = c.Get(GRB.StringAttr.ConstrName) })
                             .Where(a => a.name.EndsWith("_LB") && (a.c.Get(GRB.IntAttr.IISConstr) == 1))
                             .Select(a => _model.GetConstraint(a.name.Substring(0, a.name.Length - "_LB".Length))).ToList();
-                var conflictingConstraints2 = _grbModel.GetConstrs().Select(c => new { c, name = c.Get(GRB.StringAttr.ConstrName) })
+                var conflictingUpperBoundConstraints = _grbModel.GetConstrs().Select(c => new { c, name = c.Get(GRB.StringAttr.ConstrName) })
                             .Where(a => a.name.EndsWith("_UB") && (a.c.Get(GRB.IntAttr.IISConstr) == 1))
                             .Select(a => _model.GetConstraint(a.name.Substring(0, a.name.Length - "_UB".Length))).ToList();
-                var conflictingVariables = _grbModel.GetVars().Where(v => v.Get(GRB.IntAttr.IISLB) == 1).Select(v => _model.GetVariable(v.Get(GRB.StringAttr.VarName))).ToList();
-                var conflictingVariables2 = _grbModel.GetVars().Where(v => v.Get(GRB.IntAttr.IISUB) == 1).Select(v => _model.GetVariable(v.Get(GRB.StringAttr.VarName))).ToList();
+                var conflictingLowerBoundVariables = _grbModel.GetVars().Where(v => v.Get(GRB.IntAttr.IISLB) == 1).Select(v => _model.GetVariable(v.Get(GRB.StringAttr.VarName))).ToList();
+                var conflictingUpperBoundVariables = _grbModel.GetVars().Where(v => v.Get(GRB.IntAttr.IISUB) == 1).Select(v => _model.GetVariable(v.Get(GRB.StringAttr.VarName))).ToList();
                 // The argument order is upper-bound variables, lower-bound variables, lower-bound
                 // constraints, then upper-bound constraints.
-                var conflict = new ConflictingSet(conflictingVariables2, conflictingVariables, conflictingConstraints, conflictingConstraints2, null);
+                var conflict = new ConflictingSet(conflictingUpperBoundVariables, conflictingLowerBoundVariables, conflictingLowerBoundConstraints, conflictingUpperBoundConstraints, null);
                 return conflict;
             }
             catch (GRBException)
