@@ -750,9 +750,9 @@ namespace Optimization.Solver.Cplex124
         public Model GetPresolvedModel(Model model)
         {
             System.Console.WriteLine(Path.GetTempPath());
-            var tempFileName = Path.GetTempPath() + Guid.NewGuid() + ".mps";
-            var tempFileName2 = Path.GetTempPath() + Guid.NewGuid() + ".mps";
-            var tempFileName3 = Path.GetTempPath() + Guid.NewGuid() + ".pre";
+            var modelFile = Path.GetTempPath() + Guid.NewGuid() + ".mps";
+            var inputFile = Path.GetTempPath() + Guid.NewGuid() + ".mps";
+            var presolvedFile = Path.GetTempPath() + Guid.NewGuid() + ".pre";
 
             if(Model != null)
             {
@@ -765,7 +765,7 @@ namespace Optimization.Solver.Cplex124
             Cplex = new ILOG.CPLEX.Cplex();
             Cplex.SetName(model.Name);
             BuildUpInternalModel();
-            Cplex.ExportModel(tempFileName2);
+            Cplex.ExportModel(inputFile);
 
             {
                 int statusP = -1;
@@ -786,12 +786,12 @@ namespace Optimization.Solver.Cplex124
                         throw new InvalidOperationException("Error code " + statusP + ": Failed to create model.");
 
                     // A null file type lets CPLEX infer the format from the file extension.
-                    statusP = CPXreadcopyprob(env, lp, tempFileName2, null);
+                    statusP = CPXreadcopyprob(env, lp, inputFile, null);
                     if (statusP != 0)
                         throw new InvalidOperationException("Error code " + statusP + ": Failed to import model.");
                     // CPXpreslvwrite reports the constant objective offset removed by presolve; it is
                     // added back to the loaded objective below.
-                    statusP = CPXpreslvwrite(env, lp, tempFileName3, ref objOffset);
+                    statusP = CPXpreslvwrite(env, lp, presolvedFile, ref objOffset);
                     if (statusP != 0)
                     {
                         var cplexErrorBuffer = new StringBuilder(1024);
@@ -838,13 +838,13 @@ namespace Optimization.Solver.Cplex124
                     if (lp == System.IntPtr.Zero)
                         throw new InvalidOperationException("Error code " + statusP + ": Failed to create model.");
 
-                    statusP = CPXreadcopyprob(env, lp, tempFileName3, null);
+                    statusP = CPXreadcopyprob(env, lp, presolvedFile, null);
                     if (statusP != 0)
                         throw new InvalidOperationException("Error code " + statusP + ": Failed to import presolved model.");
                     statusP = CPXchgprobname(env, lp,new StringBuilder(model.Name).Append("presolved").ToString());
                     if (statusP != 0)
                         throw new InvalidOperationException("Error code " + statusP + ": Failed to change the name of the presolved model.");
-                    statusP = CPXwriteprob(env, lp, tempFileName, null);
+                    statusP = CPXwriteprob(env, lp, modelFile, null);
                     if (statusP != 0)
                         throw new InvalidOperationException("Error code " + statusP + ": Failed to write model to disk.");
 
@@ -871,7 +871,7 @@ namespace Optimization.Solver.Cplex124
                 // This ends with no model loaded in the managed solver, so the next Solve will
                 // rebuild.
                 ClearLastModel();
-                using (var f = new FileStream(tempFileName, FileMode.Open))
+                using (var f = new FileStream(modelFile, FileMode.Open))
                 {
                     var newModel = new Model();
                     newModel.Load(f, FileType.MPS);

@@ -745,9 +745,9 @@ namespace Optimization.Solver.Cplex125
         public Model GetPresolvedModel(Model model)
         {
             Console.WriteLine(Path.GetTempPath());
-            string path2file = Path.GetTempPath() + Guid.NewGuid() + ".mps";
-            string pathfile = Path.GetTempPath() + Guid.NewGuid() + ".mps";
-            string pathpre = Path.GetTempPath() + Guid.NewGuid() + ".pre";
+            string modelFile = Path.GetTempPath() + Guid.NewGuid() + ".mps";
+            string inputFile = Path.GetTempPath() + Guid.NewGuid() + ".mps";
+            string presolvedFile = Path.GetTempPath() + Guid.NewGuid() + ".pre";
 
             if (Model != null)
             {
@@ -762,7 +762,7 @@ namespace Optimization.Solver.Cplex125
 
             this.BuildUpInternalModel();
 
-            Cplex.ExportModel(pathfile);
+            Cplex.ExportModel(inputFile);
 
             Int32 status = -1;
             IntPtr env = IntPtr.Zero;
@@ -787,7 +787,7 @@ namespace Optimization.Solver.Cplex125
                     throw new InvalidOperationException("Error code " + status + ": Failed to create model.");
                 }
 
-                status = CPXreadcopyprob(env, lp, pathfile, null);
+                status = CPXreadcopyprob(env, lp, inputFile, null);
                 if (status != 0)
                 {
                     throw new InvalidOperationException("Error code " + status + ": Failed to import model.");
@@ -796,7 +796,7 @@ namespace Optimization.Solver.Cplex125
                 // CPXpreslvwrite reports in objoff the constant that presolve moved out of the
                 // objective. It is added back to the loaded model below so its objective values match
                 // the original. For example, fixed variables that contribute 5 give objoff = 5.
-                status = CPXpreslvwrite(env, lp, pathpre, ref objoff);
+                status = CPXpreslvwrite(env, lp, presolvedFile, ref objoff);
                 if (status != 0)
                 {
                     StringBuilder errbuf = new StringBuilder(1024);
@@ -849,7 +849,7 @@ namespace Optimization.Solver.Cplex125
                     throw new InvalidOperationException("Error code " + status + ": Failed to create model.");
                 }
 
-                status = CPXreadcopyprob(env, lp, pathpre, null);
+                status = CPXreadcopyprob(env, lp, presolvedFile, null);
                 if (status != 0)
                 {
                     throw new InvalidOperationException("Error code " + status + ": Failed to import presolved model.");
@@ -861,7 +861,7 @@ namespace Optimization.Solver.Cplex125
                     throw new InvalidOperationException("Error code " + status + ": Failed to change the name of the presolved model.");
                 }
 
-                status = CPXwriteprob(env, lp, path2file, null);
+                status = CPXwriteprob(env, lp, modelFile, null);
                 if (status != 0)
                 {
                     throw new InvalidOperationException("Error code " + status + ": Failed to write model to disk.");
@@ -896,7 +896,7 @@ namespace Optimization.Solver.Cplex125
             // no reference to the model that was passed in.
             this.ClearLastModel();
 
-            using (System.IO.FileStream fs = new System.IO.FileStream(path2file, FileMode.Open))
+            using (System.IO.FileStream fs = new System.IO.FileStream(modelFile, FileMode.Open))
             {
                 Model presolvedModel = new Model();
 
