@@ -797,7 +797,8 @@ namespace Optimization.Solver.Cplex124
                         var cplexErrorBuffer = new StringBuilder(1024);
                         CPXgeterrorstring(env, statusP, cplexErrorBuffer);
                         Console.Error.WriteLine(cplexErrorBuffer);
-                        // For status 1103 the method returns null without freeing lp or closing env.
+                        // For status 1103 the method returns null; the finally below frees lp and
+                        // closes env.
                         if (statusP == 1103)
                         {
                             Console.Error.WriteLine("It is e.g. possible that the model is solved to optimality during the presolve or insufficient memory exists to complete the loading of the presolved problem.");
